@@ -1,0 +1,132 @@
+using System;
+using System.Collections.Generic;
+using System.Windows;
+using System.Windows.Forms;
+using System.ComponentModel;
+using System.Runtime.InteropServices;
+using QuanoDex.Models;
+using QuanoDex.Globals;
+using QuanoDex.Commands;
+using QuanoDex.ConfigFiles;
+using QuanoDex.Interfaces;
+using Newtonsoft.Json.Linq;
+using System.Drawing;
+using QuanoDex.APIs.JALRINIX;
+using Point = System.Windows.Point;
+using DataFormats = System.Windows.DataFormats;
+using DragDropEffects = System.Windows.DragDropEffects;
+using DragEventArgs = System.Windows.DragEventArgs;
+using MessageBox = System.Windows.MessageBox;
+using MessageBoxButton = System.Windows.MessageBoxButton;
+using MessageBoxImage = System.Windows.MessageBoxImage;
+using MessageBoxResult = System.Windows.MessageBoxResult;
+
+namespace QuanoDex.ViewModels
+{
+    public partial class MainWindowViewModel : INotifyPropertyChanged, IDataErrorInfo
+    {
+        #region Public methods
+
+        /// <summary>
+        /// Returns one FileItem per row of the ProjectFiles table on the Files sheet, and fills
+        /// RootSubFolders with each distinct top-level folder, keyed and valued by the same
+        /// uppercased name. With no open workbook, both come back empty.
+        /// </summary>
+        public List<FileItem> readExistingIndexData( out Dictionary<string, string> RootSubFolders)
+        {
+            FileTypes fileType = default(FileTypes);
+            List<FileItem> Files = new List<FileItem>();
+            RootSubFolders = new Dictionary<string, string>();
+
+            if (GlobalVars.xlWorkBook != null)
+            {
+                dynamic md_worksheet = GlobalVars.xlWorkBook.Sheets["Files"];
+                dynamic tblFiles = null;
+
+                for (int n = 1; n <= md_worksheet.ListObjects.Count; n++)
+                {
+                    if (md_worksheet.ListObjects[n].Name == "ProjectFiles")
+                    {
+                        tblFiles = md_worksheet.ListObjects[n];
+                        if (tblFiles.DataBodyRange != null)
+                        {
+                            // Value gives a 1-based two-dimensional array, so every index here
+                            // starts at 1.
+                            dynamic tf = tblFiles.DataBodyRange.Value;
+
+                            for (int irowc = 1; irowc <= tf.GetLength(0); irowc++)
+                            {
+                                for (int icolc = 1; icolc <= tf.GetLength(1); icolc++)
+                                {
+                                    // Empty cells come back as null. Setting them to "" lets the
+                                    // Substring and ToString calls below run on blank cells.
+                                    if (tf[irowc, icolc] == null){
+                                        tf[irowc, icolc] = "";
+                                    }
+                                }
+                            }
+
+                            for (int pnfile = 1; pnfile <= tf.GetLength(0); pnfile++)
+                            {
+                                // The top-level folder is the text before the first backslash,
+                                // uppercased so case variants count once; "Arch\Plans\a.dwg" gives
+                                // "ARCH".
+                                string subf = tf[pnfile, 1].Substring(0, tf[pnfile, 1].IndexOf("\\")).ToUpper();
+                                if (!RootSubFolders.ContainsKey(subf))
+                                {
+                                    RootSubFolders.Add(subf, subf);
+                                }
+
+                                // When the text does not parse, TryParse sets fileType to its
+                                // default, so no value carries over from the previous row.
+                                Enum.TryParse(tf[pnfile, 6], out fileType);
+
+                                // Columns are read by position, so the table needs at least 13
+                                // columns in this order.
+                                var item = new FileItem
+                                {
+                                    RelPath = tf[pnfile, 1].ToString(),
+                                    Category = tf[pnfile, 2].ToString(),
+                                    Discipline = tf[pnfile, 3].ToString(),
+                                    Name = tf[pnfile, 4].ToString(),
+                                    fileExtention = tf[pnfile, 5].ToString(),
+                                    fileType = fileType,
+                                    Desc = tf[pnfile, 7].ToString(),
+                                    xmlDesc = tf[pnfile, 8].ToString(),
+                                    FileTitle = tf[pnfile, 9].ToString(),
+                                    FileComments = tf[pnfile, 10].ToString(),
+                                    SheetNum = tf[pnfile, 11].ToString(),
+                                    SheetSubNum = tf[pnfile, 12].ToString(),
+                                    SheetTitle = tf[pnfile, 13].ToString()
+                                };
+                                Files.Add(item);
+                            }
+
+                            if (tblFiles != null)
+                            {
+                                Marshal.ReleaseComObject(tblFiles);
+                            }
+                        }
+
+                        // Only the first table named ProjectFiles is read.
+                        break;
+                    }
+
+                }
+
+                if (md_worksheet != null)
+                {
+                    Marshal.ReleaseComObject(md_worksheet);
+                }
+            }
+
+            return Files;
+        }
+
+
+
+        #endregion
+
+
+    }
+}
