@@ -1,0 +1,82 @@
+// Stand-in for the CAD host's add-in loading (not a rebuild): finds an add-in assembly, creates its
+// AddIn class, runs it, and dispatches key-ins through the key-in table (commands.xml) that the
+// AddIn attribute names. The host program and the tests use it.
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Xml.Linq;
+
+namespace Bentley.MstnPlatformNET.Internal
+{
+    public sealed class AddInLoader
+    {
+        private readonly Dictionary<string, MethodInfo> keyins = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
+
+        public AddIn AddIn { get; }
+
+        private AddInLoader(AddIn addIn)
+        {
+            AddIn = addIn;
+            Type type = addIn.GetType();
+            AddInAttribute attribute = type.GetCustomAttribute<AddInAttribute>();
+            if (attribute?.KeyinTree == null)
+                return;
+            Stream stream = type.Assembly.GetManifestResourceStream(attribute.KeyinTree)
+                ?? throw new InvalidOperationException("Key-in table resource not found: " + attribute.KeyinTree);
+            using (stream)
+            {
+                foreach (XElement handler in XDocument.Load(stream).Descendants().Where(e => e.Name.LocalName == "KeyinHandler"))
+                {
+                    string function = (string)handler.Attribute("Function");
+                    int dot = function.LastIndexOf('.');
+                    Type owner = type.Assembly.GetType(function.Substring(0, dot), true);
+                    MethodInfo method = owner.GetMethod(function.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(string) }, null)
+                        ?? throw new InvalidOperationException("Key-in handler not found: " + function);
+                    keyins[Normalize((string)handler.Attribute("Keyin"))] = method;
+                }
+            }
+        }
+
+        /// <summary>Loads the add-in from an assembly file and creates its AddIn class.</summary>
+        public static AddInLoader Load(string assemblyPath)
+        {
+            return Create(Assembly.LoadFrom(Path.GetFullPath(assemblyPath)));
+        }
+
+        /// <summary>Creates the AddIn class of an assembly, as the host does when it loads it.</summary>
+        public static AddInLoader Create(Assembly assembly)
+        {
+            Type type = assembly.GetTypes().FirstOrDefault(t => typeof(AddIn).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<AddInAttribute>() != null)
+                ?? throw new InvalidOperationException("No AddIn class in " + assembly.FullName);
+            AddIn addIn = (AddIn)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero }, null);
+            return new AddInLoader(addIn);
+        }
+
+        public int Run(string[] commandLine)
+        {
+            return AddIn.InvokeRun(commandLine);
+        }
+
+        /// <summary>Key-ins of the table, as typed.</summary>
+        public IEnumerable<string> Keyins => keyins.Keys;
+
+        /// <summary>Runs a key-in: the longest table entry that starts the line gets the rest as its unparsed text.</summary>
+        public bool Keyin(string line)
+        {
+            string text = Normalize(line);
+            string match = keyins.Keys.Where(k => text.Equals(k, StringComparison.OrdinalIgnoreCase) || text.StartsWith(k + " ", StringComparison.OrdinalIgnoreCase))
+                .OrderByDescending(k => k.Length).FirstOrDefault();
+            if (match == null)
+                return false;
+            keyins[match].Invoke(null, new object[] { text.Substring(match.Length).Trim() });
+            return true;
+        }
+
+        private static string Normalize(string keyin)
+        {
+            return string.Join(" ", keyin.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries));
+        }
+    }
+}

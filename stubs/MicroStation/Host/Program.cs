@@ -1,0 +1,62 @@
+// Stand-in for the CAD host program (not a rebuild). Usage:
+//
+//   mono MicroStation.Host.exe <add-in.dll | -WA<add-in name>> [arguments...]
+//
+// -WS<NAME>=<value> sets a configuration variable (configuration variables are the environment's).
+// The add-in is the .dll named first, or the one that -WA names, looked up in the folders of
+// MS_ADDINPATH. Its AddIn class is created and Run gets the other arguments; what Run returned is
+// printed. Then each line of standard input is a key-in, dispatched through the add-in's key-in table.
+using System;
+using System.IO;
+using System.Linq;
+using Bentley.MstnPlatformNET.Internal;
+
+namespace MicroStationHost
+{
+    internal static class Program
+    {
+        private static int Main(string[] args)
+        {
+            foreach (string arg in args.Where(a => a.StartsWith("-WS", StringComparison.OrdinalIgnoreCase) && a.Contains("=")))
+            {
+                int equals = arg.IndexOf('=');
+                Environment.SetEnvironmentVariable(arg.Substring(3, equals - 3), arg.Substring(equals + 1));
+            }
+            string addInPath = args.FirstOrDefault(a => a.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) && File.Exists(a));
+            string[] commandLine = args.Where(a => a != addInPath).ToArray();
+            if (addInPath == null)
+            {
+                string name = args.FirstOrDefault(a => a.StartsWith("-WA", StringComparison.OrdinalIgnoreCase))?.Substring(3);
+                string folders = Environment.GetEnvironmentVariable("MS_ADDINPATH") ?? "";
+                addInPath = name == null ? null : folders.Split(';').Where(f => f != "")
+                    .Select(f => Path.Combine(f, name.EndsWith(".dll", StringComparison.OrdinalIgnoreCase) ? name : name + ".dll"))
+                    .FirstOrDefault(File.Exists);
+            }
+            if (addInPath == null)
+            {
+                Console.Error.WriteLine("usage: MicroStation.Host.exe <add-in.dll | -WA<add-in name>> [arguments...]");
+                return 2;
+            }
+
+            AddInLoader loader = AddInLoader.Load(addInPath);
+            Console.WriteLine("Run returned " + loader.Run(commandLine));
+
+            string line;
+            while ((line = Console.ReadLine()) != null)
+            {
+                if (line.Trim() == "")
+                    continue;
+                try
+                {
+                    if (!loader.Keyin(line))
+                        Console.WriteLine("Unknown key-in: " + line);
+                }
+                catch (Exception ex)
+                {
+                    Console.WriteLine("Key-in failed: " + (ex.InnerException ?? ex).Message);
+                }
+            }
+            return 0;
+        }
+    }
+}
