@@ -2,6 +2,7 @@
 //
 //   mono MicroStation.Host.exe <add-in.dll | -WA<add-in name>> [arguments...]
 //
+// A .dgn file named among the arguments is opened as the active design file.
 // -WS<NAME>=<value> sets a configuration variable (configuration variables are the environment's).
 // The add-in is the .dll named first, or the one that -WA names, looked up in the folders of
 // MS_ADDINPATH. Its AddIn class is created and Run gets the other arguments; what Run returned is
@@ -38,6 +39,11 @@ namespace MicroStationHost
                 return 2;
             }
 
+            foreach (string designFile in args.Where(a => a.EndsWith(".dgn", StringComparison.OrdinalIgnoreCase) && File.Exists(a)))
+            {
+                if (!AddInLoader.OpenDesignFile(designFile))
+                    Console.Error.WriteLine("Not a design file: " + designFile);
+            }
             AddInLoader loader = AddInLoader.Load(addInPath);
             Console.WriteLine("Run returned " + loader.Run(commandLine));
 

@@ -3,8 +3,9 @@
 //
 //   <DesignFile>
 //     <WorkSet Name="..." WorkSpace="..." />      the work set the file is associated with (optional)
-//     <Model ID="0" Name="Default" ... >          one or more models, each with what is placed in it
-//       ...
+//     <Model ID="0" Name="Default" ... >          one or more models, each with what is placed in it:
+//       <Element Type="..." ... />                an element (its attributes and children by type)
+//       <Reference ... />                         an attached reference
 //     </Model>
 //   </DesignFile>
 //

@@ -54,6 +54,12 @@ namespace Bentley.MstnPlatformNET.Internal
             return new AddInLoader(addIn);
         }
 
+        /// <summary>Opens a design file as the session's active one, as the host does with a file named on its command line.</summary>
+        public static bool OpenDesignFile(string fileName)
+        {
+            return Session.Instance.Open(fileName, false);
+        }
+
         public int Run(string[] commandLine)
         {
             return AddIn.InvokeRun(commandLine);
