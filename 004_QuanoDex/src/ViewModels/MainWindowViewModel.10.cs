@@ -8,6 +8,7 @@ using System.Text;
 using System.Windows;
 using System.Windows.Media;
 using QuanoDex.Models;
+using File = System.IO.File;
 
 namespace QuanoDex.ViewModels
 {

@@ -2,7 +2,6 @@ using Microsoft.Win32;
 using Newtonsoft.Json;
 using QuanoDex.Globals;
 using QuanoDex.Models;
-using QuanoDex.PWSupport;
 using QuanoDex.Views;
 using ODOTPWWrappers;
 using System;

@@ -11,10 +11,9 @@ using System.Windows.Media;
 using QuanoDex.Globals;
 using QuanoDex.Models;
 using ICSharpCode.SharpZipLib.Zip;
-using QuanoDex.View;
-using QuanoDex.Utilities;
 using System.ComponentModel.Design;
 using ODOTPWWrappers;
+using File = System.IO.File;
 
 namespace QuanoDex.ViewModels
 {
@@ -23,7 +22,7 @@ namespace QuanoDex.ViewModels
         private int _selectedZipFolderPWID;
         public string selectedPIDFolder { get; set; }
         public string selectedZipFolder { get; set; }
-        public int selectedZipFolderPWID { get; set; }
+        public int selectedZipFolderPWID { get { return _selectedZipFolderPWID; } set { _selectedZipFolderPWID = value; } }
         public string cty { get; set; }
         public string PID { get; set; }
         public bool retainDesc { get; set; }

@@ -10,8 +10,6 @@ using System.Windows.Input;
 using System.Windows.Media;
 using System.Net;
 
-using QuanoDex.Helper;
-using QuanoDex.ViewModels.Helpers;
 using QuanoDex.Globals;
 using QuanoDex.Models;
 

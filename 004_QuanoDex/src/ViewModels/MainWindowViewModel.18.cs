@@ -1,6 +1,5 @@
 using Microsoft.Win32;
 using QuanoDex.Models;
-using QuanoDex.Functions;
 using QuanoDex.Globals;
 using System;
 using System.CodeDom;
@@ -23,10 +22,9 @@ using System.Security.Cryptography;
 using System.Text;
 using System.Net.Http;
 using System.Net.NetworkInformation;
-using ExcelConnector;
 using System.Security.AccessControl;
 using System.ComponentModel;
-using QuanoDex.Controls;  
+using File = System.IO.File;
 
 namespace QuanoDex.ViewModels
 {

@@ -9,8 +9,6 @@ using System.Windows.Media;
 using System.Runtime.InteropServices;
 using ICSharpCode.SharpZipLib.Zip;
 using Microsoft.Win32;
-using QuanoDex.AbstractClasses;
-using QuanoDex.Helpers;
 using QuanoDex.Models;
 using QuanoDex.Globals;
 using excelConnector;

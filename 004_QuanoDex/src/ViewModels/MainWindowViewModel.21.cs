@@ -13,9 +13,7 @@ using QuanoDex.Views;
 using ICSharpCode.SharpZipLib.Zip;
 using Newtonsoft.Json;
 using Forms = System.Windows.Forms;
-using Microsoft.WindowsAPICodePack.Dialogs;
 using ODOTPWWrappers;
-using ODOTPWWrappers.Classes;
 using System.Security.Policy;
 namespace QuanoDex.ViewModels
 {

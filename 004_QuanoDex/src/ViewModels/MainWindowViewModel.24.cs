@@ -1,6 +1,5 @@
 using ODOTPWWrappers;
 using QuanoDex.Models;
-using QuanoDex.Services;
 using System.Windows;
 using Newtonsoft.Json.Bson;
 using System.ComponentModel;

@@ -11,7 +11,6 @@ using QuanoDex.Commands;
 using QuanoDex.Models;
 using System.IO.Compression;
 using System.Windows.Forms;
-using QuanoDex.Models.MissingAndBadFileReports;
 
 namespace QuanoDex.ViewModels
 {

@@ -1,7 +1,6 @@
 using Microsoft.CSharp.RuntimeBinder;
 using Microsoft.Win32;
 using QuanoDex.Globals;
-using QuanoDex.Helpers;
 using QuanoDex.Models;
 using ODOTPWWrappers;
 using System;

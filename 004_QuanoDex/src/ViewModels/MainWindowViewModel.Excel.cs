@@ -97,9 +97,9 @@ namespace QuanoDex.ViewModels
 
                         // Keys are upper-cased, so categories differing only in case keep the
                         // first casing seen as the value.
-                        if (rootFolders.ContainsKey(foundCheckonFiles[j].Category.ToUpper()) == false)
+                        if (rootFolders.ContainsKey(filestoUpdate[j].Category.ToUpper()) == false)
                         {
-                            rootFolders.Add(foundCheckonFiles[j].Category.ToUpper(), foundCheckonFiles[j].Category);
+                            rootFolders.Add(filestoUpdate[j].Category.ToUpper(), filestoUpdate[j].Category);
                         }
                     }
 

@@ -378,7 +378,7 @@ namespace QuanoDex.ViewModels
                 currentPWDS = PWDSName.ToString();
             }
 
-            StringCollection sc = (StringCollection)Properties.Settings.Default["LastSelectedFileIDS"];
+            StringCollection sc = (StringCollection)Properties.Settings.Default["LastSelectedFileIDs"];
 
             startingFolderID = 0;
             startingFileID = 0;
@@ -847,6 +847,7 @@ namespace QuanoDex.ViewModels
                 {
                     //populate pid
                     setPID();
+                    updateProjectInfo();
                     // The collection is replaced by a new sorted instance. Handlers subscribed to
                     // the old instance's change events will not see it.
                     RootSubFolders = new ObservableCollection<RootSubFolder>(RootSubFolders.OrderBy(x => x.folderName));
@@ -945,6 +946,8 @@ namespace QuanoDex.ViewModels
                 }
                 if (ValidPIDFolder == true)
                 {
+                    setPID();
+                    updateProjectInfo();
                     RootSubFolders = new ObservableCollection<RootSubFolder>(RootSubFolders.OrderBy(x => x.folderName));
                     this.resultText = "Selected PID folder has been validated";
                     this.resultBrushColor = Brushes.White;
