@@ -1,13 +1,62 @@
 // Stand-in for the document server's client API (not a rebuild): the wrapper library's helpers that the
-// parts call, built on PWWrappers.
+// parts call, over the datasource of Datasource.cs.
 using System;
+using System.IO;
+using System.Linq;
 
 namespace ODOTPWWrappers
 {
     public static class PWHelpers
     {
-        public static bool GetIdsFromGuidString(string guid, ref int projectId, ref int documentId) => false;
-        public static string getPWFolderAddress(int projectId) => null;
-        public static string[,] getPWdocs(int projectId, bool recursive, PWConstants.getPWDocsreturnOptions option) => new string[0, 2];
+        /// <summary>The project and document ids of the document with this GUID; false when there is none.</summary>
+        public static bool GetIdsFromGuidString(string guid, ref int projectId, ref int documentId)
+        {
+            var ds = Datasource.Open();
+            var d = ds != null && Guid.TryParse(guid, out var g) ? ds.DocumentByGuid(g) : null;
+            if (d == null)
+            {
+                return ds == null ? false : Datasource.Fail("Document not found", "No document with GUID " + guid);
+            }
+            projectId = Datasource.Int(d, 2);
+            documentId = Datasource.Int(d, 1);
+            return true;
+        }
+
+        /// <summary>The project's address, pw:\\datasource\name path\; null when there is no such project.</summary>
+        public static string getPWFolderAddress(int projectId)
+        {
+            var ds = Datasource.Open();
+            var p = ds?.Project(projectId);
+            if (ds != null && p == null)
+            {
+                Datasource.Fail("Project not found", "No project with id " + projectId);
+            }
+            return p == null ? null : "pw:\\\\" + Path.GetFileName(ds.Root) + "\\" + p[2] + "\\";
+        }
+
+        /// <summary>One row per document of the project (and of its subprojects when recursive):
+        /// retDocIDProjID gives [project id, document id].</summary>
+        public static string[,] getPWdocs(int projectId, bool recursive, PWConstants.getPWDocsreturnOptions option)
+        {
+            var ds = Datasource.Open();
+            var p = ds?.Project(projectId);
+            if (p == null)
+            {
+                if (ds != null)
+                {
+                    Datasource.Fail("Project not found", "No project with id " + projectId);
+                }
+                return new string[0, 2];
+            }
+            var docs = ds.Of("D").Where(d => Datasource.Int(d, 2) == projectId
+                || recursive && ds.Project(Datasource.Int(d, 2))[2].StartsWith(p[2] + "\\", StringComparison.OrdinalIgnoreCase)).ToList();
+            var result = new string[docs.Count, 2];
+            for (int i = 0; i < docs.Count; i++)
+            {
+                result[i, 0] = docs[i][2];
+                result[i, 1] = docs[i][1];
+            }
+            return result;
+        }
     }
 }
