@@ -93,6 +93,51 @@ namespace Toolset.Tests
         }
 
         [Fact]
+        public void GetPWItems_ListsAFolderOfTheDocumentServerWithAttributes()
+        {
+            using (var env = new TestEnvironment())
+            {
+                env.Set("PW_DATASOURCE", env.PathOf("ds"));
+                env.Set("PW_WORKDIR", env.PathOf("work"));
+                string pid = Path.Combine(env.PathOf("ds"), "Proj", "PID_105678");
+                Write(Path.Combine(pid, "300-Survey", "Basemaps", "fb.dgn"), DesignFile("", ""));
+                Write(Path.Combine(pid, "300-Survey", "Roadway", "tin.xml"), SurfaceXml);
+                Write(Path.Combine(pid, "300-Survey", "points.csv"), "1,0,0");
+                int surveyID = ODOTPWWrappers.PWWrappers.aaApi_GetProjectIdByNamePath("Proj\\PID_105678\\300-Survey");
+
+                // The document's title and comment are its attributes on the server (the stand-in's index).
+                string index = Path.Combine(env.PathOf("ds"), "pwindex.txt");
+                File.WriteAllLines(index, File.ReadAllLines(index).Select(line =>
+                {
+                    string[] f = line.Split('\t');
+                    if (f[0] == "D" && f[4] == "fb.dgn") { f[6] = "Field book"; f[7] = "Topo"; f[8] = "2024"; }
+                    return string.Join("\t", f);
+                }));
+
+                var items = ItemProvider.GetPWItems(surveyID, "Proj\\PID_105678\\");
+
+                var basemaps = Assert.IsType<FolderItem>(items.Single(i => i.Name == "Basemaps"));
+                Assert.Equal("300-Survey\\Basemaps\\", basemaps.RelPath);
+                Assert.True(basemaps.PWFolderID > 0);
+                var fb = (FileItem)basemaps.Items.Single();
+                Assert.Equal("300-Survey\\Basemaps\\fb.dgn", fb.RelPath);
+                Assert.Equal(basemaps.PWFolderID, fb.PWFolderID);
+                Assert.True(fb.PWDocID > 0);
+                Assert.Equal(FileTypes.Basemap_FieldBook, fb.fileType);
+                Assert.Equal("Field book", fb.Desc);
+                Assert.Equal("Topo", fb.FileTitle);
+                Assert.Equal("2024", fb.FileComments);
+                Assert.Equal("", fb.LocalPath);
+
+                var tin = (FileItem)((FolderItem)items.Single(i => i.Name == "Roadway")).Items.Single();
+                Assert.Equal(FileTypes.SurfaceXML, tin.fileType);
+                Assert.Equal("[\"EG\",\"Proposed\"]", tin.xmlDesc);
+
+                Assert.Equal(FileTypes.SurvData, ((FileItem)items.Single(i => i.Name == "points.csv")).fileType);
+            }
+        }
+
+        [Fact]
         public void CheckXMLFile_TellsAlignmentsSurfacesAndOtherXml()
         {
             using (var env = new TestEnvironment())
