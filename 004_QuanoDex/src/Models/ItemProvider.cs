@@ -307,8 +307,14 @@ namespace QuanoDex.Models
                 PWWrappers.aaApi_SetUserNumericSetting(151, 1);
             }
             StringBuilder localPath = new StringBuilder(1024);
-            if (PWWrappers.aaApi_CopyOutDocument(folderID, docID, null, localPath, 1024)
-                || (PWWrappers.aaApi_GetDocumentFileName(folderID, docID, localPath = new StringBuilder(1024), 1024) && System.IO.File.Exists(localPath.ToString())))
+            bool gotLocal = PWWrappers.aaApi_CopyOutDocument(folderID, docID, null, localPath, 1024);
+            if (!gotLocal)
+            {
+                // The document's own local file, when it is already on disk.
+                localPath = new StringBuilder(1024);
+                gotLocal = PWWrappers.aaApi_GetDocumentFileName(folderID, docID, localPath, 1024) && System.IO.File.Exists(localPath.ToString());
+            }
+            if (gotLocal)
             {
                 typeFile = checkXMLFile(localPath.ToString(), out string descrip);
                 if (typeFile == FileTypes.AlignmentXML || typeFile == FileTypes.SurfaceXML)
