@@ -6,10 +6,14 @@
 // -WS<NAME>=<value> sets a configuration variable (configuration variables are the environment's).
 // The add-in is the .dll named first, or the one that -WA names, looked up in the folders of
 // MS_ADDINPATH. Its AddIn class is created and Run gets the other arguments; what Run returned is
-// printed. Then each line of standard input is a key-in, dispatched through the add-in's key-in table.
+// printed. Then each line of standard input is a key-in, dispatched through the add-in's key-in table,
+// or input for the running placement tool: `point X Y [Z]` (a data point in view 1) or `reset`.
 using System;
+using System.Globalization;
 using System.IO;
 using System.Linq;
+using Bentley.Interop.MicroStationDGN;
+using Bentley.MstnPlatformNET.InteropServices;
 using Bentley.MstnPlatformNET.Internal;
 
 namespace MicroStationHost
@@ -52,9 +56,18 @@ namespace MicroStationHost
             {
                 if (line.Trim() == "")
                     continue;
+                string[] words = line.Split(new[] { ' ', '\t' }, StringSplitOptions.RemoveEmptyEntries);
                 try
                 {
-                    if (!loader.Keyin(line))
+                    if (words[0].Equals("point", StringComparison.OrdinalIgnoreCase) && (words.Length == 3 || words.Length == 4))
+                    {
+                        double[] xyz = words.Skip(1).Select(w => double.Parse(w, CultureInfo.InvariantCulture)).ToArray();
+                        Point3d point = new Point3d { X = xyz[0], Y = xyz[1], Z = xyz.Length > 2 ? xyz[2] : 0 };
+                        Utilities.ComApp.CadInputQueue.SendDataPoint(ref point, 1, 0);
+                    }
+                    else if (line.Trim().Equals("reset", StringComparison.OrdinalIgnoreCase))
+                        Utilities.ComApp.CadInputQueue.SendReset();
+                    else if (!loader.Keyin(line))
                         Console.WriteLine("Unknown key-in: " + line);
                 }
                 catch (Exception ex)

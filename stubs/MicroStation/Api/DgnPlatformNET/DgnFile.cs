@@ -4,7 +4,8 @@
 //   <DesignFile>
 //     <WorkSet Name="..." WorkSpace="..." />      the work set the file is associated with (optional)
 //     <Model ID="0" Name="Default" ... >          one or more models, each with what is placed in it:
-//       <Element Type="..." ... />                an element (its attributes and children by type)
+//       <Element Type="..." ... />                an element (its attributes and children by type:
+//                                                 see Interop/Application.Elements.cs)
 //       <Reference ... />                         an attached reference
 //     </Model>
 //   </DesignFile>
