@@ -5,7 +5,7 @@ using Bentley.MstnPlatformNET;
 
 namespace EvraZo
 {
-	[AddIn(MdlTaskID = "EvraZoApp")]
+	[AddIn(MdlTaskID = "EvraZoApp", KeyinTree = "EvraZo.commands.xml")]
 	public class EvraZoApp : AddIn
     {
         #region Variables

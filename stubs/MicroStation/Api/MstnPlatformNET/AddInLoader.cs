@@ -48,7 +48,17 @@ namespace Bentley.MstnPlatformNET.Internal
         /// <summary>Creates the AddIn class of an assembly, as the host does when it loads it.</summary>
         public static AddInLoader Create(Assembly assembly)
         {
-            Type type = assembly.GetTypes().FirstOrDefault(t => typeof(AddIn).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<AddInAttribute>() != null)
+            Type[] types;
+            try
+            {
+                types = assembly.GetTypes();
+            }
+            catch (ReflectionTypeLoadException ex)
+            {
+                // An add-in's WPF windows do not load under Mono; its other types do.
+                types = ex.Types.Where(t => t != null).ToArray();
+            }
+            Type type = types.FirstOrDefault(t => typeof(AddIn).IsAssignableFrom(t) && !t.IsAbstract && t.GetCustomAttribute<AddInAttribute>() != null)
                 ?? throw new InvalidOperationException("No AddIn class in " + assembly.FullName);
             AddIn addIn = (AddIn)Activator.CreateInstance(type, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, new object[] { IntPtr.Zero }, null);
             return new AddInLoader(addIn);

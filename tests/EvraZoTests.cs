@@ -1,0 +1,101 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text.RegularExpressions;
+using System.Xml.Linq;
+using Bentley.Interop.MicroStationDGN;
+using Bentley.MstnPlatformNET.InteropServices;
+using Bentley.MstnPlatformNET.Internal;
+using EvraZo.ViewModels;
+using Xunit;
+
+namespace Toolset.Tests
+{
+    /// <summary>EvraZo in the host stand-in: the add-in run, a design file open, the tools started by the window's commands and given data points.</summary>
+    public class EvraZoTests
+    {
+        private const string Script = "SOLRIMEX_WorkSet.dscript";
+
+        /// <summary>The add-in loaded and run, a sheet open and the work set in env's folder (no ProjectWise).</summary>
+        private static AddInLoader Session(TestEnvironment env)
+        {
+            env.Set("MS_CELL", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workspace"));
+            env.Set("_USTN_WORKSETROOT", env.Folder);
+            env.Set("PW_WORKDIR", null);
+            new XDocument(new XElement("DesignFile", new XElement("Model", new XAttribute("ID", 0), new XAttribute("Name", "Sheet")))).Save(env.PathOf("sheet.dgn"));
+            Assert.True(AddInLoader.OpenDesignFile(env.PathOf("sheet.dgn")));
+            AddInLoader loader = AddInLoader.Create(typeof(MainWindowViewModel).Assembly);
+            Assert.Equal(0, loader.Run(new string[0]));
+            return loader;
+        }
+
+        private static void DataPoint(double x, double y)
+        {
+            var point = new Point3d { X = x, Y = y };
+            Utilities.ComApp.CadInputQueue.SendDataPoint(ref point, 1, 0);
+        }
+
+        private static XElement[] Placed(TestEnvironment env) => XDocument.Load(env.PathOf("sheet.dgn")).Root.Element("Model").Elements("Element").ToArray();
+
+        private static string GuidCell(XElement[] elements) => elements.Select(e => (string)e.Attribute("Name")).Last(n => Guid.TryParse(n, out _));
+
+        [Fact]
+        public void KeyinTableNamesOpenAndClose()
+        {
+            using (var env = new TestEnvironment())
+                Assert.Equal(new[] { "EvraZo Close", "EvraZo Open" }, Session(env).Keyins.OrderBy(k => k));
+        }
+
+        [Fact]
+        public void SealThenSignatureArePlacedAndAddedToTheScript()
+        {
+            using (var env = new TestEnvironment())
+            {
+                Session(env);
+                var vm = new MainWindowViewModel { Title = "BRIDGE PLANS", Name1 = "ANNA", Name2 = "B.", Name3 = "SMITH", LicenseNo = "E-12345", Scale = 2, PlacementLocation = "Bottom Right", SealColor = "Blue" };
+                vm.PlaceSealCommand.Execute(null);
+                DataPoint(10, 5);
+
+                XElement[] placed = Placed(env);
+                Assert.Equal(10, placed.Length);
+                XElement seal = placed.Single(e => (string)e.Attribute("Name") == "SEAL_E");
+                Assert.Equal(new[] { "PROFESSIONAL ENGINEER", "ANNA", "B.", "SMITH", "E-12345" }, seal.Elements().Where(e => e.Attribute("Text") != null).Select(e => (string)e.Attribute("Text")));
+                Assert.Equal("1", (string)seal.Attribute("Color"));
+                Assert.Equal("SH_Seal", (string)seal.Attribute("Level"));
+                Assert.Contains(placed, e => (string)e.Attribute("Text") == "ENGINEER'S SEAL");
+                Assert.Contains(placed, e => (string)e.Attribute("Points") == "4.4,11.5,0 4.4,5,0");
+                Assert.Single(placed.Select(e => (string)e.Attribute("GraphicGroup")).Distinct());
+                string sealCell = GuidCell(placed);
+                string script = File.ReadAllText(env.PathOf(Script));
+                Assert.Contains("if(cellname == \"" + sealCell + "\") then\n  action_item = field\n  action_name = \"" + sealCell + "\"\n  action_type = digsig_field\n  action_spec = \"ANNA B. SMITH\"", script.Replace("\r", ""));
+
+                vm.Title1 = "ANNA SMITH, P.E.";
+                vm.PlaceSignatureCommand.Execute(null);
+                DataPoint(20, 5);
+
+                placed = Placed(env);
+                Assert.Equal(15, placed.Length);
+                Assert.Contains(placed, e => (string)e.Attribute("Text") == "DATE");
+                string signatureCell = GuidCell(placed);
+                Assert.NotEqual(sealCell, signatureCell);
+                script = File.ReadAllText(env.PathOf(Script));
+                Assert.Single(Regex.Matches(script, "!Create Digital Signature Fields"));
+                Assert.EndsWith("if(cellname == \"" + signatureCell + "\") then\n  action_item = field\n  action_name = \"" + signatureCell + "\"\n  action_type = digsig_field\n  action_spec = \"ANNA SMITH, P.E.\"\nendif\n", script.Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void ResetCancelsTheTool()
+        {
+            using (var env = new TestEnvironment())
+            {
+                Session(env);
+                new MainWindowViewModel().PlaceSignatureCommand.Execute(null);
+                Utilities.ComApp.CadInputQueue.SendReset();
+                DataPoint(0, 0);
+                Assert.Empty(Placed(env));
+                Assert.False(File.Exists(env.PathOf(Script)));
+            }
+        }
+    }
+}
