@@ -7,6 +7,7 @@ using Bentley.Interop.MicroStationDGN;
 using Bentley.MstnPlatformNET.InteropServices;
 using Bentley.MstnPlatformNET.Internal;
 using EvraZo.ViewModels;
+using ODOTPWWrappers;
 using Xunit;
 
 namespace Toolset.Tests
@@ -81,6 +82,38 @@ namespace Toolset.Tests
                 script = File.ReadAllText(env.PathOf(Script));
                 Assert.Single(Regex.Matches(script, "!Create Digital Signature Fields"));
                 Assert.EndsWith("if(cellname == \"" + signatureCell + "\") then\n  action_item = field\n  action_name = \"" + signatureCell + "\"\n  action_type = digsig_field\n  action_spec = \"ANNA SMITH, P.E.\"\nendif\n", script.Replace("\r", ""));
+            }
+        }
+
+        [Fact]
+        public void UnderProjectWiseTheScriptIsCreatedThenCheckedOutAppendedAndCheckedIn()
+        {
+            using (var env = new TestEnvironment())
+            {
+                Session(env);
+                Directory.CreateDirectory(env.PathOf("ds/Proj/Set1"));
+                env.Set("PW_DATASOURCE", env.PathOf("ds"));
+                env.Set("PW_WORKDIR", env.PathOf("work"));
+                env.Set("PW_USER", "anna");
+                int project = PWWrappers.aaApi_GetProjectIdByNamePath("Proj\\Set1");
+                env.Set("_USTN_WORKSETROOT", env.PathOf("work/dms" + project.ToString("00000")));
+                Directory.CreateDirectory(env.PathOf("work/dms" + project.ToString("00000")));
+
+                var vm = new MainWindowViewModel { Name1 = "ANNA" };
+                vm.PlaceSealCommand.Execute(null);
+                DataPoint(0, 0);
+                vm.PlaceSignatureCommand.Execute(null);
+                DataPoint(10, 0);
+
+                string[] cells = Placed(env).Select(e => (string)e.Attribute("Name")).Where(n => Guid.TryParse(n, out _)).ToArray();
+                string script = File.ReadAllText(env.PathOf("ds/Proj/Set1/" + Script));
+                Assert.Single(Regex.Matches(script, "!Create Digital Signature Fields"));
+                Assert.All(cells, cell => Assert.Contains("if(cellname == \"" + cell + "\") then", script));
+                Assert.Equal(2, cells.Length);
+                Assert.Equal(1, PWWrappers.aaApi_SelectDocumentsByProjectId(project));
+                bool checkedOut = true;
+                Assert.True(PWWrappers.aaApi_IsDocumentCheckedOutToMe(project, PWWrappers.aaApi_GetDocumentNumericProperty(1, 0), ref checkedOut));
+                Assert.False(checkedOut);
             }
         }
 
