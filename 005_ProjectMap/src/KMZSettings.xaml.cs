@@ -49,5 +49,33 @@ namespace ProjectMap
             txtLineWidth.Text = ProjectMap.KMZSettingValues.kmzLineWidth;
             txtLineName.Text = ProjectMap.KMZSettingValues.kmzLineName;
         }
+
+        /// <summary>
+        /// Restore and Set Defaults both bring back the defaults and show them.
+        /// </summary>
+        private void btnDefaults_Click(object sender, RoutedEventArgs e)
+        {
+            ProjectMap.Methods.setKMZDefaults(true);
+            Window_Initialized(sender, e);
+        }
+
+        private void btnOkay_Click(object sender, RoutedEventArgs e)
+        {
+            ProjectMap.KMZSettingValues.kmzFileName = txtFileName.Text;
+            ProjectMap.KMZSettingValues.kmzPlaceName = txtPlaceName.Text;
+            ProjectMap.KMZSettingValues.kmzPointFolderName = txtPointFolderName.Text;
+            ProjectMap.KMZSettingValues.kmzIconScale = txtIconScale.Text;
+            ProjectMap.KMZSettingValues.kmzLabelScale = txtLabelScale.Text;
+            ProjectMap.KMZSettingValues.kmzPointName = txtPointName.Text;
+            ProjectMap.KMZSettingValues.kmzLineFolderName = txtLinearFolderName.Text;
+            ProjectMap.KMZSettingValues.kmzLineWidth = txtLineWidth.Text;
+            ProjectMap.KMZSettingValues.kmzLineName = txtLineName.Text;
+            DialogResult = true;
+        }
+
+        private void btnCancel_Click(object sender, RoutedEventArgs e)
+        {
+            Close();
+        }
     }
 }

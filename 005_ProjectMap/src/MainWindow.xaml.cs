@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Input;
 using System.Runtime.InteropServices;
 using Microsoft.VisualBasic;
+using MicroStationDGN = Bentley.Interop.MicroStationDGN;
 
 namespace ProjectMap
 {
@@ -419,6 +420,7 @@ namespace ProjectMap
             }
 
             MyGlobals.ImageSavedname = saveLoc;
+            btnAttach.IsEnabled = true;
 
             System.Windows.MessageBox.Show("Process Complete");
 
@@ -449,7 +451,7 @@ namespace ProjectMap
             }
 
             // move kmz file from temp to save folder location
-            System.IO.File.Move(@"C:\Temp\" + MyGlobals.PIDValueGenerated + ".kmz", saveLoc);
+            System.IO.File.Move(Path.Combine(MyGlobals.TempFolder, MyGlobals.PIDValueGenerated + ".kmz"), saveLoc);
 
             MyGlobals.KMZSavedname = saveLoc;
 

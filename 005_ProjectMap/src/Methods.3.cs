@@ -17,7 +17,7 @@ using Ionic.Zip;
 
 namespace ProjectMap
 {
-    class Methods
+    partial class Methods
     {        
         public void getBasemap(string boundary, string DPI, string SizeW, string SizeH)
         {
@@ -57,8 +57,12 @@ namespace ProjectMap
 
         public void getKMZ(string PID)
         {
-            Directory.CreateDirectory("C:\\Temp\\point\\");
-            Directory.CreateDirectory("C:\\Temp\\linear\\");
+            string pointDir = Path.Combine(MyGlobals.TempFolder, "point"), linearDir = Path.Combine(MyGlobals.TempFolder, "linear");
+            string pointZip = Path.Combine(pointDir, "point.zip"), linearZip = Path.Combine(linearDir, "linear.zip");
+            string docKml = Path.Combine(MyGlobals.TempFolder, "doc.kml"), kmzFile = Path.Combine(MyGlobals.TempFolder, PID + ".kmz");
+            setKMZDefaults();
+            Directory.CreateDirectory(pointDir);
+            Directory.CreateDirectory(linearDir);
 
             byte[] bytes;
             string uri = "http://gis.dot.state.oh.us/arcgis/rest/services/TIMS/Projects/MapServer/1/query?" +
@@ -73,7 +77,7 @@ namespace ProjectMap
             {
                 HttpResponseMessage response = new HttpResponseMessage();
                 bytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
-                System.IO.File.WriteAllBytes("c:\\Temp\\linear\\linear.zip", bytes);
+                System.IO.File.WriteAllBytes(linearZip, bytes);
             }
 
             uri = "http://gis.dot.state.oh.us/arcgis/rest/services/TIMS/Projects/MapServer/0/query?" +
@@ -82,16 +86,16 @@ namespace ProjectMap
             {
                 HttpResponseMessage response = new HttpResponseMessage();
                 bytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
-                System.IO.File.WriteAllBytes("c:\\Temp\\point\\point.zip", bytes);
+                System.IO.File.WriteAllBytes(pointZip, bytes);
             }
 
             shl = new Shell32.Shell();
-            objFolder = shl.NameSpace("C:\\Temp\\point\\");
-            objFolder2 = shl.NameSpace("C:\\Temp\\linear\\");
+            objFolder = shl.NameSpace(pointDir);
+            objFolder2 = shl.NameSpace(linearDir);
 
             if (MyGlobals.PointAttList.Count > 0)
             {
-                Shell32.Folder SrcFlder = shl.NameSpace("c:\\Temp\\point\\point.zip");
+                Shell32.Folder SrcFlder = shl.NameSpace(pointZip);
                 Shell32.FolderItems items = SrcFlder.Items();
                 foreach (Shell32.FolderItem item in items)
                 {
@@ -102,7 +106,7 @@ namespace ProjectMap
             }
             if (MyGlobals.LinearAttList.Count() > 0)
             {
-                Shell32.Folder SrcFlder = shl.NameSpace("c:\\Temp\\linear\\linear.zip");
+                Shell32.Folder SrcFlder = shl.NameSpace(linearZip);
                 Shell32.FolderItems items = SrcFlder.Items();
                 foreach (Shell32.FolderItem item in items)
                 {
@@ -114,8 +118,8 @@ namespace ProjectMap
                 // Now we combine the 2 kml files. One into the other.
                 XmlDocument pTKMLdoc = new XmlDocument();
                 XmlDocument lineKMLdoc = new XmlDocument();
-                pTKMLdoc.Load("c:\\Temp\\point\\doc.kml");
-                lineKMLdoc.Load("c:\\Temp\\linear\\doc.kml");
+                pTKMLdoc.Load(Path.Combine(pointDir, "doc.kml"));
+                lineKMLdoc.Load(Path.Combine(linearDir, "doc.kml"));
                 foreach (XmlNode node in lineKMLdoc.DocumentElement.ChildNodes)
                 {
                     foreach (XmlNode child in node.ChildNodes)
@@ -136,25 +140,25 @@ namespace ProjectMap
                         }
                     }
                 }
-                pTKMLdoc.Save("c:\\Temp\\doc.kml");
+                pTKMLdoc.Save(docKml);
             }
             else
             {
                 if (MyGlobals.PointAttList.Count > 0)
                 {
-                    // File.Copy without overwrite throws if C:\Temp\doc.kml is left over from an
+                    // File.Copy without overwrite throws if the temp folder's doc.kml is left over from an
                     // earlier run that did not finish.
-                    System.IO.File.Copy("C:\\Temp\\point\\doc.kml", "C:\\Temp\\doc.kml");
+                    System.IO.File.Copy(Path.Combine(pointDir, "doc.kml"), docKml);
                 }
                 else
                 {
-                    System.IO.File.Copy("C:\\Temp\\linear\\doc.kml", "C:\\Temp\\doc.kml");
+                    System.IO.File.Copy(Path.Combine(linearDir, "doc.kml"), docKml);
                 }
             }
 
             // We need to change Names 
             XmlDocument kmlWithNames = new XmlDocument();
-            kmlWithNames.Load("c:\\Temp\\doc.kml");
+            kmlWithNames.Load(docKml);
             foreach (XmlNode node in kmlWithNames.DocumentElement.ChildNodes)
             {
                 if (node.Name == "Document")
@@ -177,11 +181,11 @@ namespace ProjectMap
                                     // folder name is treated as the linear layer.
                                     if (kid.InnerText == "All Project Points")
                                     {
-                                        kid.InnerText = "Points";
+                                        kid.InnerText = KMZSettingValues.kmzPointFolderName;
                                     }
                                     else
                                     {
-                                        kid.InnerText = "Linear";
+                                        kid.InnerText = KMZSettingValues.kmzLineFolderName;
                                     }
                                 }
                                 else if (kid.Name == "Placemark")
@@ -213,7 +217,7 @@ namespace ProjectMap
                                             }
                                             else if (tempNLFID.Substring(7, 1) == "*")
                                             {
-                                                tempNLFID = tempNLFID.Substring(0, 7) + tempNLFID.Substring(9, 1);
+                                                tempNLFID = tempNLFID.Substring(0, 7) + tempNLFID.Substring(8, 1);
                                             }
                                             else
                                             {
@@ -269,63 +273,63 @@ namespace ProjectMap
                 }
             }
 
-            kmlWithNames.Save("c:\\Temp\\doc.kml");
+            kmlWithNames.Save(docKml);
 
             if (MyGlobals.PointAttList.Count > 0 && MyGlobals.LinearAttList.Count > 0)
             {
-                using (ZipFile zip = ZipFile.Read("C:\\Temp\\point\\point.zip"))
+                using (ZipFile zip = ZipFile.Read(pointZip))
                 {
                     // The original doc.kml entry is removed before the renamed one is added;
                     // adding a second entry with the same name would fail.
                     zip.RemoveEntry("doc.kml");
                     // AddFile keeps the directory part of the path in the entry name, so the entry
                     // is not stored at the root as doc.kml.
-                    zip.AddFile("C:\\Temp\\doc.kml");
+                    zip.AddFile(docKml);
                     zip.Save();
                 }
             }
             else if (MyGlobals.PointAttList.Count > 0)
             {
-                using (ZipFile zip = ZipFile.Read("C:\\Temp\\point\\point.zip"))
+                using (ZipFile zip = ZipFile.Read(pointZip))
                 {
                     zip.RemoveEntry("doc.kml");
-                    zip.AddFile("C:\\Temp\\doc.kml");
+                    zip.AddFile(docKml);
                     zip.Save();
                 }
             }
             else
             {
-                using (ZipFile zip = ZipFile.Read("C:\\Temp\\linear\\linear.zip"))
+                using (ZipFile zip = ZipFile.Read(linearZip))
                 {
                     zip.RemoveEntry("doc.kml");
-                    zip.AddFile("C:\\Temp\\doc.kml");
+                    zip.AddFile(docKml);
                     zip.Save();
                 }
             }
 
             // File.Move fails when the target exists, so any earlier file for this project is
             // deleted first; deleting a missing file does not throw.
-            System.IO.File.Delete("C:\\Temp\\" + PID + ".kmz");
+            System.IO.File.Delete(kmzFile);
             if (MyGlobals.PointAttList.Count > 0 && MyGlobals.LinearAttList.Count > 0)
             {
-                System.IO.File.Move("C:\\Temp\\point\\point.zip", "C:\\Temp\\" + PID + ".kmz");
+                System.IO.File.Move(pointZip, kmzFile);
             }
             else if (MyGlobals.PointAttList.Count > 0)
             {
-                System.IO.File.Move("C:\\Temp\\point\\point.zip", "C:\\Temp\\" + PID + ".kmz");
+                System.IO.File.Move(pointZip, kmzFile);
             }
             else
             {
-                System.IO.File.Move("C:\\Temp\\linear\\linear.zip", "C:\\Temp\\" + PID + ".kmz");
+                System.IO.File.Move(linearZip, kmzFile);
             }
 
 
             // The working folders are removed recursively so the next call starts empty. The fixed
             // doc.kml paths would otherwise pick up files from an earlier run.
-            Directory.Delete("C:\\Temp\\point\\", true);
-            Directory.Delete("C:\\Temp\\linear\\", true);
+            Directory.Delete(pointDir, true);
+            Directory.Delete(linearDir, true);
 
-            System.IO.File.Delete("C:\\Temp\\doc.kml");
+            System.IO.File.Delete(docKml);
         }
 
         public bool getTIMSPointsAttributes()
@@ -363,7 +367,7 @@ namespace ProjectMap
         public bool getTIMSLinearAttributes()
         {
             //Get the Relevant Key Fields
-            string uri = "http://gis.dot.state.oh.us/arcgis/rest/services/TIMS/Projects/MapServer/0?f=pjson";
+            string uri = "http://gis.dot.state.oh.us/arcgis/rest/services/TIMS/Projects/MapServer/1?f=pjson";
             HttpResponseMessage response = MyGlobals.client.GetAsync(uri).Result;
 
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
@@ -389,12 +393,24 @@ namespace ProjectMap
             else { return false; }
         }
         /// <summary>
-        /// Always returns true.
+        /// Gives the KMZ settings their defaults, the names getKMZ writes without settings: when they
+        /// have none yet, or always when restore is set. Always returns true.
         /// </summary>
-        public static bool setKMZDefaults()
+        public static bool setKMZDefaults(bool restore = false)
         {
             bool results = true;
-            
+            if (restore || KMZSettingValues.kmzPointFolderName == null)
+            {
+                KMZSettingValues.kmzFileName = "";
+                KMZSettingValues.kmzPlaceName = "";
+                KMZSettingValues.kmzPointFolderName = "Points";
+                KMZSettingValues.kmzIconScale = "";
+                KMZSettingValues.kmzLabelScale = "";
+                KMZSettingValues.kmzPointName = "";
+                KMZSettingValues.kmzLineFolderName = "Linear";
+                KMZSettingValues.kmzLineWidth = "";
+                KMZSettingValues.kmzLineName = "";
+            }
 
             return results;
         }

@@ -84,6 +84,10 @@ namespace ProjectMap
         public static string PIDValueGenerated;
         public static string selGISIDs;
         public static string prevPIDValue;
+        /// <summary>
+        /// The folder where getKMZ downloads, unpacks and builds the KMZ file.
+        /// </summary>
+        public static string TempFolder = @"C:\Temp";
 
         public static object MicroStationWindow;
         // get MicroStation.Application
