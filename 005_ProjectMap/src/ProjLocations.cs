@@ -45,7 +45,7 @@ namespace ProjectMap
             // still runs.
             if (getLin == null && getPt == null)
             {
-                MessageBox.Show("No Locations found for entered PID");
+                ShowMessage("No Locations found for entered PID");
             }
             else if (getLin != null && getPt == null)
             {
@@ -66,6 +66,12 @@ namespace ProjectMap
             if (callback != null)
                 callback(EventArgs.Empty);
         }
+        /// <summary>
+        /// Tells the user: a message box. Kept apart from GetLocations, so that the lookup itself
+        /// also runs where WPF is missing (tests under Mono).
+        /// </summary>
+        internal static Action<string> ShowMessage = text => MessageBox.Show(text);
+
         public event PropertyChangedEventHandler PropertyChanged;
 
         public void NotifyPropertyChanged(string propertyName)
