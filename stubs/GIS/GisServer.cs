@@ -53,7 +53,17 @@ namespace GisStandIn
                 while (true)
                 {
                     TcpClient client = listener.AcceptTcpClient();
-                    ThreadPool.QueueUserWorkItem(_ => Handle(client));
+                    ThreadPool.QueueUserWorkItem(_ =>
+                    {
+                        try
+                        {
+                            Handle(client);
+                        }
+                        catch (IOException)
+                        {
+                            // The client left before its answer.
+                        }
+                    });
                 }
             }) { IsBackground = true }.Start();
             return ((IPEndPoint)listener.LocalEndpoint).Port;
