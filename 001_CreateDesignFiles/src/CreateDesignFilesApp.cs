@@ -6,7 +6,7 @@ using System.Resources;
 
 namespace CreateDesignFiles
 {
-	[AddIn(MdlTaskID = "CreateDesignFilesApp")]
+	[AddIn(MdlTaskID = "CreateDesignFilesApp", KeyinTree = "CreateDesignFiles.commands.xml")]
 	public class CreateDesignFilesApp : AddIn
     {
 		static CreateDesignFilesApp s_CreateDesignFilesApp;

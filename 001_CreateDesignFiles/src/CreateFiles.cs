@@ -27,6 +27,7 @@ using Application = Bentley.Interop.MicroStationDGN.Application;
 using System.Diagnostics;
 using Binding = System.Windows.Data.Binding;
 using System.ComponentModel;
+using ProjectMap;
 
 namespace CreateDesignFiles
 {
@@ -2092,8 +2093,8 @@ where T : UIElement
             if (ConfigurationManager.IsVariableDefined("MS_SEEDFILES"))
             {
                 // MS_SEEDFILES may list several folders separated by ';'. Seeds are collected from
-                // each one in order, so the same name can appear more than once. A later FindIndex
-                // then returns the first one.
+                // each one in order, so the same name can appear more than once. A seed picked in a
+                // row is therefore kept by its path.
                 foreach (var seedFolder in ConfigurationManager.GetVariable("MS_SEEDFILES").Split(';'))
                 {
                     if (MyGlobals.isPIDPW)
@@ -2930,8 +2931,8 @@ where T : UIElement
             bool t_myresult2 = true;
             MyGlobals.lastFile = curFile;
             MyGlobals.lastSecondaryFile = null;
-            // The seed is looked up by name, and its path is taken from the same index in
-            // WorkSetSeedLocs.
+            // The seed picked in the row is used by its kept path. A default seed is looked up by
+            // name, and its path is taken from the same index in WorkSetSeedLocs.
             int seedIndex = CreateFiles.WorkSetSeedNames.FindIndex(name => name == curFile.propSeed);
             if (seedIndex == -1)
             {
@@ -2941,7 +2942,7 @@ where T : UIElement
             }
             else
             {
-                var SeedPath = WorkSetSeedLocs[seedIndex];
+                var SeedPath = curFile.propSelSeedPath ?? WorkSetSeedLocs[seedIndex];
                 int ScaleIndex = CreateFiles.AvailableScales.FindIndex(name => name == curFile.propScale);
                 double newscale;
                 // An unknown scale name falls back to a factor of 1.
@@ -3607,7 +3608,7 @@ where T : UIElement
             }
             else
             {
-                var SeedPath = CreateFiles.WorkSetSeedLocs[seedIndex];
+                var SeedPath = curFile.propSelSeedPath2 ?? CreateFiles.WorkSetSeedLocs[seedIndex];
                 int ScaleIndex = CreateFiles.AvailableScales.FindIndex(name => name == curFile.propScale2);
                 double newscale;
                 if (ScaleIndex == -1)

@@ -3,6 +3,7 @@
 //
 //   <DesignFile>
 //     <WorkSet Name="..." WorkSpace="..." />      the work set the file is associated with (optional)
+//     <FileProperties Title="..." Comments="..." />  the file's properties (optional; DgnEC.cs)
 //     <Model ID="0" Name="Default" ... >          one or more models, each with what is placed in it:
 //       <Element Type="..." ... />                an element (its attributes and children by type)
 //       <Reference ... />                         an attached reference
