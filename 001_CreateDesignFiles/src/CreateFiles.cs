@@ -26,6 +26,7 @@ using Bentley.MstnPlatformNET;
 using Application = Bentley.Interop.MicroStationDGN.Application;
 using System.Diagnostics;
 using Binding = System.Windows.Data.Binding;
+using TextElement = System.Windows.Documents.TextElement;
 using System.ComponentModel;
 using ProjectMap;
 

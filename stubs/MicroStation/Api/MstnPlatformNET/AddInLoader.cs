@@ -12,7 +12,7 @@ namespace Bentley.MstnPlatformNET.Internal
 {
     public sealed class AddInLoader
     {
-        private readonly Dictionary<string, MethodInfo> keyins = new Dictionary<string, MethodInfo>(StringComparer.OrdinalIgnoreCase);
+        private readonly Dictionary<string, string> keyins = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public AddIn AddIn { get; }
 
@@ -29,12 +29,7 @@ namespace Bentley.MstnPlatformNET.Internal
             {
                 foreach (XElement handler in XDocument.Load(stream).Descendants().Where(e => e.Name.LocalName == "KeyinHandler"))
                 {
-                    string function = (string)handler.Attribute("Function");
-                    int dot = function.LastIndexOf('.');
-                    Type owner = type.Assembly.GetType(function.Substring(0, dot), true);
-                    MethodInfo method = owner.GetMethod(function.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(string) }, null)
-                        ?? throw new InvalidOperationException("Key-in handler not found: " + function);
-                    keyins[Normalize((string)handler.Attribute("Keyin"))] = method;
+                    keyins[Normalize((string)handler.Attribute("Keyin"))] = (string)handler.Attribute("Function");
                 }
             }
         }
@@ -86,8 +81,20 @@ namespace Bentley.MstnPlatformNET.Internal
                 .OrderByDescending(k => k.Length).FirstOrDefault();
             if (match == null)
                 return false;
-            keyins[match].Invoke(null, new object[] { text.Substring(match.Length).Trim() });
+            Handler(keyins[match]).Invoke(null, new object[] { text.Substring(match.Length).Trim() });
             return true;
+        }
+
+        /// <summary>
+        /// The static method(string) that a table entry names, found when its key-in runs: a handler's
+        /// class may need what this machine lacks (an add-in's WPF window under Mono).
+        /// </summary>
+        private MethodInfo Handler(string function)
+        {
+            int dot = function.LastIndexOf('.');
+            Type owner = AddIn.GetType().Assembly.GetType(function.Substring(0, dot), true);
+            return owner.GetMethod(function.Substring(dot + 1), BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Static, null, new[] { typeof(string) }, null)
+                ?? throw new InvalidOperationException("Key-in handler not found: " + function);
         }
 
         private static string Normalize(string keyin)
