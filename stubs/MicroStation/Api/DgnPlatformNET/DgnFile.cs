@@ -12,9 +12,9 @@
 //   </DesignFile>
 //
 // A <Model> (DgnModel.cs) may also carry Type="Normal|Sheet|Drawing" (Normal when absent),
-// AnnotationScale (a number, 1 when absent) and DefaultRefLogical; a sheet model carries its sheet's
-// SheetNumber, SheetSubNumber, SheetTitle1, SheetTitle2, SheetTitle3 and the border cell they come
-// from: BorderCell, BorderElementID, ItemTypeInstanceID. A <Reference> carries ID (its element ID),
+// AnnotationScaleFactor (a number, 1 when absent) and DefaultRefLogical; a sheet model carries its
+// sheet's SheetNumber, SheetSubNumber, SheetTitle1, SheetTitle2, SheetTitle3 and the border cell they
+// come from: BorderCell, BorderElementID, ItemTypeInstanceID. A <Reference> carries ID (its element ID),
 // File (the attached file: a full path, or relative to this file's folder), Model (the attached
 // model's name; the first model when absent) and Logical (its logical name).
 //

@@ -104,8 +104,8 @@ namespace Bentley.DgnPlatformNET
 
         public double AnnotationScaleFactor
         {
-            get => (double?)Xml.Attribute("AnnotationScale") ?? 1;
-            set => Xml.SetAttributeValue("AnnotationScale", value);
+            get => (double?)Xml.Attribute("AnnotationScaleFactor") ?? 1;
+            set => Xml.SetAttributeValue("AnnotationScaleFactor", value);
         }
 
         public string DefaultRefLogical

@@ -297,7 +297,7 @@ namespace Bentley.Interop.MicroStationDGN
     {
         public SheetDefinition GetSheetDefinition() => this;
 
-        public double AnnotationScaleFactor => (double?)Xml.Attribute("AnnotationScaleFactor") ?? 1;
+        public double AnnotationScaleFactor => new ModelInfo(Xml).AnnotationScaleFactor;
     }
 
     internal partial class ElementObject
