@@ -14,9 +14,10 @@
 // A <Model> (DgnModel.cs) may also carry Type="Normal|Sheet|Drawing" (Normal when absent),
 // AnnotationScaleFactor (a number, 1 when absent) and DefaultRefLogical; a sheet model carries its
 // sheet's SheetNumber, SheetSubNumber, SheetTitle1, SheetTitle2, SheetTitle3 and the border cell they
-// come from: BorderCell, BorderElementID, ItemTypeInstanceID. A <Reference> carries ID (its element ID),
-// File (the attached file: a full path, or relative to this file's folder), Model (the attached
-// model's name; the first model when absent) and Logical (its logical name).
+// come from: BorderCell, BorderElementID, ItemTypeInstanceID. A <Reference> carries ID (its element ID,
+// unique in the file; a new attachment takes the next one), File (the attached file: a full path, or
+// relative to this file's folder), Model (the attached model's name; the first model when absent)
+// and Logical (its logical name).
 //
 // A work set's .dgnws file has the same format and holds the work set's <WorkSet> element. A file
 // whose root is not <DesignFile> fails to load; changes are saved by ProcessChanges, which fails

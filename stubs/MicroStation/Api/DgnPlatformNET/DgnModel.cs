@@ -160,6 +160,16 @@ namespace Bentley.DgnPlatformNET
             this.reference = reference;
         }
 
+        /// <summary>Adds an attachment to the model: a new Reference element with the next element ID of its design file.</summary>
+        internal static XElement Attach(XElement model, string fileName, string modelName, string logicalName)
+        {
+            long id = model.Document.Root.Descendants("Reference").Select(r => (long?)r.Attribute("ID") ?? 0).DefaultIfEmpty(0).Max() + 1;
+            XElement reference = new XElement("Reference", new XAttribute("ID", id), new XAttribute("File", fileName),
+                new XAttribute("Model", modelName ?? ""), new XAttribute("Logical", logicalName ?? ""));
+            model.Add(reference);
+            return reference;
+        }
+
         public long ElementId => (long?)reference.Attribute("ID") ?? 0;
 
         /// <summary>The file as the attachment names it: a full path, or one relative to the parent file's folder.</summary>

@@ -2,7 +2,7 @@
 // properties (Title, Comments, as DgnEC.cs keeps them), their models (Models[1] is the first) and
 // the reference attachments of a model. An attachment is a <Reference> element of its <Model>, as
 // DgnModel.cs reads it, with the attachment's description and display settings:
-//   <Reference File="..." Model="..." Logical="..." Description="..." Display="true|false" NewLevelDisplay="..." />
+//   <Reference ID="..." File="..." Model="..." Logical="..." Description="..." Display="true|false" NewLevelDisplay="..." />
 // Property changes of an attachment reach its element with Rewrite; DesignFile.Save writes the file.
 using System;
 using System.IO;
@@ -155,10 +155,8 @@ namespace Bentley.Interop.MicroStationDGN
 
         public Attachment AddCoincident(string FileSpecification, string ModelName, string LogicalName, string Description, bool DisplayImmediately)
         {
-            var reference = new XElement("Reference",
-                new XAttribute("File", FileSpecification), new XAttribute("Model", ModelName ?? ""),
-                new XAttribute("Logical", LogicalName ?? ""), new XAttribute("Description", Description ?? ""));
-            model.Add(reference);
+            XElement reference = DgnAttachment.Attach(model, FileSpecification, ModelName, LogicalName);
+            reference.SetAttributeValue("Description", Description ?? "");
             var attachment = new AttachmentObject(reference) { DisplayFlag = DisplayImmediately };
             attachment.Rewrite();
             return attachment;
