@@ -16,7 +16,8 @@
 // sheet's SheetNumber, SheetSubNumber, SheetTitle1, SheetTitle2, SheetTitle3 and the border cell they
 // come from: BorderCell, BorderElementID, ItemTypeInstanceID. A <Reference> carries ID (its element ID,
 // unique in the file; a new attachment takes the next one), File (the attached file: a full path, or
-// relative to this file's folder), Model (the attached model's name; the first model when absent)
+// relative to this file's folder; else, as for a document-server moniker, its bare name is looked for
+// in this file's folder), Model (the attached model's name; the first model when absent)
 // and Logical (its logical name).
 //
 // A work set's .dgnws file has the same format and holds the work set's <WorkSet> element. A file

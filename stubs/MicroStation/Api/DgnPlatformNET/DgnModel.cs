@@ -181,14 +181,15 @@ namespace Bentley.DgnPlatformNET
         public string LogicalName => (string)reference.Attribute("Logical") ?? "";
 
         /// <summary>
-        /// The full path of the attached file: the name as given, else relative to the parent file's
-        /// folder, else the bare file name in that folder; empty when none of them exists.
+        /// The full path of the attached file: the name as given when it is a full path, else relative
+        /// to the parent file's folder, else the bare file name in that folder; empty when none of
+        /// them exists.
         /// </summary>
         public string GetAttachFullFileSpec()
         {
             string name = AttachFileName.Replace('\\', Path.DirectorySeparatorChar);
             string folder = Path.GetDirectoryName(Path.GetFullPath(parent.Document.FileName));
-            foreach (string candidate in new[] { name, Path.Combine(folder, name), Path.Combine(folder, Path.GetFileName(name)) })
+            foreach (string candidate in new[] { Path.Combine(folder, name), Path.Combine(folder, Path.GetFileName(name)) })
             {
                 if (name != "" && System.IO.File.Exists(candidate))
                     return Path.GetFullPath(candidate);
