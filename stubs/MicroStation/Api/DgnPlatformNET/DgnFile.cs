@@ -11,14 +11,14 @@
 //     </Model>
 //   </DesignFile>
 //
-// A <Model> (DgnModel.cs) may also carry Type="Normal|Sheet|Drawing" (Normal when absent),
-// AnnotationScaleFactor (a number, 1 when absent) and DefaultRefLogical; a sheet model carries its
-// sheet's SheetNumber, SheetSubNumber, SheetTitle1, SheetTitle2, SheetTitle3 and the border cell they
-// come from: BorderCell, BorderElementID, ItemTypeInstanceID. A <Reference> carries ID (its element ID,
-// unique in the file; a new attachment takes the next one), File (the attached file: a full path, or
-// relative to this file's folder; else, as for a document-server moniker, its bare name is looked for
-// in this file's folder), Model (the attached model's name; the first model when absent)
-// and Logical (its logical name).
+// A <Model> (DgnModel.cs; its ID is 0 when absent) may also carry Type="Normal|Sheet|Drawing" (Normal
+// when absent), AnnotationScaleFactor (a number, 1 when absent) and DefaultRefLogical; a sheet model
+// carries its sheet's SheetNumber, SheetSubNumber, SheetTitle1, SheetTitle2, SheetTitle3 and the
+// border cell they come from: BorderCell, BorderElementID, ItemTypeInstanceID. A <Reference> carries
+// ID (its element ID, unique in the file; a new attachment takes the next one), File (the attached
+// file: a full path, or relative to this file's folder; else, as for a document-server moniker, its
+// bare name is looked for in this file's folder), Model (the attached model's name; the first model
+// when absent) and Logical (its logical name).
 //
 // A work set's .dgnws file has the same format and holds the work set's <WorkSet> element. A file
 // whose root is not <DesignFile> fails to load; changes are saved by ProcessChanges, which fails

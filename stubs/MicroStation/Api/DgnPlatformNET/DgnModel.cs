@@ -25,7 +25,7 @@ namespace Bentley.DgnPlatformNET
         /// <summary>The model with the given ID; null, with an Error status, when the file holds none.</summary>
         public DgnModel LoadRootModelById(out StatusInt status, int modelId)
         {
-            XElement model = Xml?.Root.Elements("Model").FirstOrDefault(m => (int?)m.Attribute("ID") == modelId);
+            XElement model = Xml?.Root.Elements("Model").FirstOrDefault(m => ((int?)m.Attribute("ID") ?? 0) == modelId);
             status = model == null ? StatusInt.Error : StatusInt.Success;
             return model == null ? null : new DgnModel(this, model);
         }
