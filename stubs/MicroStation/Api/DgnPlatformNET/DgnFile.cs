@@ -107,14 +107,17 @@ namespace Bentley.DgnPlatformNET
 
         public bool IsLoaded => Xml != null;
 
+        /// <summary>True when the file was opened read-only or is read-only on disk.</summary>
+        internal bool IsReadOnly => OpenMode == DgnFileOpenMode.ReadOnly || (File.GetAttributes(Document.FileName) & FileAttributes.ReadOnly) != 0;
+
         /// <summary>Saves the loaded content back to disk.</summary>
         public StatusInt ProcessChanges(DgnSaveReason reason)
         {
-            if (Xml == null || OpenMode == DgnFileOpenMode.ReadOnly)
+            if (Xml == null)
                 return StatusInt.Error;
             try
             {
-                if ((File.GetAttributes(Document.FileName) & FileAttributes.ReadOnly) != 0)
+                if (IsReadOnly)
                     return StatusInt.Error;
                 Xml.Save(Document.FileName);
                 return StatusInt.Success;

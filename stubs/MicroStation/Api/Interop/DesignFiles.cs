@@ -5,7 +5,6 @@
 //   <Reference ID="..." File="..." Model="..." Logical="..." Description="..." Display="true|false" NewLevelDisplay="..." />
 // Property changes of an attachment reach its element with Rewrite; DesignFile.Save writes the file.
 using System;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
@@ -126,8 +125,7 @@ namespace Bentley.Interop.MicroStationDGN
 
     internal partial class ModelReferenceObject
     {
-        public bool IsReadOnly => DesignFile.File.OpenMode == DgnFileOpenMode.ReadOnly
-            || (System.IO.File.GetAttributes(DesignFile.File.Document.FileName) & FileAttributes.ReadOnly) != 0;
+        public bool IsReadOnly => DesignFile.File.IsReadOnly;
 
         public Attachments Attachments => new AttachmentsObject(Xml);
     }
