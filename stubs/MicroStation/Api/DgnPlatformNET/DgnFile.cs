@@ -16,7 +16,8 @@
 // SheetNumber, SheetSubNumber, SheetTitle1, SheetTitle2, SheetTitle3 and the border cell they come
 // from: BorderCell, BorderElementID, ItemTypeInstanceID. A <Reference> carries ID (its element ID),
 // File (the attached file: a full path, or relative to this file's folder), Model (the attached
-// model's name; the first model when absent) and Logical (its logical name).
+// model's name; the first model when absent), Logical (its logical name) and, when attached through
+// the COM object model (Interop/DesignFiles.cs), Description, Display (true|false) and NewLevelDisplay.
 //
 // A work set's .dgnws file has the same format and holds the work set's <WorkSet> element. A file
 // whose root is not <DesignFile> fails to load; changes are saved by ProcessChanges, which fails
@@ -105,14 +106,17 @@ namespace Bentley.DgnPlatformNET
 
         public bool IsLoaded => Xml != null;
 
+        /// <summary>True when the file was opened read-only or is read-only on disk.</summary>
+        internal bool IsReadOnly => OpenMode == DgnFileOpenMode.ReadOnly || (File.GetAttributes(Document.FileName) & FileAttributes.ReadOnly) != 0;
+
         /// <summary>Saves the loaded content back to disk.</summary>
         public StatusInt ProcessChanges(DgnSaveReason reason)
         {
-            if (Xml == null || OpenMode == DgnFileOpenMode.ReadOnly)
+            if (Xml == null)
                 return StatusInt.Error;
             try
             {
-                if ((File.GetAttributes(Document.FileName) & FileAttributes.ReadOnly) != 0)
+                if (IsReadOnly)
                     return StatusInt.Error;
                 Xml.Save(Document.FileName);
                 return StatusInt.Success;

@@ -67,6 +67,22 @@ namespace Bentley.DgnPlatformNET
         {
             return Xml.Elements("Reference").Select(r => new DgnAttachment(File, r)).ToList();
         }
+
+        /// <summary>
+        /// Attaches a model of another file: a new reference with the next element ID of the file. Without
+        /// a logical name it takes the attached model's default one. ProcessChanges saves it.
+        /// </summary>
+        internal DgnAttachment AddAttachment(string fileName, string modelName, string logicalName)
+        {
+            long id = File.Xml.Root.Descendants("Reference").Select(r => (long?)r.Attribute("ID") ?? 0).DefaultIfEmpty(0).Max() + 1;
+            var reference = new XElement("Reference", new XAttribute("ID", id), new XAttribute("File", fileName),
+                new XAttribute("Model", modelName ?? ""), new XAttribute("Logical", logicalName ?? ""));
+            Xml.Add(reference);
+            var attachment = new DgnAttachment(File, reference);
+            if (string.IsNullOrEmpty(logicalName))
+                reference.SetAttributeValue("Logical", attachment.GetDgnModel()?.GetModelInfo().DefaultRefLogical ?? "");
+            return attachment;
+        }
     }
 
     public sealed class DgnModel : DgnModelRef
@@ -159,6 +175,8 @@ namespace Bentley.DgnPlatformNET
             this.parent = parent;
             this.reference = reference;
         }
+
+        internal XElement Xml => reference;
 
         public long ElementId => (long?)reference.Attribute("ID") ?? 0;
 

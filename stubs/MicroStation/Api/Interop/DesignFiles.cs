@@ -1,11 +1,9 @@
 // Stand-in for the CAD host's COM object model (not a rebuild): opening design files, their
 // properties (Title, Comments, as DgnEC.cs keeps them), their models (Models[1] is the first) and
-// the reference attachments of a model. An attachment is a <Reference> element of its <Model>, as
-// DgnModel.cs reads it, with the attachment's description and display settings:
-//   <Reference File="..." Model="..." Logical="..." Description="..." Display="true|false" NewLevelDisplay="..." />
-// Property changes of an attachment reach its element with Rewrite; DesignFile.Save writes the file.
+// the reference attachments of a model: <Reference> elements, made by DgnModel.cs, in the format of
+// DgnFile.cs. Property changes of an attachment reach its element with Rewrite; DesignFile.Save writes
+// the file.
 using System;
-using System.IO;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
@@ -74,7 +72,7 @@ namespace Bentley.Interop.MicroStationDGN
         MsdNewLevelDisplay NewLevelDisplay { get; set; }
         bool DisplayFlag { get; set; }
         void Rewrite();
-        /// <summary>The host's handle of the attachment: here its number in the model, from 1.</summary>
+        /// <summary>The host's handle of the attachment: here its element ID.</summary>
         long MdlModelRefP();
     }
 
@@ -126,10 +124,9 @@ namespace Bentley.Interop.MicroStationDGN
 
     internal partial class ModelReferenceObject
     {
-        public bool IsReadOnly => DesignFile.File.OpenMode == DgnFileOpenMode.ReadOnly
-            || (System.IO.File.GetAttributes(DesignFile.File.Document.FileName) & FileAttributes.ReadOnly) != 0;
+        public bool IsReadOnly => DesignFile.File.IsReadOnly;
 
-        public Attachments Attachments => new AttachmentsObject(Xml);
+        public Attachments Attachments => new AttachmentsObject(new DgnModel(DesignFile.File, Xml));
     }
 
     internal sealed class ModelReferencesObject : ModelReferences
@@ -146,19 +143,17 @@ namespace Bentley.Interop.MicroStationDGN
 
     internal sealed class AttachmentsObject : Attachments
     {
-        private readonly XElement model;
+        private readonly DgnModel model;
 
-        internal AttachmentsObject(XElement model)
+        internal AttachmentsObject(DgnModel model)
         {
             this.model = model;
         }
 
         public Attachment AddCoincident(string FileSpecification, string ModelName, string LogicalName, string Description, bool DisplayImmediately)
         {
-            var reference = new XElement("Reference",
-                new XAttribute("File", FileSpecification), new XAttribute("Model", ModelName ?? ""),
-                new XAttribute("Logical", LogicalName ?? ""), new XAttribute("Description", Description ?? ""));
-            model.Add(reference);
+            DgnAttachment reference = model.AddAttachment(FileSpecification, ModelName, LogicalName);
+            reference.Xml.SetAttributeValue("Description", Description ?? "");
             var attachment = new AttachmentObject(reference) { DisplayFlag = DisplayImmediately };
             attachment.Rewrite();
             return attachment;
@@ -172,9 +167,9 @@ namespace Bentley.Interop.MicroStationDGN
 
     internal sealed class AttachmentObject : Attachment
     {
-        private readonly XElement reference;
+        private readonly DgnAttachment reference;
 
-        internal AttachmentObject(XElement reference)
+        internal AttachmentObject(DgnAttachment reference)
         {
             this.reference = reference;
         }
@@ -185,13 +180,13 @@ namespace Bentley.Interop.MicroStationDGN
 
         public void Rewrite()
         {
-            reference.SetAttributeValue("Display", DisplayFlag ? "true" : "false");
-            reference.SetAttributeValue("NewLevelDisplay", NewLevelDisplay == 0 ? null : NewLevelDisplay.ToString());
+            reference.Xml.SetAttributeValue("Display", DisplayFlag ? "true" : "false");
+            reference.Xml.SetAttributeValue("NewLevelDisplay", NewLevelDisplay == 0 ? null : NewLevelDisplay.ToString());
         }
 
         public long MdlModelRefP()
         {
-            return reference.ElementsBeforeSelf("Reference").Count() + 1;
+            return reference.ElementId;
         }
     }
 }
