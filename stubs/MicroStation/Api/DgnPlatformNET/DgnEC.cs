@@ -13,7 +13,6 @@ namespace Bentley.DgnPlatformNET.DgnEC
     [Flags]
     public enum ECQueryProcessFlags
     {
-        None = 0,
         WithDefaultProperties = 1,
         RemoveBaseClasses = 2,
     }
