@@ -378,7 +378,7 @@ namespace QuanoDex.ViewModels
                 currentPWDS = PWDSName.ToString();
             }
 
-            StringCollection sc = (StringCollection)Properties.Settings.Default["LastSelectedFileIDs"];
+            StringCollection sc = (StringCollection)Properties.Settings.Default["LastSelectedFileIDS"];
 
             startingFolderID = 0;
             startingFileID = 0;
