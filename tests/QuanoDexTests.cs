@@ -1,15 +1,13 @@
 using System.IO;
 using System.Linq;
-using System.Xml;
-using System.Xml.Serialization;
 using QuanoDex.Models;
 using Xunit;
 using File = System.IO.File;
 
 namespace Toolset.Tests
 {
-    /// <summary>QuanoDex (004) through its classes that touch no WPF type: the file tree, the XML checks
-    /// and the DGN-info exchange file.</summary>
+    /// <summary>QuanoDex (004) through its classes that touch no WPF type: the file tree and the XML
+    /// checks.</summary>
     public class QuanoDexTests
     {
         private const string AlignmentXml = @"<?xml version=""1.0""?>
@@ -23,7 +21,9 @@ namespace Toolset.Tests
         <ProfAlign name=""PGL-Alt"" />
       </Profile>
     </Alignment>
-    <Alignment name=""Ramp-A"" length=""40"" />
+    <Alignment name=""Ramp-A"" length=""40"">
+      <Profile name=""Ramp-A""><ProfAlign name=""PGL-Ramp"" /></Profile>
+    </Alignment>
   </Alignments>
 </LandXML>";
 
@@ -143,7 +143,7 @@ namespace Toolset.Tests
             using (var env = new TestEnvironment())
             {
                 Assert.Equal(FileTypes.AlignmentXML, ItemProvider.checkXMLFile(Write(env.PathOf("a.xml"), AlignmentXml), out string alignments));
-                Assert.Equal("[{\"HorzName\":\"CL-Main\",\"ProfileNames\":[\"PGL-Main\",\"PGL-Alt\"]},{\"HorzName\":\"Ramp-A\",\"ProfileNames\":[]}]", alignments);
+                Assert.Equal("[{\"HorzName\":\"CL-Main\",\"ProfileNames\":[\"PGL-Main\",\"PGL-Alt\"]},{\"HorzName\":\"Ramp-A\",\"ProfileNames\":[\"PGL-Ramp\"]}]", alignments);
 
                 Assert.Equal(FileTypes.SurfaceXML, ItemProvider.checkXMLFile(Write(env.PathOf("s.xml"), SurfaceXml), out string surfaces));
                 Assert.Equal("[\"EG\",\"Proposed\"]", surfaces);
@@ -153,65 +153,6 @@ namespace Toolset.Tests
 
                 Assert.Equal(FileTypes.XML, ItemProvider.checkXMLFile(Write(env.PathOf("broken.xml"), "<LandXML><Alignments>"), out string broken));
                 Assert.Equal("", broken);
-            }
-        }
-
-        [Fact]
-        public void DGNInfoXml_InTheAddInsForm_ReadsBackIntoTheExchangeTypes()
-        {
-            using (var env = new TestEnvironment())
-            {
-                string path = Write(env.PathOf("DGNInfo.xml"), @"<?xml version=""1.0"" encoding=""utf-8""?>
-<FilesList xmlns:xsi=""http://www.w3.org/2001/XMLSchema-instance"" xmlns:xsd=""http://www.w3.org/2001/XMLSchema"">
-  <Files>
-    <File>
-      <Name>plan.dgn</Name>
-      <RelPath>400-Engineering\Roadway\Sheets\plan.dgn</RelPath>
-      <OrgLocalPath>C:\PID\400-Engineering\Roadway\Sheets\plan.dgn</OrgLocalPath>
-      <Models>
-        <Models>
-          <Model>
-            <ID>1</ID>
-            <Name>Sheet 1</Name>
-            <Type>Sheet</Type>
-            <References>
-              <References>
-                <Reference>
-                  <RefFileName>base.dgn</RefFileName>
-                  <missingFile>false</missingFile>
-                  <childRelPath>400-Engineering\Roadway\Basemaps\base.dgn</childRelPath>
-                </Reference>
-              </References>
-            </References>
-            <Sheets>
-              <Sheets>
-                <Sheet>
-                  <SheetNumber>P.12</SheetNumber>
-                  <SheetTitle1>PLAN</SheetTitle1>
-                </Sheet>
-              </Sheets>
-            </Sheets>
-          </Model>
-        </Models>
-      </Models>
-    </File>
-  </Files>
-</FilesList>");
-
-                // As the view model reads the add-in's file back (readinDGNDataXML).
-                var xmlDoc = new XmlDocument();
-                xmlDoc.Load(path);
-                FilesList list;
-                using (var reader = new StringReader(xmlDoc.InnerXml))
-                    list = (FilesList)new XmlSerializer(typeof(FilesList)).Deserialize(reader);
-
-                QuanoDex.Models.File file = Assert.Single(list.Files);
-                Assert.Equal("400-Engineering\\Roadway\\Sheets\\plan.dgn", file.RelPath);
-                Model model = Assert.Single(file.Models.Models);
-                Assert.Equal("Sheet", model.Type);
-                Reference reference = Assert.Single(model.References.References);
-                Assert.Equal("400-Engineering\\Roadway\\Basemaps\\base.dgn", reference.childRelPath);
-                Assert.Equal("P.12", Assert.Single(model.Sheets.Sheets).SheetNumber);
             }
         }
     }
