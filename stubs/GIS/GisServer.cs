@@ -2,15 +2,15 @@
 // MapServer) and the street base map's export, as a small HTTP server on 127.0.0.1. It answers by
 // path alone, whatever the host, so the programs keep the addresses they name and reach it as their
 // HTTP proxy (it takes the absolute-URI requests a proxy gets) or directly.
-//   .../MapServer/<layer>?f=pjson|json       the layer: id, name, geometry type and field list
-//   .../MapServer/<layer>/query?where=PID_NBR=<pid>&outFields=a,b|*&returnGeometry=true|false&f=json|pjson|kmz
+//   .../MapServer/<layer>?f=pjson|json       the layer's field list
+//   .../MapServer/<layer>/query?where=PID_NBR=<pid>&outFields=a,b&f=json|pjson|kmz
 //       the layer's features of that project, with the asked fields (in the layer's field order) and
 //       geometry in Web Mercator (wkid 3857); f=kmz gives a zip holding doc.kml, one folder named after
 //       the layer with a placemark per feature: its NLF_ID as name and a description table of the
 //       asked fields, "Null" for an empty value
 //   .../MapServer/export?bbox=...&size=W,H&transparent=true|false&dpi=N&f=image   a blank PNG of the
 //       asked size (a map renderer is not rebuilt)
-// The data file (projects.json) holds the layers, each with its id, name, geometryType, fields and
+// The data file (projects.json) holds the layers, each with its id, name, fields and
 // features; a feature has attributes and its geometry in longitude/latitude, as "point": [lon, lat]
 // or "paths": [[[lon, lat], ...], ...]. An unknown where clause or layer gives an error object.
 using System;
@@ -118,25 +118,21 @@ namespace GisStandIn
             }
             Formatting formatting = Get("f") == "pjson" ? Formatting.Indented : Formatting.None;
             if (!path.Groups[3].Success)
-                return Json(new JObject(new JProperty("id", layer["id"]), new JProperty("name", layer["name"]), new JProperty("geometryType", layer["geometryType"]),
-                                        new JProperty("fields", new JArray(layer["fields"].Select(f => new JObject(new JProperty("name", f)))))), formatting);
+                return Json(new JObject(new JProperty("fields", new JArray(layer["fields"].Select(f => new JObject(new JProperty("name", f)))))), formatting);
 
             Match where = Regex.Match(Get("where"), @"^\s*PID_NBR\s*=\s*'?(\d+)'?\s*$");
             if (!where.Success)
                 return Error(400, "Unable to complete operation. Invalid where clause");
-            List<string> fields = layer["fields"].Select(f => (string)f).Where(f => Get("outFields") == "*" || Get("outFields").Split(',').Contains(f)).ToList();
+            List<string> fields = layer["fields"].Select(f => (string)f).Where(f => Get("outFields").Split(',').Contains(f)).ToList();
             List<JObject> features = layer["features"].Children<JObject>().Where(f => (string)f["attributes"]["PID_NBR"] == where.Groups[1].Value).ToList();
             if (Get("f") == "kmz")
             {
                 type = "application/vnd.google-earth.kmz";
                 return Kmz((string)layer["name"], features, fields);
             }
-            return Json(new JObject(
-                new JProperty("geometryType", layer["geometryType"]),
-                new JProperty("spatialReference", new JObject(new JProperty("wkid", 102100), new JProperty("latestWkid", 3857))),
-                new JProperty("features", new JArray(features.Select(f => new JObject(
-                    new JProperty("attributes", new JObject(fields.Select(name => new JProperty(name, f["attributes"][name])))),
-                    Get("returnGeometry") == "false" ? null : new JProperty("geometry", Geometry(f))))))), formatting);
+            return Json(new JObject(new JProperty("features", new JArray(features.Select(f => new JObject(
+                new JProperty("attributes", new JObject(fields.Select(name => new JProperty(name, f["attributes"][name])))),
+                new JProperty("geometry", Geometry(f))))))), formatting);
         }
 
         private static byte[] Json(JObject json, Formatting formatting) => Encoding.UTF8.GetBytes(json.ToString(formatting));

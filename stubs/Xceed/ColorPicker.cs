@@ -11,7 +11,6 @@ namespace Xceed.Wpf.Toolkit
 {
     public enum ColorSortingMode
     {
-        Alphabetical,
         HueSaturationBrightness
     }
 
