@@ -177,7 +177,7 @@ namespace Toolset.Tests
         }
 
         [Fact]
-        public void KmzOfLinesAloneUsesTheFolderNameKeptInTheSettings()
+        public void KmzOfLinesAloneUsesTheFolderNameKeptInTheSettingsUntilRestored()
         {
             using (var env = new TestEnvironment())
             {
@@ -195,6 +195,7 @@ namespace Toolset.Tests
                 {
                     Methods.setKMZDefaults(true);
                 }
+                Assert.Equal("Linear", KMZSettingValues.kmzLineFolderName);
             }
         }
     }
