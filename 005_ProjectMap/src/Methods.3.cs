@@ -394,7 +394,10 @@ namespace ProjectMap
         }
         /// <summary>
         /// Gives the KMZ settings their defaults, the names getKMZ writes without settings: when they
-        /// have none yet, or always when restore is set. Always returns true.
+        /// have none yet, or always when restore is set. Only the two folder names are fixed texts in
+        /// getKMZ; the document and placemark names come from the PID and each placemark's
+        /// description, the file name from the PID, and it writes no scale or width (the service's KML
+        /// keeps its own), so the other seven defaults are empty. Always returns true.
         /// </summary>
         public static bool setKMZDefaults(bool restore = false)
         {
