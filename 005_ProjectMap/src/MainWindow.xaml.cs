@@ -489,13 +489,12 @@ namespace ProjectMap
             MicroStationDGN.ModelReference graphicModelRef = (MicroStationDGN.ModelReference)bApp.ActiveModelReference;
 
             cellEE = graphicModelRef.Scan(cellSC);
-            // The first MoveNext positions the enumerator on the first cell, so the do-while
-            // checks that cell before advancing.
-            cellEE.MoveNext();
 
             double height = 0;
 
-            do
+            // Current holds a cell only after MoveNext has returned true, so a model without cells
+            // keeps the defaults above.
+            while (cellEE.MoveNext())
             {
                 if (cellEE.Current.AsCellElement.Name.Contains("TITLE"))
                 {
@@ -509,7 +508,7 @@ namespace ProjectMap
 
                     break;
                 }
-            } while (cellEE.MoveNext());
+            }
 
             // The interactive raster attach takes the two data points below as opposite corners of
             // the image. ImageSavedname is only set in btnSave_Click, so a map must be saved
