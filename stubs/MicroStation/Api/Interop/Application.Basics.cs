@@ -59,7 +59,7 @@ namespace Bentley.Interop.MicroStationDGN
     [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D11")]
     public partial interface CommandState
     {
-        void StartPrimitive(IPrimitiveCommandEvents CommandEvents, bool SelectionMode = false);
+        void StartPrimitive(IPrimitiveCommandEvents CommandEvents);
         void StartDefaultCommand();
         void EnableAccuSnap();
         void StartDynamics();
@@ -209,7 +209,7 @@ namespace Bentley.Interop.MicroStationDGN
 
         internal bool Dynamics { get; private set; }
 
-        public void StartPrimitive(IPrimitiveCommandEvents CommandEvents, bool SelectionMode = false)
+        public void StartPrimitive(IPrimitiveCommandEvents CommandEvents)
         {
             Primitive?.Cleanup();
             Primitive = CommandEvents;
@@ -254,7 +254,7 @@ namespace Bentley.Interop.MicroStationDGN
             IPrimitiveCommandEvents primitive = commandState.Primitive;
             if (primitive == null)
                 return;
-            View view = new ViewObject(View);
+            View view = new ViewObject();
             if (commandState.Dynamics)
                 primitive.Dynamics(ref Point, view, MsdDrawingMode.Normal);
             // The tool may have reset itself in its dynamics.
@@ -270,13 +270,6 @@ namespace Bentley.Interop.MicroStationDGN
 
     internal sealed class ViewObject : View
     {
-        internal ViewObject(int number)
-        {
-            Number = number;
-        }
-
-        internal int Number { get; }
-
         /// <summary>Views here are top views: no rotation.</summary>
         public Matrix3d Rotation => ApplicationObject.Identity;
     }

@@ -31,14 +31,11 @@ namespace Bentley.Interop.MicroStationDGN
     {
         NotFilled = 0,
         msdFillModeNotFilled = 0,
-        Filled = 1,
-        msdFillModeFilled = 1,
     }
 
     public enum MsdConversionMode
     {
         Prompt = 0,
-        msdConversionModePrompt = 0,
     }
 
     public partial interface Application
@@ -111,7 +108,6 @@ namespace Bentley.Interop.MicroStationDGN
     [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D24")]
     public partial interface TextStyle
     {
-        string Name { get; }
         double Height { get; set; }
         double Width { get; set; }
         bool IsItalic { get; set; }
@@ -120,13 +116,11 @@ namespace Bentley.Interop.MicroStationDGN
     [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D25")]
     public partial interface Level
     {
-        string Name { get; }
     }
 
     [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D26")]
     public partial interface LineStyle
     {
-        string Name { get; }
     }
 
     [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D27")]
@@ -305,7 +299,7 @@ namespace Bentley.Interop.MicroStationDGN
         public Level Level
         {
             get => Xml.Attribute("Level") == null ? null : new LevelObject((string)Xml.Attribute("Level"));
-            set => Xml.SetAttributeValue("Level", value?.Name);
+            set => Xml.SetAttributeValue("Level", ((LevelObject)value)?.Name);
         }
 
         public int LineWeight
@@ -317,7 +311,7 @@ namespace Bentley.Interop.MicroStationDGN
         public LineStyle LineStyle
         {
             get => new LineStyleObject((string)Xml.Attribute("LineStyle") ?? "0");
-            set => Xml.SetAttributeValue("LineStyle", value?.Name);
+            set => Xml.SetAttributeValue("LineStyle", ((LineStyleObject)value)?.Name);
         }
 
         public int Color
@@ -540,7 +534,7 @@ namespace Bentley.Interop.MicroStationDGN
 
         internal static string Format(Point3d[] points) => string.Join(" ", points.Select(Format));
 
-        private static Point3d Parse(string text)
+        internal static Point3d Parse(string text)
         {
             double[] v = text.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
             return new Point3d { X = v[0], Y = v[1], Z = v.Length > 2 ? v[2] : 0 };

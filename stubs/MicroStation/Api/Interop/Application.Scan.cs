@@ -3,7 +3,6 @@
 // the host gets the host's application object (ProgID MicroStationDGN.ApplicationObjectConnector).
 // Of the element types, only the cell header (Type="Cell") has an MsdElementType here.
 using System.Collections.Generic;
-using System.Globalization;
 using System.Linq;
 using System.Runtime.InteropServices;
 using System.Xml.Linq;
@@ -78,7 +77,7 @@ namespace Bentley.Interop.MicroStationDGN
 
         public string Name => (string)Xml.Attribute("Name");
 
-        public Point3d Origin => Point((string)Xml.Attribute("Origin"));
+        public Point3d Origin => Geometry.Parse((string)Xml.Attribute("Origin"));
 
         /// <summary>The box about the origins and points of the element and its components.</summary>
         public Range3d Range
@@ -87,19 +86,13 @@ namespace Bentley.Interop.MicroStationDGN
             {
                 List<Point3d> points = Xml.DescendantsAndSelf("Element")
                     .SelectMany(e => new[] { (string)e.Attribute("Origin") }.Concat(((string)e.Attribute("Points"))?.Split(' ') ?? new string[0]))
-                    .Where(p => p != null).Select(Point).ToList();
+                    .Where(p => p != null).Select(Geometry.Parse).ToList();
                 return new Range3d
                 {
                     Low = new Point3d { X = points.Min(p => p.X), Y = points.Min(p => p.Y), Z = points.Min(p => p.Z) },
                     High = new Point3d { X = points.Max(p => p.X), Y = points.Max(p => p.Y), Z = points.Max(p => p.Z) },
                 };
             }
-        }
-
-        private static Point3d Point(string text)
-        {
-            double[] v = text.Split(',').Select(s => double.Parse(s, CultureInfo.InvariantCulture)).ToArray();
-            return new Point3d { X = v[0], Y = v[1], Z = v.Length > 2 ? v[2] : 0 };
         }
     }
 

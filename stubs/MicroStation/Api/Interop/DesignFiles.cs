@@ -54,21 +54,21 @@ namespace Bentley.Interop.MicroStationDGN
         Attachments Attachments { get; }
     }
 
-    [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D20")]
+    [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D40")]
     public partial interface ModelReferences
     {
         /// <summary>A model by its number, from 1.</summary>
         ModelReference this[object Index] { get; }
     }
 
-    [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D21")]
+    [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D41")]
     public partial interface Attachments
     {
         Attachment AddCoincident(string FileSpecification, string ModelName, string LogicalName, string Description, bool DisplayImmediately);
         Attachment AddCoincident1(string FileSpecification, string ModelName, string LogicalName, string Description, MsdAddAttachmentFlags Flags);
     }
 
-    [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D22")]
+    [ComImport, Guid("5B5A1C6E-6D3E-4F59-9C7A-0A6B1E2C3D42")]
     public partial interface Attachment
     {
         MsdNewLevelDisplay NewLevelDisplay { get; set; }
