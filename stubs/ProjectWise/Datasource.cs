@@ -129,7 +129,7 @@ namespace ODOTPWWrappers
 
         internal static string Field(string[] r, int field) => field < r.Length ? r[field] : "";
 
-        private int NextId(string kind) => Of(kind).Select(r => Int(r, 1)).DefaultIfEmpty(0).Max() + 1;
+        internal int NextId(string kind) => Of(kind).Select(r => Int(r, 1)).DefaultIfEmpty(0).Max() + 1;
 
         internal string[] Project(int id) => Of("P").FirstOrDefault(r => Int(r, 1) == id);
 
@@ -139,12 +139,14 @@ namespace ODOTPWWrappers
             return Of("P").FirstOrDefault(r => string.Equals(r[2], path, StringComparison.OrdinalIgnoreCase));
         }
 
-        internal IEnumerable<string[]> ChildProjects(int id)
+        /// <summary>The projects under the project, at any depth.</summary>
+        internal IEnumerable<string[]> Descendants(int id)
         {
             var parent = Project(id);
-            return Of("P").Where(r => parent != null && r[2].StartsWith(parent[2] + "\\", StringComparison.OrdinalIgnoreCase)
-                && r[2].IndexOf('\\', parent[2].Length + 1) < 0);
+            return Of("P").Where(r => parent != null && r[2].StartsWith(parent[2] + "\\", StringComparison.OrdinalIgnoreCase));
         }
+
+        internal IEnumerable<string[]> ChildProjects(int id) => Descendants(id).Where(r => ParentId(r) == id);
 
         internal int ParentId(string[] p)
         {
@@ -155,6 +157,10 @@ namespace ODOTPWWrappers
         internal string ProjectFolder(string[] p) => Path.Combine(Root, p[2].Replace('\\', Path.DirectorySeparatorChar));
 
         internal IEnumerable<string[]> Documents(int projectId) => Of("D").Where(r => Int(r, 2) == projectId);
+
+        /// <summary>The project's documents, and with recursive those of the projects under it.</summary>
+        internal IEnumerable<string[]> Documents(int projectId, bool recursive) =>
+            new[] { projectId }.Concat(recursive ? Descendants(projectId).Select(p => Int(p, 1)) : new int[0]).SelectMany(Documents);
 
         internal string[] Document(int projectId, int documentId) => Documents(projectId).FirstOrDefault(r => Int(r, 1) == documentId);
 

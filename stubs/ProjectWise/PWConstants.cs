@@ -33,7 +33,6 @@ namespace ODOTPWWrappers
         [Flags]
         public enum AccessRightsFlags : uint
         {
-            ePWAccessRight_Read = 1,
             ePWAccessRight_Delete = 4
         }
 

@@ -11,11 +11,10 @@ namespace ODOTPWWrappers
         /// <summary>The project and document ids of the document with this GUID; false when there is none.</summary>
         public static bool GetIdsFromGuidString(string guid, ref int projectId, ref int documentId)
         {
-            var ds = Datasource.Open();
-            var d = ds != null && Guid.TryParse(guid, out var g) ? ds.DocumentByGuid(g) : null;
+            var d = PWWrappers.FindDocument(Datasource.Open(), Guid.TryParse(guid, out var g) ? g : Guid.Empty);
             if (d == null)
             {
-                return ds == null ? false : Datasource.Fail("Document not found", "No document with GUID " + guid);
+                return false;
             }
             projectId = Datasource.Int(d, 2);
             documentId = Datasource.Int(d, 1);
@@ -26,11 +25,7 @@ namespace ODOTPWWrappers
         public static string getPWFolderAddress(int projectId)
         {
             var ds = Datasource.Open();
-            var p = ds?.Project(projectId);
-            if (ds != null && p == null)
-            {
-                Datasource.Fail("Project not found", "No project with id " + projectId);
-            }
+            var p = PWWrappers.FindProject(ds, projectId);
             return p == null ? null : "pw:\\\\" + Path.GetFileName(ds.Root) + "\\" + p[2] + "\\";
         }
 
@@ -39,17 +34,11 @@ namespace ODOTPWWrappers
         public static string[,] getPWdocs(int projectId, bool recursive, PWConstants.getPWDocsreturnOptions option)
         {
             var ds = Datasource.Open();
-            var p = ds?.Project(projectId);
-            if (p == null)
+            if (PWWrappers.FindProject(ds, projectId) == null)
             {
-                if (ds != null)
-                {
-                    Datasource.Fail("Project not found", "No project with id " + projectId);
-                }
                 return new string[0, 2];
             }
-            var docs = ds.Of("D").Where(d => Datasource.Int(d, 2) == projectId
-                || recursive && ds.Project(Datasource.Int(d, 2))[2].StartsWith(p[2] + "\\", StringComparison.OrdinalIgnoreCase)).ToList();
+            var docs = ds.Documents(projectId, recursive).ToList();
             var result = new string[docs.Count, 2];
             for (int i = 0; i < docs.Count; i++)
             {

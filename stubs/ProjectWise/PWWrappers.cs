@@ -88,7 +88,7 @@ namespace ODOTPWWrappers
             return true;
         }
 
-        private static string[] FindProject(Datasource ds, int projectId)
+        internal static string[] FindProject(Datasource ds, int projectId)
         {
             var p = ds?.Project(projectId);
             if (ds != null && p == null)
@@ -104,6 +104,16 @@ namespace ODOTPWWrappers
             if (ds != null && d == null)
             {
                 Datasource.Fail("Document not found", "No document " + documentId + " in project " + projectId);
+            }
+            return d;
+        }
+
+        internal static string[] FindDocument(Datasource ds, Guid guid)
+        {
+            var d = ds?.DocumentByGuid(guid);
+            if (ds != null && d == null)
+            {
+                Datasource.Fail("Document not found", "No document with GUID " + guid);
             }
             return d;
         }
@@ -215,7 +225,7 @@ namespace ODOTPWWrappers
             {
                 return IntPtr.Zero;
             }
-            var children = recursive ? ds.Of("P").Where(p => p[2].StartsWith(ds.Project(projectId)[2] + "\\", StringComparison.OrdinalIgnoreCase)) : ds.ChildProjects(projectId);
+            var children = recursive ? ds.Descendants(projectId) : ds.ChildProjects(projectId);
             return NewBuffer(children.Select(p => ProjectRow(ds, p)).ToList());
         }
 
@@ -252,15 +262,14 @@ namespace ODOTPWWrappers
                 return false;
             }
             var me = ds.CurrentUserId().ToString();
-            var ids = new[] { projectId }.Concat(recursive ? ds.Of("P").Where(p => p[2].StartsWith(ds.Project(projectId)[2] + "\\", StringComparison.OrdinalIgnoreCase)).Select(p => Datasource.Int(p, 1)) : new int[0]);
-            foreach (var d in ids.SelectMany(ds.Documents).Where(d => Datasource.Field(d, 9) != me))
+            foreach (var d in ds.Documents(projectId, recursive).Where(d => Datasource.Field(d, 9) != me))
             {
                 File.Delete(ds.LocalFile(d));
             }
             return true;
         }
 
-        /// <summary>Read, plus delete when the project's folder is writable.</summary>
+        /// <summary>The delete right when the project's folder is writable.</summary>
         public static uint aaApi_GetAccessMaskForUser(PWConstants.AccessObjectTypes objectType, int projectId, int documentId, int ancestorPIdPosition, int ancestorDocIdPosition, int userId)
         {
             var ds = Datasource.Open();
@@ -269,12 +278,7 @@ namespace ODOTPWWrappers
             {
                 return 0;
             }
-            var mask = PWConstants.AccessRightsFlags.ePWAccessRight_Read;
-            if ((new DirectoryInfo(ds.ProjectFolder(p)).Attributes & FileAttributes.ReadOnly) == 0)
-            {
-                mask |= PWConstants.AccessRightsFlags.ePWAccessRight_Delete;
-            }
-            return (uint)mask;
+            return (new DirectoryInfo(ds.ProjectFolder(p)).Attributes & FileAttributes.ReadOnly) == 0 ? (uint)PWConstants.AccessRightsFlags.ePWAccessRight_Delete : 0;
         }
 
         // Documents (the files in a project's folder).
@@ -515,7 +519,7 @@ namespace ODOTPWWrappers
             var a = ds.Of("A").FirstOrDefault(r => r[2] == ext);
             if (a == null)
             {
-                a = new[] { "A", (ds.Of("A").Select(r => Datasource.Int(r, 1)).DefaultIfEmpty(0).Max() + 1).ToString(), ext };
+                a = new[] { "A", ds.NextId("A").ToString(), ext };
                 ds.Records.Add(a);
                 ds.Save();
             }
@@ -600,13 +604,9 @@ namespace ODOTPWWrappers
         public static IntPtr aaApi_PropValueDataBufferSelectByDoc(Guid documentGuid)
         {
             var ds = Datasource.Open();
-            var d = ds?.DocumentByGuid(documentGuid);
+            var d = FindDocument(ds, documentGuid);
             if (d == null)
             {
-                if (ds != null)
-                {
-                    Datasource.Fail("Document not found", "No document with GUID " + documentGuid);
-                }
                 return IntPtr.Zero;
             }
             var rows = new List<Dictionary<int, object>>();
@@ -621,12 +621,8 @@ namespace ODOTPWWrappers
         public static IntPtr aaApi_GUIDSelectNestedReferencesDataBuffer(ref Guid documentGuid, PWConstants.ReferenceListFlags flags, int depth)
         {
             var ds = Datasource.Open();
-            if (ds?.DocumentByGuid(documentGuid) == null)
+            if (FindDocument(ds, documentGuid) == null)
             {
-                if (ds != null)
-                {
-                    Datasource.Fail("Document not found", "No document with GUID " + documentGuid);
-                }
                 return IntPtr.Zero;
             }
             var rows = new List<Dictionary<int, object>>();
