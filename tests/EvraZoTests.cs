@@ -17,13 +17,13 @@ namespace Toolset.Tests
     {
         private const string Script = "SOLRIMEX_WorkSet.dscript";
 
-        /// <summary>The add-in loaded and run, a sheet open and the work set in env's folder (no ProjectWise).</summary>
+        /// <summary>The add-in loaded and run, a sheet (annotation scale 2) open and the work set in env's folder (no ProjectWise).</summary>
         private static AddInLoader Session(TestEnvironment env)
         {
             env.Set("MS_CELL", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workspace"));
             env.Set("_USTN_WORKSETROOT", env.Folder);
             env.Set("PW_WORKDIR", null);
-            new XDocument(new XElement("DesignFile", new XElement("Model", new XAttribute("ID", 0), new XAttribute("Name", "Sheet")))).Save(env.PathOf("sheet.dgn"));
+            new XDocument(new XElement("DesignFile", new XElement("Model", new XAttribute("ID", 0), new XAttribute("Name", "Sheet"), new XAttribute("AnnotationScaleFactor", 2)))).Save(env.PathOf("sheet.dgn"));
             Assert.True(AddInLoader.OpenDesignFile(env.PathOf("sheet.dgn")));
             AddInLoader loader = AddInLoader.Create(typeof(MainWindowViewModel).Assembly);
             Assert.Equal(0, loader.Run(new string[0]));
@@ -76,7 +76,7 @@ namespace Toolset.Tests
 
                 placed = Placed(env);
                 Assert.Equal(15, placed.Length);
-                Assert.Contains(placed, e => (string)e.Attribute("Text") == "DATE");
+                Assert.Contains(placed, e => (string)e.Attribute("Text") == "DATE" && (string)e.Attribute("Height") == "0.14");
                 string signatureCell = GuidCell(placed);
                 Assert.NotEqual(sealCell, signatureCell);
                 script = File.ReadAllText(env.PathOf(Script));

@@ -250,14 +250,17 @@ namespace EvraZo.Views
             {
                 //Send the Mark command, then reset text heights to the proper visible settings (0.14).
                 app.CadInputQueue.SendCommand("mark", false);
-                // Before the elements are added to the model, the title heights are set back to
-                // the unscaled 0.14.
+                // Before the elements are added to the model, the title and date heights are set
+                // back to the unscaled 0.14.
                 txtTitle1.TextStyle.Height = .14;
                 txtTitle1.TextStyle.Width = .14;
                 txtTitle1.Redraw(MsdDrawingMode.msdDrawingModeNormal);
                 txtTitle2.TextStyle.Height = .14;
                 txtTitle2.TextStyle.Width = .14;
                 txtTitle2.Redraw(MsdDrawingMode.msdDrawingModeNormal);
+                txtlblDate.TextStyle.Height = .14;
+                txtlblDate.TextStyle.Width = .14;
+                txtlblDate.Redraw(MsdDrawingMode.msdDrawingModeNormal);
 
                 // Create Plan Seals in MicroStation
                 app.ActiveModelReference.AddElement(oCellSignature);
