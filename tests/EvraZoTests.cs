@@ -41,10 +41,18 @@ namespace Toolset.Tests
         private static string GuidCell(XElement[] elements) => elements.Select(e => (string)e.Attribute("Name")).Last(n => Guid.TryParse(n, out _));
 
         [Fact]
-        public void KeyinTableNamesOpenAndClose()
+        public void OpenAndCloseKeyinsReachTheWindow()
         {
             using (var env = new TestEnvironment())
-                Assert.Equal(new[] { "EvraZo Close", "EvraZo Open" }, Session(env).Keyins.OrderBy(k => k));
+            {
+                AddInLoader loader = Session(env);
+                // WPF does not load under Mono, so a key-in that reaches the window's class stops there.
+                foreach (string keyin in new[] { "EvraZo Open", "EvraZo Close" })
+                {
+                    Exception ex = Record.Exception(() => loader.Keyin(keyin));
+                    Assert.Contains("PresentationFramework", (ex?.InnerException ?? ex)?.Message);
+                }
+            }
         }
 
         [Fact]
@@ -123,7 +131,7 @@ namespace Toolset.Tests
             using (var env = new TestEnvironment())
             {
                 Session(env);
-                new MainWindowViewModel().PlaceSignatureCommand.Execute(null);
+                new MainWindowViewModel().PlaceSealCommand.Execute(null);
                 Utilities.ComApp.CadInputQueue.SendReset();
                 DataPoint(0, 0);
                 Assert.Empty(Placed(env));
