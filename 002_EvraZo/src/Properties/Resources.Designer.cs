@@ -16,7 +16,5 @@ namespace EvraZo.Properties
                 return resourceMan;
             }
         }
-
-        internal static global::System.Globalization.CultureInfo Culture { get; set; }
     }
 }
