@@ -70,6 +70,9 @@ namespace Bentley.MstnPlatformNET.Internal
             return AddIn.InvokeRun(commandLine);
         }
 
+        /// <summary>Key-ins of the table, as typed.</summary>
+        public IEnumerable<string> Keyins => keyins.Keys;
+
         /// <summary>Runs a key-in: the longest table entry that starts the line gets the rest as its unparsed text.</summary>
         public bool Keyin(string line)
         {
