@@ -17,13 +17,13 @@ namespace Toolset.Tests
     {
         private const string Script = "SOLRIMEX_WorkSet.dscript";
 
-        /// <summary>The add-in loaded and run, a sheet open and the work set in env's folder (no ProjectWise).</summary>
+        /// <summary>The add-in loaded and run, a sheet (annotation scale 2) open and the work set in env's folder (no ProjectWise).</summary>
         private static AddInLoader Session(TestEnvironment env)
         {
             env.Set("MS_CELL", Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Workspace"));
             env.Set("_USTN_WORKSETROOT", env.Folder);
             env.Set("PW_WORKDIR", null);
-            new XDocument(new XElement("DesignFile", new XElement("Model", new XAttribute("ID", 0), new XAttribute("Name", "Sheet")))).Save(env.PathOf("sheet.dgn"));
+            new XDocument(new XElement("DesignFile", new XElement("Model", new XAttribute("ID", 0), new XAttribute("Name", "Sheet"), new XAttribute("AnnotationScaleFactor", 2)))).Save(env.PathOf("sheet.dgn"));
             Assert.True(AddInLoader.OpenDesignFile(env.PathOf("sheet.dgn")));
             AddInLoader loader = AddInLoader.Create(typeof(MainWindowViewModel).Assembly);
             Assert.Equal(0, loader.Run(new string[0]));
@@ -41,10 +41,18 @@ namespace Toolset.Tests
         private static string GuidCell(XElement[] elements) => elements.Select(e => (string)e.Attribute("Name")).Last(n => Guid.TryParse(n, out _));
 
         [Fact]
-        public void KeyinTableNamesOpenAndClose()
+        public void OpenAndCloseKeyinsReachTheWindow()
         {
             using (var env = new TestEnvironment())
-                Assert.Equal(new[] { "EvraZo Close", "EvraZo Open" }, Session(env).Keyins.OrderBy(k => k));
+            {
+                AddInLoader loader = Session(env);
+                // WPF does not load under Mono, so a key-in that reaches the window's class stops there.
+                foreach (string keyin in new[] { "EvraZo Open", "EvraZo Close" })
+                {
+                    Exception ex = Record.Exception(() => loader.Keyin(keyin));
+                    Assert.Contains("PresentationFramework", (ex?.InnerException ?? ex)?.Message);
+                }
+            }
         }
 
         [Fact]
@@ -76,7 +84,7 @@ namespace Toolset.Tests
 
                 placed = Placed(env);
                 Assert.Equal(15, placed.Length);
-                Assert.Contains(placed, e => (string)e.Attribute("Text") == "DATE");
+                Assert.Contains(placed, e => (string)e.Attribute("Text") == "DATE" && (string)e.Attribute("Height") == "0.14");
                 string signatureCell = GuidCell(placed);
                 Assert.NotEqual(sealCell, signatureCell);
                 script = File.ReadAllText(env.PathOf(Script));
@@ -123,7 +131,7 @@ namespace Toolset.Tests
             using (var env = new TestEnvironment())
             {
                 Session(env);
-                new MainWindowViewModel().PlaceSignatureCommand.Execute(null);
+                new MainWindowViewModel().PlaceSealCommand.Execute(null);
                 Utilities.ComApp.CadInputQueue.SendReset();
                 DataPoint(0, 0);
                 Assert.Empty(Placed(env));
