@@ -17,13 +17,15 @@ namespace Toolset.Tests
     /// </summary>
     public class DGNInfoAddInTests
     {
-        private static void Run(TestEnvironment env, string methodType, bool withXmlFile = true)
+        private static AddInLoader Run(TestEnvironment env, string methodType, bool withXmlFile = true)
         {
             env.Set("MS_ADDINPATH", env.Folder + Path.DirectorySeparatorChar);
             var args = new[] { "-WSMS_ADDINPATH=" + env.Folder + Path.DirectorySeparatorChar, "-WASOLRIMEXGetDGNInfo", "-IMETHODTYPE" + methodType };
             if (withXmlFile)
                 args = args.Concat(new[] { "-IXMLFILE" + env.PathOf("DGNInfo.xml") }).ToArray();
-            AddInLoader.Create(typeof(DGNInfoAddIn::SOLRIMEXGetDGNInfo.SOLRIMEXGetDGNInfoApp).Assembly).Run(args);
+            AddInLoader loader = AddInLoader.Create(typeof(DGNInfoAddIn::SOLRIMEXGetDGNInfo.SOLRIMEXGetDGNInfoApp).Assembly);
+            loader.Run(args);
+            return loader;
         }
 
         private static void WriteList(TestEnvironment env, params File[] files)
@@ -75,9 +77,10 @@ namespace Toolset.Tests
                     new File { Name = "a.dgn", RelPath = @"Design\a.dgn", OrgLocalPath = a, ExpLocalPath = a, OrgPWDocID = "-1" },
                     new File { Name = "b.dgn", RelPath = @"Survey\b.dgn", OrgLocalPath = b, ExpLocalPath = b, OrgPWDocID = "-1" });
 
-                Run(env, "GETREFS");
+                AddInLoader host = Run(env, "GETREFS");
 
                 Assert.Equal("DONE", System.IO.File.ReadAllText(env.PathOf("DGNInfoCurFile.txt")));
+                Assert.True(host.QuitRequested);
                 Assert.Equal(Process.GetCurrentProcess().Id.ToString(), System.IO.File.ReadAllText(env.PathOf("DGNInfoProcessID.txt")));
                 FilesList list = ReadList(env);
                 Model[] models = list.Files[0].Models.Models.ToArray();

@@ -6,6 +6,7 @@ using System.Linq;
 using System.Xml.Serialization;
 using Bentley.DgnPlatformNET;
 using Bentley.MstnPlatformNET;
+using Bentley.MstnPlatformNET.InteropServices;
 using QuanoDex.Models;
 using File = QuanoDex.Models.File;
 
@@ -109,6 +110,8 @@ namespace SOLRIMEXGetDGNInfo
                 }
                 System.IO.File.WriteAllLines(Path.Combine(folder, "DGNInfoLog.txt"), log);
                 System.IO.File.WriteAllText(Path.Combine(folder, "DGNInfoCurFile.txt"), "DONE");
+                // QuanoDex waits for the host to end, so the session is closed once the work is done.
+                Utilities.ComApp.Quit();
             }
             return 0;
         }

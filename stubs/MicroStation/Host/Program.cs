@@ -6,8 +6,8 @@
 // -WS<NAME>=<value> sets a configuration variable (configuration variables are the environment's).
 // The add-in is the .dll named first, or the one that -WA names, looked up in the folders of
 // MS_ADDINPATH. Its AddIn class is created and Run gets the other arguments; what Run returned is
-// printed. Then each line of standard input is a key-in, dispatched through the add-in's key-in table,
-// or input for the running placement tool: `point X Y [Z]` (a data point in view 1) or `reset`.
+// printed. Unless the add-in ended the session (Quit), each line of standard input is then a key-in,
+// dispatched through the add-in's key-in table, or input for the running placement tool: `point X Y [Z]` (a data point in view 1) or `reset`.
 using System;
 using System.Globalization;
 using System.IO;
@@ -52,7 +52,7 @@ namespace MicroStationHost
             Console.WriteLine("Run returned " + loader.Run(commandLine));
 
             string line;
-            while ((line = Console.ReadLine()) != null)
+            while (!loader.QuitRequested && (line = Console.ReadLine()) != null)
             {
                 if (line.Trim() == "")
                     continue;

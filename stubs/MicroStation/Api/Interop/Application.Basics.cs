@@ -35,6 +35,7 @@ namespace Bentley.Interop.MicroStationDGN
         Matrix3d Matrix3dIdentity();
         Matrix3d Matrix3dInverse(ref Matrix3d Matrix);
         Transform3d Transform3dFromMatrix3dAndFixedPoint3d(ref Matrix3d Matrix, ref Point3d FixedPoint);
+        void Quit();
     }
 
     public partial interface DesignFile
@@ -118,6 +119,12 @@ namespace Bentley.Interop.MicroStationDGN
         public ApplicationObject()
         {
             inputQueue = new CadInputQueueObject(commandState);
+        }
+
+        /// <summary>Ends the session: the host program stops once the add-in's call returns.</summary>
+        public void Quit()
+        {
+            Session.Instance.QuitRequested = true;
         }
 
         /// <summary>The session's active design file; null when none is open.</summary>

@@ -67,8 +67,12 @@ namespace Bentley.MstnPlatformNET.Internal
 
         public int Run(string[] commandLine)
         {
+            Session.Instance.QuitRequested = false;
             return AddIn.InvokeRun(commandLine);
         }
+
+        /// <summary>True once the add-in has ended the session; the host then exits.</summary>
+        public bool QuitRequested => Session.Instance.QuitRequested;
 
         /// <summary>Key-ins of the table, as typed.</summary>
         public IEnumerable<string> Keyins => keyins.Keys;

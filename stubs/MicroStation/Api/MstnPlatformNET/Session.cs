@@ -12,6 +12,9 @@ namespace Bentley.MstnPlatformNET
 
         public static Session Instance { get; } = new Session();
 
+        /// <summary>Set when an add-in ends the session (the COM application's Quit).</summary>
+        internal bool QuitRequested { get; set; }
+
         /// <summary>The active design file, loaded; null when none is open.</summary>
         internal DgnFile ActiveFile { get; private set; }
 
