@@ -74,9 +74,6 @@ namespace Bentley.MstnPlatformNET.Internal
         /// <summary>True once the add-in has ended the session; the host then exits.</summary>
         public bool QuitRequested => Session.Instance.QuitRequested;
 
-        /// <summary>Key-ins of the table, as typed.</summary>
-        public IEnumerable<string> Keyins => keyins.Keys;
-
         /// <summary>Runs a key-in: the longest table entry that starts the line gets the rest as its unparsed text.</summary>
         public bool Keyin(string line)
         {
