@@ -615,7 +615,7 @@ namespace ODOTPWWrappers
             return NewBuffer(rows);
         }
 
-        /// <summary>The document's references (R records) and theirs, nested down to depth levels (0: all).
+        /// <summary>The document's references (R records) and theirs, nested down to nest level depth (0: the document's own).
         /// Properties: 1 master element id, 2 master GUID, 3 master model id, 4 child GUID, 5 child model
         /// id, 6 nest depth (0 for the document's own), 7 reference type, 8 flags.</summary>
         public static IntPtr aaApi_GUIDSelectNestedReferencesDataBuffer(ref Guid documentGuid, PWConstants.ReferenceListFlags flags, int depth)
@@ -628,7 +628,7 @@ namespace ODOTPWWrappers
             var rows = new List<Dictionary<int, object>>();
             var seen = new HashSet<Guid> { documentGuid };
             var level = new List<Guid> { documentGuid };
-            for (int nest = 0; level.Count > 0 && (depth <= 0 || nest < depth); nest++)
+            for (int nest = 0; level.Count > 0 && nest <= depth; nest++)
             {
                 var next = new List<Guid>();
                 foreach (var r in ds.Of("R").Where(r => Guid.TryParse(r[1], out var m) && level.Contains(m)))

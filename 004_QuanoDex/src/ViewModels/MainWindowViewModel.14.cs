@@ -215,7 +215,7 @@ namespace QuanoDex.ViewModels
                         if (selectedPIDFolderPWID > 0)
                         {
                             // Run SOLRIMEXGetDGNInfo
-                            string sArg = @" ""-WSMS_ADDINPATH=" + tempFolderPath + @""" -WASOLRIMEXGetDGNInfo -IMETHODTYPEFIXREFS ""-IXMLFILE" + tempFolderPath + @"DGNInfo.xml""";
+                            string sArg = @" ""-WSMS_ADDINPATH=" + tempFolderPath + @"\"" -WASOLRIMEXGetDGNInfo -IMETHODTYPEFIXREFS ""-IXMLFILE" + tempFolderPath + @"DGNInfo.xml""";
                             Process process = new Process();
                             process.StartInfo.FileName = cp.apppath;
                             process.StartInfo.Arguments = sArg;

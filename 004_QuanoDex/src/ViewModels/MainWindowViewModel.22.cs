@@ -236,7 +236,7 @@ namespace QuanoDex.ViewModels
 
                         //-WS Options are defined here https://communities.bentley.com/products/microstation/w/microstation__wiki/1735/open-microstation-w-command-line-parameters
 
-                        string parms = " \"-WSMS_ADDINPATH=" + tempdir + "\" -WASOLRIMEXGetDGNInfo " + "-IMETHODTYPEGETREFS";
+                        string parms = " \"-WSMS_ADDINPATH=" + tempdir + "\\\" -WASOLRIMEXGetDGNInfo " + "-IMETHODTYPEGETREFS";
 
 
                         // Launched through ProjectWise against the first DGN in the list. If no
@@ -314,7 +314,7 @@ namespace QuanoDex.ViewModels
                         proc.StartInfo.FileName = prog.apppath;
                         // In folder mode the XML path is passed on the command line and the
                         // process is awaited directly.
-                        proc.StartInfo.Arguments = " \"-WSMS_ADDINPATH=" + tempdir + "\" -WASOLRIMEXGetDGNInfo " + "-IMETHODTYPEGETREFS " + "\"-IXMLFILE" + tempdir + "DGNInfo.xml\"";
+                        proc.StartInfo.Arguments = " \"-WSMS_ADDINPATH=" + tempdir + "\\\" -WASOLRIMEXGetDGNInfo " + "-IMETHODTYPEGETREFS " + "\"-IXMLFILE" + tempdir + "DGNInfo.xml\"";
 
                         proc.Start();
                         proc.WaitForExit();
