@@ -11,6 +11,9 @@ namespace Toolset.Tests
     {
         private static int Run(params string[] commandLine)
         {
+            // An output left by an earlier run must not pass for this one's.
+            foreach (string output in new[] { "CheckConfig.txt", "initConfigs.txt", "FilesAssociated.txt" })
+                File.Delete(TempFile(output));
             return AddInLoader.Create(typeof(BelraVel.BelraVelApp).Assembly).Run(commandLine);
         }
 

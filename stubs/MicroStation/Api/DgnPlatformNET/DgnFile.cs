@@ -41,12 +41,10 @@ namespace Bentley.DgnPlatformNET
     {
         ReadOnly = 0,
         ReadWrite = 1,
-        PreferablyReadWrite = 2,
     }
 
     public enum DgnSaveReason
     {
-        None = 0,
         SaveDesignFile = 1,
         ApplInitiated = 2,
     }

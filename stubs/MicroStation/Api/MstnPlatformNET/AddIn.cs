@@ -23,10 +23,7 @@ namespace Bentley.MstnPlatformNET
     {
         protected AddIn(IntPtr mdlDesc)
         {
-            MdlDesc = mdlDesc;
         }
-
-        internal IntPtr MdlDesc { get; }
 
         public MdlApplicationType ApplicationType { get; internal set; } = MdlApplicationType.MicroStation;
 
