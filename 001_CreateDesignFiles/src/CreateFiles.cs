@@ -1019,8 +1019,8 @@ where T : UIElement
 
         /// <summary>
         /// Ticking a row makes its count at least 1, checks access, picks the next free suffix and
-        /// checks the seed, for the row and for each secondary. Existing secondaries are shown when
-        /// there is more than one file.
+        /// checks the seed, for the row and for each secondary. Secondaries are shown when there is
+        /// more than one file, and those the count lacks are added as when the count is edited.
         /// </summary>
         private void OnChecked(object sender, RoutedEventArgs e)
         {
@@ -1049,6 +1049,7 @@ where T : UIElement
             UpdateUsedSuffixList(curFile, secondindex);
             FindNextSuffix(curFile, secondindex);
             verifyseed(curFile, secondindex);
+            processTBListFocus(curFile, curFile.propNoFiles);
             for (int i = 0; i <= (curFile.propSecondaryFiles.Count() - 1); i++)
             {
                 CheckAccess(curFile, i);
