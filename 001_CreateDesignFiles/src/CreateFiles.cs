@@ -35,6 +35,7 @@ namespace CreateDesignFiles
     public partial class CreateFiles : Window
     {
         private static CreateFiles s_window;
+        private static bool s_gridHandlerRegistered = false;
         private WPFInteropHelper m_wndHelper;
 
         public static List<string> SuffixOptions = new List<string>();
@@ -74,8 +75,13 @@ namespace CreateDesignFiles
             InitializeComponent();
 
 
-            // Registered for every DataGrid through EventHelper, not only this one.
-            EventManager.RegisterClassHandler(typeof(DataGrid), DataGrid.PreviewMouseLeftButtonDownEvent, new RoutedEventHandler(EventHelper.DataGridPreviewMouseLeftButtonDownEvent));
+            // Registered for every DataGrid through EventHelper, not only this one. A class handler
+            // cannot be removed, so it is registered once for all the windows opened.
+            if (!s_gridHandlerRegistered)
+            {
+                EventManager.RegisterClassHandler(typeof(DataGrid), DataGrid.PreviewMouseLeftButtonDownEvent, new RoutedEventHandler(EventHelper.DataGridPreviewMouseLeftButtonDownEvent));
+                s_gridHandlerRegistered = true;
+            }
 
 
             // let WPFInteropHelper manage Mstn window parenting
@@ -99,6 +105,16 @@ namespace CreateDesignFiles
             {
 
             }
+            // The view and the width descriptor are static and outlive the window, so the handlers
+            // bound to this window are removed from them.
+            CVSFiles.Filter -= CVS_CreateFilter;
+            CVSFiles.Filter -= CVS_CategoryFilter;
+            CVSFiles.Filter -= CVS_TypeFilter;
+            CVSFiles.Filter -= CVS_DescFilter;
+            CVSFiles.Filter -= CVS_CodeFilter;
+            DependencyPropertyDescriptor prop = DependencyPropertyDescriptor.FromProperty(DataGridColumn.ActualWidthProperty, typeof(DataGridColumn));
+            prop.RemoveValueChanged(dataGrid.Columns[0], ColumnWidthPropertyChanged);
+            prop.RemoveValueChanged(dataGrid.Columns[1], ColumnWidthPropertyChanged);
             base.OnClosed(e);
 
             if (null != m_wndHelper)
@@ -984,6 +1000,8 @@ where T : UIElement
 
         private async void btnCreate_Click(object sender, RoutedEventArgs e)
         {
+            // The window takes no input while the run works through the shared lists and counters.
+            s_window.IsEnabled = false;
             s_window.progressBar1.IsIndeterminate = true;
             s_window.expendResults.Visibility = Visibility.Hidden;
             txtProgress.Text = "Process Started...";
@@ -998,6 +1016,7 @@ where T : UIElement
             MyGlobals.results = MyGlobals.results + " \nProcess Complete, Processing Time: " + ts1.TotalSeconds + " secs";
             s_window.expendResults.Visibility = Visibility.Visible;
             progressBar1.Value = 0;
+            s_window.IsEnabled = true;
         }
 
         private void ShowHideDetails_Click(object sender, RoutedEventArgs e)
@@ -1990,9 +2009,9 @@ where T : UIElement
                                         t_ints.Add(t_folderID);
                                     }
                                 }
-                                //Free up all resources
-                                PWWrappers.aaApi_DmsDataBufferFree(t_structures);
                             }
+                            //Free up all resources
+                            PWWrappers.aaApi_DmsDataBufferFree(t_structures);
                         }
                     }
                     if (PWWrappers.aaApi_GetProjectNamePath2(MyGlobals.PIDFolderID, false, '\\', curProjectpath, (1024)) == true)
@@ -2742,7 +2761,7 @@ where T : UIElement
                 // For the main row, suffixes already claimed by its own secondary files are
                 // counted as used, but only when those files target the same base folder, folder
                 // and file name. This keeps rows created in the same run from clashing.
-                t_usedSuffixList = curFile.propUsedSuffixList;
+                t_usedSuffixList = new List<String>(curFile.propUsedSuffixList);
                 if (curFile.propSecondaryFiles != null)
                 {
                     foreach (var curFile2 in curFile.propSecondaryFiles)
@@ -2765,7 +2784,7 @@ where T : UIElement
                 // For a secondary file, the parent's suffix and every sibling's suffix count as
                 // used when they point at the same base folder, folder and file name. The file's
                 // own current suffix is left out.
-                t_usedSuffixList = curFile.propSecondaryFiles[secondindex].propUsedSuffixList2;
+                t_usedSuffixList = new List<String>(curFile.propSecondaryFiles[secondindex].propUsedSuffixList2);
                 if (curFile.propSecondaryFiles[secondindex].propBaseFolder2 == curFile.propBaseFolder)
                 {
                     if (curFile.propSecondaryFiles[secondindex].propFolder2 == curFile.propFolder)
@@ -2850,7 +2869,7 @@ where T : UIElement
             var t_usedSuffixList = new List<String>();
             if (secondindex == -1)
             {
-                t_usedSuffixList = curFile.propUsedSuffixList;
+                t_usedSuffixList = new List<String>(curFile.propUsedSuffixList);
                 if (curFile.propSecondaryFiles != null)
                 {
                     foreach (var curFile2 in curFile.propSecondaryFiles)
@@ -2870,7 +2889,7 @@ where T : UIElement
             }
             else
             {
-                t_usedSuffixList = curFile.propSecondaryFiles[secondindex].propUsedSuffixList2;
+                t_usedSuffixList = new List<String>(curFile.propSecondaryFiles[secondindex].propUsedSuffixList2);
                 if (curFile.propSecondaryFiles[secondindex].propBaseFolder2 == curFile.propBaseFolder)
                 {
                     if (curFile.propSecondaryFiles[secondindex].propFolder2 == curFile.propFolder)
@@ -2939,7 +2958,7 @@ where T : UIElement
             if (seedIndex == -1)
             {
                 MyGlobals.numcurProcess = MyGlobals.numcurProcess + 2;
-                updateProgressBar(MyGlobals.numcurFile, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Failed to get seed file, Could not create " + curFile.propFile + curFile.propFileSuffix + ".dgn in " + curFile.propBaseFolder + curFile.propFolder + "!"));
+                updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Failed to get seed file, Could not create " + curFile.propFile + curFile.propFileSuffix + ".dgn in " + curFile.propBaseFolder + curFile.propFolder + "!"));
                 return "noSeed";
             }
             else
@@ -3208,6 +3227,7 @@ where T : UIElement
                                                     item.lDocumentId = t_docid;
                                                     IntPtr itemItr = System.Runtime.InteropServices.Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PWWrappers.AADOCSELECT_ITEM)));
                                                     Marshal.StructureToPtr(item, itemItr, false);
+                                                    Marshal.FreeHGlobal(itemItr); itemItr = IntPtr.Zero;
                                                     StringBuilder strDocPath = new StringBuilder(1024);
                                                     StringBuilder strDocName = new StringBuilder(1024);
                                                     Application MyApplication = Utilities.ComApp;
@@ -3605,7 +3625,7 @@ where T : UIElement
             if (seedIndex == -1)
             {
                 MyGlobals.numcurProcess = MyGlobals.numcurProcess + 2;
-                updateProgressBar(MyGlobals.numcurFile, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Failed to get seed file, Could not create " + curFile.propFile2 + curFile.propFileSuffix2 + ".dgn in " + curFile.propBaseFolder2 + curFile.propFolder2 + "!"));
+                updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Failed to get seed file, Could not create " + curFile.propFile2 + curFile.propFileSuffix2 + ".dgn in " + curFile.propBaseFolder2 + curFile.propFolder2 + "!"));
                 return "noSeed";
             }
             else
@@ -3820,6 +3840,7 @@ where T : UIElement
                                                     item.lDocumentId = t_docid;
                                                     IntPtr itemItr = System.Runtime.InteropServices.Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PWWrappers.AADOCSELECT_ITEM)));
                                                     Marshal.StructureToPtr(item, itemItr, false);
+                                                    Marshal.FreeHGlobal(itemItr); itemItr = IntPtr.Zero;
                                                     StringBuilder strDocPath = new StringBuilder(1024);
                                                     StringBuilder strDocName = new StringBuilder(1024);
                                                     Application MyApplication;
@@ -4281,6 +4302,7 @@ where T : UIElement
                                 item.lDocumentId = t_tempdocid;
                                 IntPtr itemItr = System.Runtime.InteropServices.Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PWWrappers.AADOCSELECT_ITEM)));
                                 Marshal.StructureToPtr(item, itemItr, false);
+                                Marshal.FreeHGlobal(itemItr); itemItr = IntPtr.Zero;
                                 StringBuilder strDocPath = new StringBuilder(1024);
                                 StringBuilder strDocName = new StringBuilder(1024);
                                 Application MyApplication;
@@ -4436,6 +4458,7 @@ where T : UIElement
                                 item.lDocumentId = t_tempdocid;
                                 IntPtr itemItr = System.Runtime.InteropServices.Marshal.AllocHGlobal(Marshal.SizeOf(typeof(PWWrappers.AADOCSELECT_ITEM)));
                                 Marshal.StructureToPtr(item, itemItr, false);
+                                Marshal.FreeHGlobal(itemItr); itemItr = IntPtr.Zero;
                                 StringBuilder strDocPath = new StringBuilder(1024);
                                 StringBuilder strDocName = new StringBuilder(1024);
                                 Application MyApplication;
