@@ -149,7 +149,8 @@ namespace Toolset.Tests
             using (ZipFile zip = ZipFile.Read(env.PathOf(pid + ".kmz")))
             using (var kml = new MemoryStream())
             {
-                zip.Entries.Single(e => e.FileName.EndsWith("doc.kml")).Extract(kml);
+                Assert.Equal(new[] { "doc.kml" }, zip.Entries.Select(e => e.FileName));
+                zip["doc.kml"].Extract(kml);
                 kml.Position = 0;
                 return XDocument.Load(kml).Root.Elements().Single(e => e.Name.LocalName == "Document");
             }
@@ -177,11 +178,13 @@ namespace Toolset.Tests
         }
 
         [Fact]
-        public void KmzOfLinesAloneUsesTheFolderNameKeptInTheSettingsUntilRestored()
+        public void KmzOfLinesAloneReplacesALeftoverDocKmlAndUsesTheFolderNameKeptInTheSettingsUntilRestored()
         {
             using (var env = new TestEnvironment())
             {
                 Lookup("98765");
+                // An earlier export that stopped midway left its doc.kml behind.
+                File.WriteAllText(env.PathOf("doc.kml"), "<kml />");
                 Methods.setKMZDefaults();
                 KMZSettingValues.kmzLineFolderName = "Roads";
                 try

@@ -146,13 +146,13 @@ namespace ProjectMap
             {
                 if (MyGlobals.PointAttList.Count > 0)
                 {
-                    // File.Copy without overwrite throws if the temp folder's doc.kml is left over from an
-                    // earlier run that did not finish.
-                    System.IO.File.Copy(Path.Combine(pointDir, "doc.kml"), docKml);
+                    // The temp folder's doc.kml may be left over from an earlier run that did not
+                    // finish, so it is overwritten.
+                    System.IO.File.Copy(Path.Combine(pointDir, "doc.kml"), docKml, true);
                 }
                 else
                 {
-                    System.IO.File.Copy(Path.Combine(linearDir, "doc.kml"), docKml);
+                    System.IO.File.Copy(Path.Combine(linearDir, "doc.kml"), docKml, true);
                 }
             }
 
@@ -282,9 +282,8 @@ namespace ProjectMap
                     // The original doc.kml entry is removed before the renamed one is added;
                     // adding a second entry with the same name would fail.
                     zip.RemoveEntry("doc.kml");
-                    // AddFile keeps the directory part of the path in the entry name, so the entry
-                    // is not stored at the root as doc.kml.
-                    zip.AddFile(docKml);
+                    // An empty folder in the archive stores the entry at the root as doc.kml.
+                    zip.AddFile(docKml, "");
                     zip.Save();
                 }
             }
@@ -293,7 +292,7 @@ namespace ProjectMap
                 using (ZipFile zip = ZipFile.Read(pointZip))
                 {
                     zip.RemoveEntry("doc.kml");
-                    zip.AddFile(docKml);
+                    zip.AddFile(docKml, "");
                     zip.Save();
                 }
             }
@@ -302,7 +301,7 @@ namespace ProjectMap
                 using (ZipFile zip = ZipFile.Read(linearZip))
                 {
                     zip.RemoveEntry("doc.kml");
-                    zip.AddFile(docKml);
+                    zip.AddFile(docKml, "");
                     zip.Save();
                 }
             }
