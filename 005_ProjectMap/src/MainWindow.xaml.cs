@@ -393,11 +393,14 @@ namespace ProjectMap
             // Mouse pointer to wait
             Mouse.OverrideCursor = System.Windows.Input.Cursors.Wait;
 
+            // The map's images and an earlier save have read both streams, so they are rewound first
+            MyGlobals.basemapMS.Seek(0, SeekOrigin.Begin);
+            MyGlobals.projectmapMS.Seek(0, SeekOrigin.Begin);
             System.Drawing.Image imgOne = System.Drawing.Image.FromStream(MyGlobals.basemapMS); // background image
             System.Drawing.Image imgTwo = System.Drawing.Image.FromStream(MyGlobals.projectmapMS); // foreground image, project map
 
             // Seek to begin in order to open the image from the stream
-            MyGlobals.basemapMS.Seek(0, SeekOrigin.Begin);
+            MyGlobals.projectmapMS.Seek(0, SeekOrigin.Begin);
 
             // get project map bitmap
             System.Drawing.Bitmap bm2 = new System.Drawing.Bitmap(MyGlobals.projectmapMS);
@@ -418,6 +421,10 @@ namespace ProjectMap
                 grp.DrawImage(bm2, 0, 0);
                 bm.Save(saveLoc);
             }
+            imgOne.Dispose();
+            imgTwo.Dispose();
+            bm2.Dispose();
+            bm.Dispose();
 
             MyGlobals.ImageSavedname = saveLoc;
             btnAttach.IsEnabled = true;
