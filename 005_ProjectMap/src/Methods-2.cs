@@ -18,7 +18,7 @@ namespace ProjectMap
     partial class Methods
     {
         /// <summary>
-        /// Returns null when the status is not OK, when the body contains "error", or when no
+        /// Returns null when the status is not OK, when the body is an error object, or when no
         /// features match, so callers never get an empty list.
         /// </summary>
         public List<Location> getPointCoordinates(string PID)
@@ -28,9 +28,8 @@ namespace ProjectMap
             if (response.StatusCode == HttpStatusCode.OK)
             {
                 var result = response.Content.ReadAsStringAsync().Result;
-                // Any occurrence of "error" in the body rejects the whole result, including one
-                // inside a project name or other attribute text.
-                if (result.IndexOf("error") == -1)
+                // The service reports a failure as an object with an "error" member.
+                if (JObject.Parse(result)["error"] == null)
                 {
                     dynamic array = JsonConvert.DeserializeObject(result);
                     Point p = new Point();

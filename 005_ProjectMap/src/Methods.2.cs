@@ -5,6 +5,7 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Documents;
 using Newtonsoft.Json;
+using Newtonsoft.Json.Linq;
 
 namespace ProjectMap
 {
@@ -19,10 +20,8 @@ namespace ProjectMap
             if (response.StatusCode == System.Net.HttpStatusCode.OK)
             {
                 string responseresult = response.Content.ReadAsStringAsync().Result;
-                // Any occurrence of "error" anywhere in the body returns null, including inside a
-                // project name or other attribute text, not only in a service error object.
-                int fulllength = responseresult.IndexOf("error");
-                if (fulllength == -1)
+                // A service error object returns null.
+                if (JObject.Parse(responseresult)["error"] == null)
                 {
                     dynamic outerobject = JsonConvert.DeserializeObject(responseresult);
                     // No matching features also gives null, the same as an HTTP failure or an

@@ -41,7 +41,7 @@ namespace ProjectMap
         {
             //Get Tile Map Layers from server
             string uri = "http://gis.dot.state.oh.us/arcgis/rest/services/TIMS/Projects/MapServer/export?" +
-                         "bbox=" + boundary + "&bboxSR=&layers=&layerDefs=&size=" + SizeW + "%2C" + SizeH + "&imageSR=&format=png&transparent=true&dpi=100&time=&layerTimeOptions=&dynamicLayers=%5B%0D%0A%7B%0D%0A++++%22id%22%3A+1%2C%0D%0A++++%22source%22%3A%0D%0A++++%7B%0D%0A++++++%22type%22%3A+%22mapLayer%22%2C%0D%0A++++++%22mapLayerId%22%3A+1%0D%0A++++%7D%2C%0D%0A++++%22drawingInfo%22%3A%0D%0A++++%7B%0D%0A" + 
+                         "bbox=" + boundary + "&bboxSR=&layers=&layerDefs=&size=" + SizeW + "%2C" + SizeH + "&imageSR=&format=png&transparent=true&dpi=" + DPI + "&time=&layerTimeOptions=&dynamicLayers=%5B%0D%0A%7B%0D%0A++++%22id%22%3A+1%2C%0D%0A++++%22source%22%3A%0D%0A++++%7B%0D%0A++++++%22type%22%3A+%22mapLayer%22%2C%0D%0A++++++%22mapLayerId%22%3A+1%0D%0A++++%7D%2C%0D%0A++++%22drawingInfo%22%3A%0D%0A++++%7B%0D%0A" + 
                          "++%22showLabels%22%3A+false%0D%0A++++%7D%2C%0D%0A++++%22definitionExpression%22%3A%22" + MyGlobals.selGISIDs + "%22%0D%0A++%7D%2C%0D%0A%7B%0D%0A++++%22id%22%3A+0%2C%0D%0A++++%22source%22%3A%0D%0A++++%7B%0D%0A++++++%22type%22%3A+%22mapLayer%22%2C%0D%0A++++++%22mapLayerId%22%3A+0%0D%0A++++%7D%2C%0D%0A++++%22drawingInfo%22%3A%0D%0A++++%7B%0D%0A" +
                          "++%22showLabels%22%3A+false%0D%0A++++%7D%2C%0D%0A++++%22definitionExpression%22%3A%22" + MyGlobals.selGISIDs + "%22%0D%0A++%7D%0D%0A%5D&gdbVersion=&mapScale=&rotation=&datumTransformations=&layerParameterValues=&mapRangeValues=&layerRangeValues=&f=image";
             HttpResponseMessage response = new HttpResponseMessage();
