@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml.Linq;
 using Bentley.Interop.MicroStationDGN;
@@ -122,6 +123,20 @@ namespace Toolset.Tests
                 bool checkedOut = true;
                 Assert.True(PWWrappers.aaApi_IsDocumentCheckedOutToMe(project, PWWrappers.aaApi_GetDocumentNumericProperty(1, 0), ref checkedOut));
                 Assert.False(checkedOut);
+
+                // Held by another user, the script is neither written anew nor added as a second document.
+                env.Set("PW_USER", "bob");
+                Assert.True(PWWrappers.aaApi_CheckOutDocument(project, PWWrappers.aaApi_GetDocumentNumericProperty(1, 0), env.PathOf("bob"), new StringBuilder(1024), 1024));
+                env.Set("PW_USER", "anna");
+                string local = env.PathOf("work/dms" + project.ToString("00000") + "/" + Script);
+                string before = File.ReadAllText(local);
+                vm.PlaceSealCommand.Execute(null);
+                DataPoint(20, 0);
+                vm.PlaceSignatureCommand.Execute(null);
+                DataPoint(30, 0);
+                Assert.Equal(before, File.ReadAllText(local));
+                Assert.Equal(script, File.ReadAllText(env.PathOf("ds/Proj/Set1/" + Script)));
+                Assert.Equal(1, PWWrappers.aaApi_SelectDocumentsByProjectId(project));
             }
         }
 

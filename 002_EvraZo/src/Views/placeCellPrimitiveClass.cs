@@ -637,7 +637,7 @@ namespace EvraZo.Views
                     {
                         // Scans the project's documents for the script by file name, ignoring
                         // case. Only the first match is used, because every path out of the match
-                        // breaks the loop.
+                        // leaves the loop; a script that cannot be checked out is left unchanged.
                         for (int i = 0; i <= totalDocs - 1; i++)
                         {
                             docIndexID = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
@@ -681,7 +681,8 @@ namespace EvraZo.Views
                                 {
                                     var strLockedBy = "";
                                     // On a failed checkout the current checkout location is looked
-                                    // up, so the message can name who holds the document.
+                                    // up, so the message can name who holds the document. The script
+                                    // is then left alone: no new one is written or created.
                                     var cookie = PWWrappers.aaApi_SelectLocationsByProp(ProjWiseID, docIndexID, -1, "CO", null, null);
                                     if (cookie > 0)
                                     {
@@ -697,12 +698,12 @@ namespace EvraZo.Views
                                     if (strLockedBy != "")
                                     {
                                         app.ShowError("EvraZo: Failed to check out design script file from ProjectWise, already checked out by " + strLockedBy);
-                                        break;
+                                        return;
                                     }
                                     else
                                     {
                                         app.ShowError("EvraZo: Failed to check out or copyout design script file from ProjectWise");
-                                        break;
+                                        return;
                                     }
                                 }
                             }

@@ -380,7 +380,8 @@ namespace EvraZo.Views
                                 {
                                     // On failure, look up who holds the checkout so the message
                                     // can name them. When that lookup finds nobody, a generic
-                                    // message is shown.
+                                    // message is shown. The script is then left alone: no new one
+                                    // is written or created.
                                     string checkedOutUser = "";
                                     int iNumLocations = PWWrappers.aaApi_SelectLocationsByProp(projectid, docnum, -1, "CO", null, null);  // "CO" check out
                                     if (iNumLocations > 0)
@@ -397,12 +398,12 @@ namespace EvraZo.Views
                                     if (checkedOutUser != "")
                                     {
                                         app.ShowError("EvraZo: Failed to check out design script file from ProjectWise, already checked out by " + checkedOutUser);
-                                        break;
+                                        return;
                                     }
                                     else
                                     {
                                         app.ShowError("EvraZo: Failed to check out or copyout design script file from ProjectWise");
-                                        break;
+                                        return;
                                     }
                                 }
                             }
