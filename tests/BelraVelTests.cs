@@ -124,6 +124,10 @@ namespace Toolset.Tests
                 Assert.Equal(-5, Run(Associate(env)));
                 Assert.Contains("Unable to open workset dgnws file", File.ReadAllText(TempFile("FilesAssociated.txt")));
 
+                env.Set("_USTN_WORKSETDGNWS", null);
+                Assert.Equal(-1, Run(Associate(env)));
+                Assert.Contains("Unforeseen Error", File.ReadAllText(TempFile("FilesAssociated.txt")));
+
                 Assert.All(Directory.GetFiles(env.PathOf("seeds")), f => Assert.Null(XDocument.Load(f).Root.Element("WorkSet")));
             }
         }

@@ -302,7 +302,18 @@ namespace BelraVel
                     }
                 }
             }
-            catch { }
+            catch (Exception err)
+            {
+                // Any other failure, such as an undefined dgnws variable, returns -1 rather than the
+                // 0 of a run with nothing to do, and is logged when the log can be written.
+                try
+                {
+                    File.WriteAllLines(Path.GetTempPath() + "\\" + "FilesAssociated.txt", new[] { "Failed to Associate seed files, Unforeseen Error: " + err.Message });
+                }
+                catch { }
+                result = -1;
+                return result;
+            }
             return 0;
         }
     }
