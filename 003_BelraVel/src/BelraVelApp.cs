@@ -240,9 +240,8 @@ namespace BelraVel
                                                 }
                                                 else
                                                 {
-                                                    // When a design file fails to load it is not
-                                                    // released on this path.
                                                     filesAssociated.Add("Failed to Open " + fileToUpdate + ", File not Associated with " + workSpace + "/" + workSet);
+                                                    designFile.Release();
                                                 }
                                             }
                                             catch (Exception err)
@@ -264,6 +263,7 @@ namespace BelraVel
                                     }
                                     else
                                     {
+                                        workSetFile.Release();
                                         filesAssociated.Add("Failed to Associate seed files with " + workSpace + " / " + workSet + ", Unable to open workset dgnws file");
                                         File.WriteAllLines(Path.GetTempPath() + "\\" + "FilesAssociated.txt", filesAssociated);
                                         // Negative codes mark the stage that stopped the run: -3
