@@ -107,10 +107,11 @@ namespace QuanoDex.ViewModels
                                             {
                                                 string curname = ODOTPWWrappers.PWWrappers.aaApi_GetDocumentStringProperty(21, i);
                                                 // Only the file name part is compared, ignoring
-                                                // case. The break after the item is added means the
+                                                // case; a document without a file name is passed
+                                                // over. The break after the item is added means the
                                                 // first matching document in the folder is the one
                                                 // used.
-                                                if (curname.ToUpper() == Path.GetFileName(selectedPIDFolder + curIndexFile.RelPath).ToUpper())
+                                                if (curname != null && curname.ToUpper() == Path.GetFileName(selectedPIDFolder + curIndexFile.RelPath).ToUpper())
                                                 {
                                                     //found the specific file!
                                                     string dgnXMLDesc = "";

@@ -426,7 +426,7 @@ namespace QuanoDex.ViewModels
                             if (PWWrappers.aaApi_GetDocumentNumericProperty(18, j) == 0)
                             {
                                 var fname = PWWrappers.aaApi_GetDocumentStringProperty(21, j);
-                                if (fname.ToUpper().StartsWith((cty + "-" + PID + "-CADDFiles").ToUpper()) && fname.ToUpper().EndsWith(".ZIP"))
+                                if (fname != null && fname.ToUpper().StartsWith((cty + "-" + PID + "-CADDFiles").ToUpper()) && fname.ToUpper().EndsWith(".ZIP"))
                                 {
                                     pwFilenames.Add(fname);
                                 }

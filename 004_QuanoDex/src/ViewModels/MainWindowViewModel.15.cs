@@ -391,7 +391,7 @@ namespace QuanoDex.ViewModels
                                 {
                                     var fn = PWWrappers.aaApi_GetDocumentStringProperty(21, rr);
                                     // File names are matched without regard to case.
-                                    if (fn.ToUpper() == strList[1].ToUpper())
+                                    if (fn != null && fn.ToUpper() == strList[1].ToUpper())
                                     {
                                         docID = PWWrappers.aaApi_GetDocumentNumericProperty(1, rr);
                                         gotDoc = true;
