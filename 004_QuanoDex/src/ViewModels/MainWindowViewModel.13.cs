@@ -148,70 +148,72 @@ namespace QuanoDex.ViewModels
 
             }
             ZipFile z = ZipFile.Create(tempFolder + cty + "-" + PID + "-CADDFiles.zip");
-            z.BeginUpdate();
-            foreach (FileItem f in filesToZip)
+            try
             {
-                // selectedPIDFolder and RelPath are joined by plain concatenation, so the folder
-                // string must end with a separator. The zip entry keeps the same relative path.
-                if (File.Exists(selectedPIDFolder + f.RelPath))
+                z.BeginUpdate();
+                foreach (FileItem f in filesToZip)
                 {
-                    // GPK files are added from a copy in the temp folder rather than from the
-                    // project folder.
-                    if (f.Name.ToUpper().Contains(".GPK"))
+                    // selectedPIDFolder and RelPath are joined by plain concatenation, so the folder
+                    // string must end with a separator. The zip entry keeps the same relative path.
+                    if (File.Exists(selectedPIDFolder + f.RelPath))
                     {
-                        string fileName = Path.GetFileName(selectedPIDFolder + f.RelPath);
-                        File.Delete(tempFolder + fileName);
-                        File.Copy(selectedPIDFolder + f.RelPath, tempFolder + fileName, true);
-                        z.Add(tempFolder + fileName, "\\" + f.RelPath);
+                        // GPK files are added from a copy in the temp folder rather than from the
+                        // project folder. Each copy gets a name of its own: the zip reads the
+                        // copies only at the commit, and GPKs in different folders may share a
+                        // name.
+                        if (f.Name.ToUpper().Contains(".GPK"))
+                        {
+                            string fileName = Guid.NewGuid().ToString() + "-" + Path.GetFileName(selectedPIDFolder + f.RelPath);
+                            File.Delete(tempFolder + fileName);
+                            File.Copy(selectedPIDFolder + f.RelPath, tempFolder + fileName, true);
+                            z.Add(tempFolder + fileName, "\\" + f.RelPath);
+                        }
+                        else
+                        {
+                            z.Add(selectedPIDFolder + f.RelPath, "\\" + f.RelPath);
+                        }
                     }
                     else
                     {
-                        z.Add(selectedPIDFolder + f.RelPath, "\\" + f.RelPath);
+                        // A missing file does not stop the zip. It is logged and the result becomes
+                        // false.
+                        ez = false;
+                        log.Add(new Logger() { Type = LogTypes.Warning, message = "Could not add file to zip, \n " + f.RelPath, BrushColor = Brushes.Orange });
+                        notfound.Add(f);
                     }
+                }
+                File.Delete(tempFolder + "disclaimer.txt");
+                using (StreamWriter sw = File.CreateText(tempFolder + "disclaimer.txt"))
+                {
+                    sw.WriteLine(@"Note:  The information provided is for general information purposes only. Unless otherwise specifically designated as a Bid Document through an Addenda, Proposal, Special Provision, Plans, or Supplemental Specification, this information shall NOT be considered a Bid Document (as defined by the C&MS) nor Contract Document (as defined by the C&MS) upon Contract execution.  It is being provided in good faith, however the Department makes no representation or warranty of any kind, express or implied, regarding the accuracy, adequacy, validity, reliability or completeness of any information.  The Northwind Highway Agency assumes no responsibility for errors or omissions in the contents and any action taken upon the information provided is strictly at the users risk.  Computer viruses may be transmitted through electronic media.  The Department makes every attempt to reduce potential computer viruses within its computer systems, but the Department accepts no liability for damage caused by any virus transmitted through the sharing of this information.");
+                }
+                z.Add(tempFolder + "disclaimer.txt", "disclaimer.txt");
+                // The workbook is saved first so the copy placed in the zip holds the current
+                // in-memory edits.
+                if (GlobalVars.xlWorkBook.Saved == false)
+                {
+                    GlobalVars.xlWorkBook.Save();
+                }
+                string INDloc = GlobalVars.xlWorkBook.FullName;
+                string INDext = Path.GetExtension(INDloc);
+                // A workbook opened from a web location has a URL as its FullName. It is mapped to the
+                // local synced copy, and when no mapping is found the empty path makes File.Exists
+                // false.
+                if (INDloc.ToUpper().Contains("HTTP"))
+                {
+                    INDloc = GetLocalPath(INDloc);
+                }
+                if (File.Exists(@INDloc))
+                {
+                    File.Copy(@INDloc, tempFolder + "tempIndex" + INDext, true);
+                    // The entry is always named cty-PID-ProjectIndex plus the workbook's extension,
+                    // whatever the workbook's own file name is.
+                    z.Add(tempFolder + "tempIndex" + INDext, cty + "-" + PID + "-ProjectIndex" + INDext);
                 }
                 else
                 {
-                    // A missing file does not stop the zip. It is logged and the result becomes
-                    // false.
-                    ez = false;
-                    log.Add(new Logger() { Type = LogTypes.Warning, message = "Could not add file to zip, \n " + f.RelPath, BrushColor = Brushes.Orange });
-                    notfound.Add(f);
+                    log.Add(new Logger() { Type = LogTypes.Error, message = "Index file not found and couldn't be added to root of zip file", BrushColor = Brushes.Red });
                 }
-            }
-            File.Delete(tempFolder + "disclaimer.txt");
-            using (StreamWriter sw = File.CreateText(tempFolder + "disclaimer.txt"))
-            {
-                sw.WriteLine(@"Note:  The information provided is for general information purposes only. Unless otherwise specifically designated as a Bid Document through an Addenda, Proposal, Special Provision, Plans, or Supplemental Specification, this information shall NOT be considered a Bid Document (as defined by the C&MS) nor Contract Document (as defined by the C&MS) upon Contract execution.  It is being provided in good faith, however the Department makes no representation or warranty of any kind, express or implied, regarding the accuracy, adequacy, validity, reliability or completeness of any information.  The Northwind Highway Agency assumes no responsibility for errors or omissions in the contents and any action taken upon the information provided is strictly at the users risk.  Computer viruses may be transmitted through electronic media.  The Department makes every attempt to reduce potential computer viruses within its computer systems, but the Department accepts no liability for damage caused by any virus transmitted through the sharing of this information.");
-            }
-            z.Add(tempFolder + "disclaimer.txt", "disclaimer.txt");
-            // The workbook is saved first so the copy placed in the zip holds the current
-            // in-memory edits.
-            if (GlobalVars.xlWorkBook.Saved == false)
-            {
-                GlobalVars.xlWorkBook.Save();
-            }
-            string INDloc = GlobalVars.xlWorkBook.FullName;
-            string INDext = Path.GetExtension(INDloc);
-            // A workbook opened from a web location has a URL as its FullName. It is mapped to the
-            // local synced copy, and when no mapping is found the empty path makes File.Exists
-            // false.
-            if (INDloc.ToUpper().Contains("HTTP"))
-            {
-                INDloc = GetLocalPath(INDloc);
-            }
-            if (File.Exists(@INDloc))
-            {
-                File.Copy(@INDloc, tempFolder + "tempIndex" + INDext, true);
-                // The entry is always named cty-PID-ProjectIndex plus the workbook's extension,
-                // whatever the workbook's own file name is.
-                z.Add(tempFolder + "tempIndex" + INDext, cty + "-" + PID + "-ProjectIndex" + INDext);
-            }
-            else
-            {
-                log.Add(new Logger() { Type = LogTypes.Error, message = "Index file not found and couldn't be added to root of zip file", BrushColor = Brushes.Red });
-            }
-            try
-            {
                 z.CommitUpdate();
                 z.Close();
                 if (selectedZipFolderPWID > 0)
@@ -220,7 +222,8 @@ namespace QuanoDex.ViewModels
                     // check whether it exists, then assign sequentially name appended to numbers
                     int docs = ODOTPWWrappers.PWWrappers.aaApi_SelectDocumentsByProjectId(selectedZipFolderPWID);
                     // Only documents whose numeric property 18 is 0 are considered. Their names
-                    // containing the base zip name are collected for the numbering check below.
+                    // that start with cty-PID-CADDFiles and end in .zip, numbered or not, are
+                    // collected for the numbering check below.
                     if (docs > 0)
                     {
                         List<string> names = new List<string>();
@@ -229,7 +232,7 @@ namespace QuanoDex.ViewModels
                             if (ODOTPWWrappers.PWWrappers.aaApi_GetDocumentNumericProperty(18, b) == 0)
                             {
                                 string name = ODOTPWWrappers.PWWrappers.aaApi_GetDocumentStringProperty(21, b);
-                                if (name.ToUpper().Contains((cty + "-" + PID + "-CADDFiles.zip").ToUpper()))
+                                if (name != null && name.ToUpper().StartsWith((cty + "-" + PID + "-CADDFiles").ToUpper()) && name.ToUpper().EndsWith(".ZIP"))
                                 {
                                     names.Add(name);
                                 }
@@ -322,8 +325,10 @@ namespace QuanoDex.ViewModels
             }
             catch (Exception ex)
             {
-                log.Add(new Logger() { Type = LogTypes.Error, message = "Unforeseen error happened while creating zip file, \n " + ex.Message.ToString(), BrushColor = Brushes.White });
+                log.Add(new Logger() { Type = LogTypes.Error, message = "Unforeseen error happened while creating zip file, \n " + ex.Message.ToString(), BrushColor = Brushes.Red });
                 ez = false;
+                // The zip is closed first, or its open handle stops the delete.
+                z.Close();
                 File.Delete(tempFolder + cty + "-" + PID + "-CADDFiles.zip");
             }
             // Removing the folder also removes the disclaimer, the GPK copies and the index copy.

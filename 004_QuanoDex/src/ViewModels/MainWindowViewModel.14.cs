@@ -36,6 +36,7 @@ namespace QuanoDex.ViewModels
                 PWWrappers.aaApi_SetUserNumericSetting(151, 1);
             }
             bool fileCopiedSuccess = true;
+            bool dontCleanup = false;
             List<FileItem> failedToCopyFiles = new List<FileItem>();
             // The GUID makes the folder new for each run, so the deletes that follow normally find
             // nothing. Their errors are ignored.
@@ -374,38 +375,38 @@ namespace QuanoDex.ViewModels
             }
             // Entries are named by RelPath, so the zip keeps the folder layout relative to the
             // project. Files not fetched are skipped.
-            zipFile.BeginUpdate();
-            foreach (FileItem fi in filesToZip)
-            {
-                if (fi.isCopiedOut)
-                {
-                    zipFile.Add(fi.CopiedOutPath, fi.RelPath);
-                }
-                else
-                {
-                    continue;
-                }
-            }
-            System.IO.File.Delete(tempFolderPath + "disclaimer.txt");
-            using (System.IO.StreamWriter sw = System.IO.File.CreateText(tempFolderPath + "disclaimer.txt"))
-            {
-                sw.WriteLine("Note:  The information provided is for general information purposes only. Unless otherwise specifically designated as a Bid Document through an Addenda, Proposal, Special Provision, Plans, or Supplemental Specification, this information shall NOT be considered a Bid Document (as defined by the C&MS) nor Contract Document (as defined by the C&MS) upon Contract execution.  It is being provided in good faith, however the Department makes no representation or warranty of any kind, express or implied, regarding the accuracy, adequacy, validity, reliability or completeness of any information.  The Northwind Roads Agency assumes no responsibility for errors or omissions in the contents and any action taken upon the information provided is strictly at the users risk.  Computer viruses may be transmitted through electronic media.  The Department makes every attempt to reduce potential computer viruses within its computer systems, but the Department accepts no liability for damage caused by any virus transmitted through the sharing of this information.");
-            }
-            // Unsaved workbook changes, including the DGNInfo rows, are saved before the file is
-            // copied, so the copy in the zip carries them.
-            zipFile.Add(tempFolderPath + "disclaimer.txt", "disclaimer.txt"); if (GlobalVars.xlWorkBook.Saved == true) { } else { GlobalVars.xlWorkBook.Save(); }
-
-
-
-            string sProjectIndexPath = GlobalVars.xlWorkBook.FullName;
-            string sExt = System.IO.Path.GetExtension(sProjectIndexPath);
-            // The zip reads a copy of the workbook rather than the file Excel has open. Inside the
-            // zip it is named cty-PID-ProjectIndex plus the workbook's own extension.
-            System.IO.File.Copy(sProjectIndexPath, tempFolderPath + "tempIndex" + sExt, true);
-            zipFile.Add(tempFolderPath + "tempIndex" + sExt, cty + "-" + PID + "-ProjectIndex" + sExt);
-
             try
             {
+                zipFile.BeginUpdate();
+                foreach (FileItem fi in filesToZip)
+                {
+                    if (fi.isCopiedOut)
+                    {
+                        zipFile.Add(fi.CopiedOutPath, fi.RelPath);
+                    }
+                    else
+                    {
+                        continue;
+                    }
+                }
+                System.IO.File.Delete(tempFolderPath + "disclaimer.txt");
+                using (System.IO.StreamWriter sw = System.IO.File.CreateText(tempFolderPath + "disclaimer.txt"))
+                {
+                    sw.WriteLine("Note:  The information provided is for general information purposes only. Unless otherwise specifically designated as a Bid Document through an Addenda, Proposal, Special Provision, Plans, or Supplemental Specification, this information shall NOT be considered a Bid Document (as defined by the C&MS) nor Contract Document (as defined by the C&MS) upon Contract execution.  It is being provided in good faith, however the Department makes no representation or warranty of any kind, express or implied, regarding the accuracy, adequacy, validity, reliability or completeness of any information.  The Northwind Roads Agency assumes no responsibility for errors or omissions in the contents and any action taken upon the information provided is strictly at the users risk.  Computer viruses may be transmitted through electronic media.  The Department makes every attempt to reduce potential computer viruses within its computer systems, but the Department accepts no liability for damage caused by any virus transmitted through the sharing of this information.");
+                }
+                // Unsaved workbook changes, including the DGNInfo rows, are saved before the file is
+                // copied, so the copy in the zip carries them.
+                zipFile.Add(tempFolderPath + "disclaimer.txt", "disclaimer.txt"); if (GlobalVars.xlWorkBook.Saved == true) { } else { GlobalVars.xlWorkBook.Save(); }
+
+
+
+                string sProjectIndexPath = GlobalVars.xlWorkBook.FullName;
+                string sExt = System.IO.Path.GetExtension(sProjectIndexPath);
+                // The zip reads a copy of the workbook rather than the file Excel has open. Inside the
+                // zip it is named cty-PID-ProjectIndex plus the workbook's own extension.
+                System.IO.File.Copy(sProjectIndexPath, tempFolderPath + "tempIndex" + sExt, true);
+                zipFile.Add(tempFolderPath + "tempIndex" + sExt, cty + "-" + PID + "-ProjectIndex" + sExt);
+
                 // CommitUpdate reads all queued source files, so PWExport may only be deleted
                 // after it.
                 zipFile.CommitUpdate();
@@ -495,8 +496,10 @@ namespace QuanoDex.ViewModels
                     }
                     else
                     {
-                        log.Add(new Logger() { Type = LogTypes.Error, message = "Zip file created but failed to save to PW, zip file saved to temp location, \n " + sPathName, BrushColor = Brushes.White });
+                        log.Add(new Logger() { Type = LogTypes.Error, message = "Zip file created but failed to save to PW, zip file saved to temp location, \n " + sPathName, BrushColor = Brushes.Red });
                         fileCopiedSuccess = false;
+                        // The temp folder is kept so the zip is still at the path given in the log.
+                        dontCleanup = true;
                     }
 
                 }
@@ -530,18 +533,22 @@ namespace QuanoDex.ViewModels
             }
             catch (Exception ee)
             {
-                // Any exception while committing or storing is logged, fails the result, and
-                // removes the temp zip.
-                log.Add(new Logger() { Type = LogTypes.Error, message = "Unforeseen error happened while creating zip file, \n " + ee.Message.ToString(), BrushColor = Brushes.White });
+                // Any exception while filling, committing or storing the zip is logged, fails the
+                // result, and closes and removes the temp zip.
+                log.Add(new Logger() { Type = LogTypes.Error, message = "Unforeseen error happened while creating zip file, \n " + ee.Message.ToString(), BrushColor = Brushes.Red });
                 fileCopiedSuccess = false;
+                zipFile.Close();
                 System.IO.File.Delete(tempFolderPath + cty + "-" + PID + "-CADDFiles.zip");
 
             }
             try
             {
                 // Removes the whole temp folder, including the extracted add-in files and the
-                // workbook copy. Errors are ignored.
-                System.IO.Directory.Delete(tempFolderPath, true);
+                // workbook copy, unless a failed upload left the zip there. Errors are ignored.
+                if (!dontCleanup)
+                {
+                    System.IO.Directory.Delete(tempFolderPath, true);
+                }
             }
             catch
             {
