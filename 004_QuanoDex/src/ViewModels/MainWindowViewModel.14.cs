@@ -261,7 +261,7 @@ namespace QuanoDex.ViewModels
                                                 type = LogTypes.Warning;
                                                 brushColor = Brushes.Orange;
                                                 logMessage = "  " + lines[i].Replace("\r", "");
-                                                if (lines[i + 1].StartsWith("   "))
+                                                if (i + 1 < lines.Length && lines[i + 1].StartsWith("   "))
                                                 {
                                                     logMessage = logMessage + "\n  " + lines[i + 1].Replace("\r", "");
                                                     i++;

@@ -68,6 +68,7 @@ namespace QuanoDex.ViewModels
             }
             catch (Exception e)
             {
+                Mouse.OverrideCursor = null;
                 // The same text goes to the status line and to the error log.
                 this.resultText = "Failed to Select WorkSet Folder\n" + e.Message.ToString();
                 this.resultBrushColor = Brushes.Red;
