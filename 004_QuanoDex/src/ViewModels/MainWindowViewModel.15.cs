@@ -35,10 +35,11 @@ namespace QuanoDex.ViewModels
             {
                 try
                 {
-                    FileStream fs = System.IO.File.Create(saveFullPath);
-                    XmlSerializer x = new XmlSerializer(typeof(FilesList));
-                    x.Serialize(fs, files);
-                    fs.Close();
+                    using (FileStream fs = System.IO.File.Create(saveFullPath))
+                    {
+                        XmlSerializer x = new XmlSerializer(typeof(FilesList));
+                        x.Serialize(fs, files);
+                    }
 
 
                     return true;
@@ -340,8 +341,9 @@ namespace QuanoDex.ViewModels
             // Windows path.
             string topFolderID = theStr.ToString().Replace("/", "\\");
 
-            // The prefix is compared without regard to case.
-            if (localPath.ToUpper().StartsWith(topFolderID.ToUpper()))
+            // The prefix is compared without regard to case. The top folder itself has nothing
+            // after it to map.
+            if (localPath.Length > topFolderID.Length && localPath.ToUpper().StartsWith(topFolderID.ToUpper()))
             {
                 // The +1 also drops the separator after the top folder. For example, with a top
                 // folder of C:\pw\work and a path of C:\pw\work\dms00123\a.dgn, strShort is
