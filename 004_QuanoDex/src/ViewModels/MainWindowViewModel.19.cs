@@ -97,12 +97,12 @@ namespace QuanoDex.ViewModels
 
                                 string tempFilePath = tempfileName.ToString();
                                 // Rebuilds the workbook name used to find the file among open
-                                // Excel workbooks. If the third character is ':', the first three
+                                // Excel workbooks. If the second character is ':', the first three
                                 // characters are dropped. Otherwise everything up to the second
                                 // backslash found from index 2 is dropped, so
                                 // "\\srv\share\dir\a.xlsx" gives "dir\a.xlsx". Paths shorter than
                                 // three characters throw into the outer catch.
-                                string xlMajorVersionRebuilt = ""; if (tempFilePath.Substring(2, 1) == ":") { xlMajorVersionRebuilt = tempFilePath.Substring(3, tempFilePath.Length - 3); }
+                                string xlMajorVersionRebuilt = ""; if (tempFilePath.Substring(1, 1) == ":") { xlMajorVersionRebuilt = tempFilePath.Substring(3, tempFilePath.Length - 3); }
                                 else {int one = tempFilePath.IndexOf("\\", 2); int two = tempFilePath.IndexOf("\\", one + 1); xlMajorVersionRebuilt = tempFilePath.Substring(two + 1, tempFilePath.Length - two - 1); }
 
                                 bool fileopen = excelConnectorMethods.isExcelOpenbyName(xlMajorVersionRebuilt);
@@ -213,6 +213,7 @@ namespace QuanoDex.ViewModels
                     resultText = "Unable to open existing Index file or unable to create a new Index file! Can not place any data to excel file!";
                     resultBrushColor = Brushes.Red;
                     log.Add(new Logger { Type = LogTypes.Error, message = resultText, BrushColor = Brushes.Red });
+                    enableFolderTab = false; enableIndexProcessingTab = false;
                 }
                 else
                 {

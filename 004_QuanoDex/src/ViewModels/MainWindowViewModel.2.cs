@@ -148,7 +148,7 @@ namespace QuanoDex.ViewModels
                         // the next line.
                         _xlFileListSheet.ListObjects.Add(
                             xlSrcRange,
-                            _xlFileListSheet.Range["A1:N1"],
+                            _xlFileListSheet.Range["A1:O1"],
                             missingAddress,
                             xlYes,
                             missingAddress).Name = "ProjectFiles";
@@ -172,10 +172,10 @@ namespace QuanoDex.ViewModels
                             Formula1: string.Join(", ", documentTypeCatList));
                     }
 
-                    // Formatting row $1 on cols $A$:$N
+                    // Formatting row $1 on cols $A$:$O
 
                     {
-                        _xlFileListSheet.Columns["A:N"].AutoFit();
+                        _xlFileListSheet.Columns["A:O"].AutoFit();
                     }
 
                     // Release ComObject _xlFileListSheet

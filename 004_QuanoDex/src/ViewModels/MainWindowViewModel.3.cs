@@ -47,7 +47,7 @@ namespace QuanoDex.ViewModels
                 //Create sheet name from selected...
                 string fileName = "";
                 // A null or too-short path throws here and ends up in the catch below.
-                if (LocalPath.Substring(2, 1) == ":")
+                if (LocalPath.Substring(1, 1) == ":")
                 {
                     //replace first 3 chars containing "(e.g.) C:\"
                     fileName = LocalPath.Substring(3, LocalPath.Length - 3);
@@ -131,7 +131,7 @@ namespace QuanoDex.ViewModels
             catch (Exception e)
             {
                 resultText = "Unforeseen error occurred when opening index file!" + e.Message.ToString();
-                resultBrushColor = System.Windows.Media.Brushes.White;
+                resultBrushColor = System.Windows.Media.Brushes.Red;
                 log.Add(
                 new Logger()
                 {
