@@ -21,6 +21,8 @@ namespace QuanoDex.ViewModels
     {
         public void updateIndexwithFolderOwnersCommandMethod()
         {
+            dynamic indexSheet = null;
+            dynamic listObj = null;
             try
             {
                 // Cursor and status are set on the UI thread before the slower Excel work begins.
@@ -38,7 +40,6 @@ namespace QuanoDex.ViewModels
                     log.Add(new Logger { Type = LogTypes.Error, message = resultText, BrushColor = resultBrushColor });
                     return;
                 }
-                dynamic indexSheet;
                 try
                 {
                     // The indexer throws when the sheet is absent. That case also disables both
@@ -55,7 +56,6 @@ namespace QuanoDex.ViewModels
                     return;
                 }
 
-                dynamic listObj;
                 // ListObjects is 1-based. If no table is named ProjectFolders, nothing is written
                 // and the status stays at the ellipsis.
                 for (int i = 1; i <= indexSheet.ListObjects.Count; i++)
@@ -90,8 +90,12 @@ namespace QuanoDex.ViewModels
                             listObj.Resize(listObj.Range.Resize[listRows.GetLength(0) + 2, 3]);
                         }
                         // Writes the whole array in one assignment, starting at the first body
-                        // cell.
-                        indexSheet.Range[listObj.DataBodyRange.Cells[1, 1], listObj.DataBodyRange.Cells[listRows.GetLength(0), 3]] = listRows;
+                        // cell. With no owners there is nothing to write, and the range would
+                        // reach back into the header row.
+                        if (listRows.GetLength(0) > 0)
+                        {
+                            indexSheet.Range[listObj.DataBodyRange.Cells[1, 1], listObj.DataBodyRange.Cells[listRows.GetLength(0), 3]] = listRows;
+                        }
 
                         indexSheet.Columns["A:C"].AutoFit();
                         indexSheet.Activate();
@@ -100,7 +104,6 @@ namespace QuanoDex.ViewModels
                         resultBrushColor = System.Windows.Media.Brushes.Green;
                         log.Add(new Logger { Type = LogTypes.Success, message = "Placed Folder Owners info to Index", BrushColor = resultBrushColor });
 
-                        Marshal.ReleaseComObject(indexSheet);
                         enableIndexProcessingTab = true;
                         if (indexContainsDGNs)
                         {
@@ -121,6 +124,10 @@ namespace QuanoDex.ViewModels
             }
             finally
             {
+                // The table and the sheet are released on every path too, whether or not the
+                // table was found.
+                try { if (listObj != null) Marshal.ReleaseComObject(listObj); } catch { }
+                try { if (indexSheet != null) Marshal.ReleaseComObject(indexSheet); } catch { }
                 // Runs on every path, including the early returns, so the wait cursor never stays.
                 Mouse.OverrideCursor = null;
             }

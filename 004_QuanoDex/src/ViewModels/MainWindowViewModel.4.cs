@@ -23,6 +23,7 @@ namespace QuanoDex.ViewModels
         /// </summary>
         public bool validateExistingIndex()
         {
+            dynamic worksheet = null;
             try
             {
                 if (GlobalVars.xlWorkBook != null)
@@ -43,7 +44,7 @@ namespace QuanoDex.ViewModels
                     // inclusive.
                     for (int ws_num = 1; ws_num <= GlobalVars.xlWorkBook.Worksheets.Count; ws_num++)
                     {
-                        dynamic worksheet = GlobalVars.xlWorkBook.Worksheets[ws_num];
+                        worksheet = GlobalVars.xlWorkBook.Worksheets[ws_num];
 
                         // Sheet names are compared case-sensitively here, so a sheet whose name
                         // differs only in case is not recognised.
@@ -234,7 +235,8 @@ namespace QuanoDex.ViewModels
             catch (Exception ex)
             {
                 // Any exception from the COM calls or dynamic lookups marks the index invalid
-                // instead of propagating.
+                // instead of propagating. The sheet being checked is released here too.
+                try { if (worksheet != null) Marshal.ReleaseComObject(worksheet); } catch { }
                 storedIndexFileValid = false;
                 return false;
             }

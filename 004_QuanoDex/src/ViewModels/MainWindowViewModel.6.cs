@@ -67,9 +67,10 @@ namespace QuanoDex.ViewModels
                             {
                                 // The top-level folder is the text before the first backslash,
                                 // uppercased so case variants count once; "Arch\Plans\a.dwg" gives
-                                // "ARCH".
-                                string subf = tf[pnfile, 1].Substring(0, tf[pnfile, 1].IndexOf("\\")).ToUpper();
-                                if (!RootSubFolders.ContainsKey(subf))
+                                // "ARCH". A blank row or a file at the project root has none.
+                                int slash = tf[pnfile, 1].IndexOf("\\");
+                                string subf = slash < 0 ? "" : tf[pnfile, 1].Substring(0, slash).ToUpper();
+                                if (subf != "" && !RootSubFolders.ContainsKey(subf))
                                 {
                                     RootSubFolders.Add(subf, subf);
                                 }
@@ -98,11 +99,11 @@ namespace QuanoDex.ViewModels
                                 };
                                 Files.Add(item);
                             }
+                        }
 
-                            if (tblFiles != null)
-                            {
-                                Marshal.ReleaseComObject(tblFiles);
-                            }
+                        if (tblFiles != null)
+                        {
+                            Marshal.ReleaseComObject(tblFiles);
                         }
 
                         // Only the first table named ProjectFiles is read.

@@ -85,11 +85,11 @@ namespace QuanoDex.ViewModels
                                     folderOwners.Add(folderOwner);
                                 }
                             }
-                            //clean up
-                            if (listObject != null)
-                            {
-                                Marshal.ReleaseComObject(listObject);
-                            }
+                        }
+                        //clean up
+                        if (listObject != null)
+                        {
+                            Marshal.ReleaseComObject(listObject);
                         }
                         // Only the first table named ProjectFolders is read; any later tables are
                         // never examined.
