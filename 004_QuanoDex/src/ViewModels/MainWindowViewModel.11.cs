@@ -23,7 +23,7 @@ namespace QuanoDex.ViewModels
         /// <summary>
         /// Reads DGNInfo.xml, links each reference that is not flagged missing to a project file,
         /// writes the list as XML lines into the DGNInfo sheet, then repopulates the file items.
-        /// Returns true when the XML file was absent.
+        /// Returns true when the XML file was absent or its lines could not be written to the sheet.
         /// </summary>
         public bool readinDGNDataXML(string tempPath, List<FileItem> filestoUpdate)
         {
@@ -126,7 +126,9 @@ namespace QuanoDex.ViewModels
                             dgnData.Range("A1:A" + (datalines.Count()).ToString()).Value = GlobalVars.xlApp.Transpose(datalines);
                         }
                         catch
-                        {                           
+                        {
+                            log.Add(new Logger { Type = LogTypes.Error, message = "Unable to write DGN Info to the index file!", BrushColor = Brushes.Red });
+                            GetDataWithErrors = true;
                         }
 
                     }
@@ -145,6 +147,8 @@ namespace QuanoDex.ViewModels
                 }
                 catch
                 {
+                    log.Add(new Logger { Type = LogTypes.Error, message = "Unable to write DGN Info to the index file!", BrushColor = Brushes.Red });
+                    GetDataWithErrors = true;
                     try
                     {
                         Marshal.ReleaseComObject(dgnData);
@@ -536,6 +540,7 @@ namespace QuanoDex.ViewModels
 
                 }
             }
+            PWWrappers.aaApi_DmsDataBufferFree(children);
 
             return returnList;
         }

@@ -2,13 +2,14 @@ using System;
 using System.ComponentModel;
 using System.Windows;
 using QuanoDex.Globals;
+using QuanoDex.Models;
 
 namespace QuanoDex.ViewModels
 {
     public partial class MainWindowViewModel : INotifyPropertyChanged, IDataErrorInfo
     {
         /// <summary>
-        /// Failures are swallowed, so callers cannot tell whether the cells were written.
+        /// A failure is logged as an error; the caller goes on.
         /// </summary>
         public void placeDGNInfoMiscDatatoExcel()
         {
@@ -35,6 +36,7 @@ namespace QuanoDex.ViewModels
             }
             catch
             {
+                log.Add(new Logger { Type = LogTypes.Error, message = "Unable to write the PID folder, PID and county to the DGNInfo sheet!", BrushColor = System.Windows.Media.Brushes.Red });
                 try
                 {
                     // Reached if the lookup or a write fails; the sheet is still null if the
