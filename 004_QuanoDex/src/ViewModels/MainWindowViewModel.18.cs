@@ -390,7 +390,7 @@ namespace QuanoDex.ViewModels
 
                     resultText = "Processing selected Folders Complete but some files listed in existing index could not be found, see previous errors for more details";
                     resultBrushColor = System.Windows.Media.Brushes.Orange;
-                    log.Add(new Logger { Type = LogTypes.Error, message = resultText, BrushColor = System.Windows.Media.Brushes.Orange });
+                    log.Add(new Logger { Type = LogTypes.Warning, message = resultText, BrushColor = System.Windows.Media.Brushes.Orange });
 
                 } else
                 {

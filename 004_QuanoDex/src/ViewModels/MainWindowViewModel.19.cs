@@ -328,7 +328,7 @@ namespace QuanoDex.ViewModels
                     {
                         resultText = "Updated Index Successfully!";
                         resultBrushColor = Brushes.Green;
-                        log.Add(new Logger { Type = LogTypes.Error, message = resultText, BrushColor = Brushes.Green });
+                        log.Add(new Logger { Type = LogTypes.Success, message = resultText, BrushColor = Brushes.Green });
                         enableFolderTab = true;
                         // Moves the user on to the folder tab after a successful update.
                         selectedTabIndex = 2;

@@ -188,7 +188,7 @@ namespace QuanoDex.ViewModels
                 {
                     resultText = "Zip file created successfully";
                     resultBrushColor = Brushes.Green;
-                    log.Add(new Logger { Type = LogTypes.Error, message = resultText, BrushColor = Brushes.Green });
+                    log.Add(new Logger { Type = LogTypes.Success, message = resultText, BrushColor = Brushes.Green });
                 }
                 else
                 {

@@ -111,6 +111,8 @@ namespace QuanoDex.ViewModels
                                     else
                                     {
                                         //failed to get displayname
+                                        //free the databuffer
+                                        PWWrappers.aaApi_DmsDataBufferFree(PWDSDatabuff);
                                         //store and set varibles
                                         GlobalVars.isPWLogedIn = false;
                                         GlobalVars.PWDSHandle = IntPtr.Zero;
@@ -335,7 +337,7 @@ namespace QuanoDex.ViewModels
         {
             FolderSelectDialog folderSelect = new FolderSelectDialog();
             folderSelect.Title = "Select PID folder";
-            if (this.selectedPIDFolderPWID != -1 && this.selectedPIDFolder != "")
+            if (this.selectedPIDFolderPWID == -1 && this.selectedPIDFolder != "")
             {
                 folderSelect.InitialDirectory = this.selectedPIDFolder;
             }
@@ -749,7 +751,7 @@ namespace QuanoDex.ViewModels
         {
             FolderSelectDialog folderSelect = new FolderSelectDialog();
             folderSelect.Title = "Select folder to save Cadd Files zip to!";
-            if (this.selectedZipFolderPWID != -1 && this.selectedZipFolder != "")
+            if (this.selectedZipFolderPWID == -1 && this.selectedZipFolder != "")
             {
                 folderSelect.InitialDirectory = this.selectedZipFolder;
             }
