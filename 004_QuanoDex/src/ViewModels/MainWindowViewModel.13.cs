@@ -354,55 +354,58 @@ namespace QuanoDex.ViewModels
             string result = "";
             try
             {
-                RegistryKey userRoot = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64);
-                RegistryKey onedriveKey = userRoot.OpenSubKey(@"Software\SyncEngines\Providers\OneDrive");
-
-                // A failure reading one provider entry only skips that entry. The remaining
-                // providers are still tried.
-                foreach (string keyName in onedriveKey.GetSubKeyNames())
+                using (RegistryKey userRoot = RegistryKey.OpenBaseKey(RegistryHive.CurrentUser, RegistryView.Registry64))
+                using (RegistryKey onedriveKey = userRoot.OpenSubKey(@"Software\SyncEngines\Providers\OneDrive"))
                 {
-                    try
+                    // A failure reading one provider entry only skips that entry. The remaining
+                    // providers are still tried.
+                    foreach (string keyName in onedriveKey.GetSubKeyNames())
                     {
-                        RegistryKey mountoint = onedriveKey.OpenSubKey(keyName);
-                        if (mountoint != null)
+                        try
                         {
-                            string UrlNamespace = "";
-                            string MountPoint = "";
-                            // Entries lacking either UrlNamespace or MountPoint cannot map a path
-                            // and are skipped.
-                            if (mountoint.GetValue("UrlNamespace", UrlNamespace) == null || (string)mountoint.GetValue("UrlNamespace", UrlNamespace) == "")
+                            using (RegistryKey mountoint = onedriveKey.OpenSubKey(keyName))
                             {
-                                // not this
-                            }
-                            else
-                            {
-                                if (mountoint.GetValue("MountPoint", MountPoint) == null || (string)mountoint.GetValue("MountPoint", MountPoint) == "")
+                                if (mountoint != null)
                                 {
-                                    // not this
-                                }
-                                else
-                                {
-                                    UrlNamespace = (string)mountoint.GetValue("UrlNamespace", "");
-                                    MountPoint = (string)mountoint.GetValue("MountPoint", "");
-                                    if (webPath.IndexOf(UrlNamespace) > -1)
+                                    string UrlNamespace = "";
+                                    string MountPoint = "";
+                                    // Entries lacking either UrlNamespace or MountPoint cannot map a path
+                                    // and are skipped.
+                                    if (mountoint.GetValue("UrlNamespace", UrlNamespace) == null || (string)mountoint.GetValue("UrlNamespace", UrlNamespace) == "")
                                     {
+                                        // not this
+                                    }
+                                    else
+                                    {
+                                        if (mountoint.GetValue("MountPoint", MountPoint) == null || (string)mountoint.GetValue("MountPoint", MountPoint) == "")
+                                        {
+                                            // not this
+                                        }
+                                        else
+                                        {
+                                            UrlNamespace = (string)mountoint.GetValue("UrlNamespace", "");
+                                            MountPoint = (string)mountoint.GetValue("MountPoint", "");
+                                            if (webPath.IndexOf(UrlNamespace) > -1)
+                                            {
 
-                                        // The text after the namespace is appended to the mount
-                                        // point with forward slashes turned into backslashes. For
-                                        // example, UrlNamespace + "A/B.xlsx" becomes MountPoint +
-                                        // "\A\B.xlsx".
-                                        string relPath = webPath.Substring(UrlNamespace.Length);
-                                        relPath = relPath.Replace('/', '\\');
-                                        webPath = MountPoint + "\\" + relPath;
-                                        result = webPath;
-                                        break;
+                                                // The text after the namespace is appended to the mount
+                                                // point with forward slashes turned into backslashes. For
+                                                // example, UrlNamespace + "A/B.xlsx" becomes MountPoint +
+                                                // "\A\B.xlsx".
+                                                string relPath = webPath.Substring(UrlNamespace.Length);
+                                                relPath = relPath.Replace('/', '\\');
+                                                webPath = MountPoint + "\\" + relPath;
+                                                result = webPath;
+                                                break;
+                                            }
+                                        }
                                     }
                                 }
                             }
                         }
-                    }
-                    catch
-                    {
+                        catch
+                        {
+                        }
                     }
                 }
             }

@@ -224,6 +224,7 @@ namespace QuanoDex.ViewModels
                             // Blocks until the drawing program exits, so the status and log files
                             // are final when read below.
                             process.WaitForExit();
+                            process.Dispose();
                         }
                         if (System.IO.File.Exists(tempFolderPath + "DGNInfoCurFile.txt"))
                         {

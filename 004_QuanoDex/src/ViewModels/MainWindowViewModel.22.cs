@@ -318,6 +318,7 @@ namespace QuanoDex.ViewModels
 
                         proc.Start();
                         proc.WaitForExit();
+                        proc.Dispose();
                     }
 
 

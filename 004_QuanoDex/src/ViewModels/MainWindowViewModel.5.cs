@@ -23,42 +23,46 @@ namespace QuanoDex.ViewModels
             {
                 // The 64-bit view is requested explicitly so a 32-bit process reads this key
                 // rather than being redirected to the 32-bit registry view.
-                var RegBase = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64);
-                var RegKey = RegBase.OpenSubKey(@"SOFTWARE\Bentley\Installed_Products");
-                // If the key is absent, RegKey is null and this throws; the outer catch then leads
-                // to the placeholder result.
-                foreach (string subKey in RegKey.GetSubKeyNames())
+                using (var RegBase = Microsoft.Win32.RegistryKey.OpenBaseKey(Microsoft.Win32.RegistryHive.LocalMachine, Microsoft.Win32.RegistryView.Registry64))
+                using (var RegKey = RegBase.OpenSubKey(@"SOFTWARE\Bentley\Installed_Products"))
                 {
-                    // Per-entry try, so an unreadable subkey or a non-string value failing a cast
-                    // skips only that entry.
-                    try
+                    // If the key is absent, RegKey is null and this throws; the outer catch then leads
+                    // to the placeholder result.
+                    foreach (string subKey in RegKey.GetSubKeyNames())
                     {
-                        RegistryKey myKey = RegKey.OpenSubKey(subKey);
-                        if (myKey != null)
+                        // Per-entry try, so an unreadable subkey or a non-string value failing a cast
+                        // skips only that entry.
+                        try
                         {
-                            string checkforemptypath = "";
-                            // Entries with a missing or empty configuration path are not listed.
-                            if (myKey.GetValue("ConfigurationPath", checkforemptypath) == null || (string)myKey.GetValue("ConfigurationPath", checkforemptypath) == "")
+                            using (RegistryKey myKey = RegKey.OpenSubKey(subKey))
                             {
-                                continue;
+                                if (myKey != null)
+                                {
+                                    string checkforemptypath = "";
+                                    // Entries with a missing or empty configuration path are not listed.
+                                    if (myKey.GetValue("ConfigurationPath", checkforemptypath) == null || (string)myKey.GetValue("ConfigurationPath", checkforemptypath) == "")
+                                    {
+                                        continue;
+                                    }
+                                    string appPath = (string)myKey.GetValue("ApplicationPath", "");
+                                    string name = (string)myKey.GetValue("DisplayProductName", "");
+                                    string version = (string)myKey.GetValue("Version", "");
+                                    string configPath = (string)myKey.GetValue("ConfigurationPath", "");
+                                    // Uppercasing makes the match case-insensitive. A missing display name
+                                    // gives "" and the entry is kept.
+                                    if (name.ToUpper().Contains("BENTLEY VIEW") || name.ToUpper().Contains("MICROSTATION POWERDRAFT"))
+                                    {
+                                        //Skip these
+                                        continue;
+                                    }
+                                    installConnectedPrograms.Add(new ConnectPrograms() { ConfigPath = configPath, apppath = appPath, Name = name, versionNum = version });
+                                }
                             }
-                            string appPath = (string)myKey.GetValue("ApplicationPath", "");
-                            string name = (string)myKey.GetValue("DisplayProductName", "");
-                            string version = (string)myKey.GetValue("Version", "");
-                            string configPath = (string)myKey.GetValue("ConfigurationPath", "");
-                            // Uppercasing makes the match case-insensitive. A missing display name
-                            // gives "" and the entry is kept.
-                            if (name.ToUpper().Contains("BENTLEY VIEW") || name.ToUpper().Contains("MICROSTATION POWERDRAFT"))
-                            {
-                                //Skip these
-                                continue;
-                            }
-                            installConnectedPrograms.Add(new ConnectPrograms() { ConfigPath = configPath, apppath = appPath, Name = name, versionNum = version });
                         }
-                    }
-                    catch
-                    {
+                        catch
+                        {
 
+                        }
                     }
                 }
             }
