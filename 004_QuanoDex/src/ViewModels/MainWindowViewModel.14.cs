@@ -88,9 +88,9 @@ namespace QuanoDex.ViewModels
                         fi.CopiedOutPath = "";
                     }
                 }
-                // Extension test is a case-insensitive Contains, not an equality. A DGN that
-                // failed to fetch is still listed, with an empty ExpLocalPath.
-                if (fi.fileExtention.ToUpper().Contains(".DGN"))
+                // Extension test is case-insensitive. A DGN that failed to fetch is still listed,
+                // with an empty ExpLocalPath.
+                if (fi.fileExtention.ToUpper() == ".DGN")
                 {
                     // The Imp fields start empty. Only the Org and Exp fields are filled from the
                     // fetched file.

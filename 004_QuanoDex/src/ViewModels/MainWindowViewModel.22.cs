@@ -45,6 +45,7 @@ namespace QuanoDex.ViewModels
         public void PopulateDGNInfoCommandMethod()
         {
             string tempdir = "";
+            bool enableOffline = false;
             try
             {
                 Application.Current.Dispatcher.Invoke(() =>
@@ -82,7 +83,6 @@ namespace QuanoDex.ViewModels
                 catch { }
 
                 //enable  offline mode
-                bool enableOffline = false;
                 if (selectedPIDFolderPWID > 0)
                 {
                     int val = PWWrappers.aaApi_GetUserNumericSetting(151);
@@ -136,8 +136,8 @@ namespace QuanoDex.ViewModels
                     }
 
 
-                    // Case-insensitive substring test on the whole path, not an extension check.
-                    if (file.FullPath.ToUpper().Contains(".DGN")) 
+                    // Case-insensitive test of the file's extension.
+                    if (Path.GetExtension(file.FullPath).ToUpper() == ".DGN")
                     {
                         Models.File newFile = new Models.File();
                         newFile.Name = file.Name;
@@ -177,6 +177,7 @@ namespace QuanoDex.ViewModels
                     if (enableOffline)
                     {
                         PWWrappers.aaApi_SetUserNumericSetting(151, 0);//this will set option to disallow connections in offline mode using cached datasources
+                        enableOffline = false;
                     }
                 }
 
@@ -417,6 +418,11 @@ namespace QuanoDex.ViewModels
             }
             finally
             {
+                // An exception before the restore above must not leave offline mode on.
+                if (enableOffline)
+                {
+                    PWWrappers.aaApi_SetUserNumericSetting(151, 0);
+                }
                 try
                 {
                     // Deleting the folder also removes the extracted add-in files and the
