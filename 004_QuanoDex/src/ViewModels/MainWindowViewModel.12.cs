@@ -9,9 +9,9 @@ namespace QuanoDex.ViewModels
     public partial class MainWindowViewModel : INotifyPropertyChanged, IDataErrorInfo
     {
         /// <summary>
-        /// A failure is logged as an error; the caller goes on.
+        /// A failure is logged as an error. Returns true when the cells were written.
         /// </summary>
-        public void placeDGNInfoMiscDatatoExcel()
+        public bool placeDGNInfoMiscDatatoExcel()
         {
             dynamic xlWorkSheet = null;
 
@@ -32,7 +32,7 @@ namespace QuanoDex.ViewModels
 
                 }
 
-
+                return true;
             }
             catch
             {
@@ -48,6 +48,7 @@ namespace QuanoDex.ViewModels
 
                 }
 
+                return false;
             }
         }
     }

@@ -285,7 +285,7 @@ namespace QuanoDex.ViewModels
                     locatedFilesSuccess = true;
 
                     #region  Write out additional DGN Info
-                    placeDGNInfoMiscDatatoExcel();
+                    locatedFilesSuccess = placeDGNInfoMiscDatatoExcel();
                     #endregion
 
                     #region Root Sub Files and Folder Owners
@@ -316,8 +316,8 @@ namespace QuanoDex.ViewModels
                     }
                     catch { }
 
-                    // Failures in the steps above surface as exceptions handled by the outer
-                    // catch, not through these flags.
+                    // Apart from the DGN info write, which clears locatedFilesSuccess, failures in
+                    // the steps above surface as exceptions handled by the outer catch.
                     bool locateFolderOwners = false;
                     setupFolderOwnerstab(foundCheckonFiles, out List<string> missingOwners);
                     log.Add(new Logger { Type = LogTypes.Message, message = "Read in owner information from Index file", BrushColor = Brushes.White });

@@ -365,10 +365,10 @@ namespace QuanoDex.ViewModels
                             if (!hasErr)
                             {
                                 List<string> xrefOwners;
-                                // Neither this step nor the next affects hasErr.
+                                // This step does not affect hasErr; the next one does.
                                 setupFolderOwnerstab(allFiles, out xrefOwners);
 
-                                placeDGNInfoMiscDatatoExcel();
+                                hasErr = !placeDGNInfoMiscDatatoExcel();
 
 
                             }
