@@ -189,7 +189,7 @@ namespace BelraVel
                                 // used only in log text.
                                 if (WorkSpaceManager.ActiveWorkSetName.ToUpper() == workSet.ToUpper())
                                 {
-                                    string path2 = ConfigurationManager.GetVariable("_USTN_WORKSETDGNWS");
+                                    string workSetDgnwsPath = ConfigurationManager.GetVariable("_USTN_WORKSETDGNWS");
                                     // The active work set is assigned back to itself before its
                                     // data is read.
                                     WorkSpaceManager.ActiveWorkSet = WorkSpaceManager.ActiveWorkSet;
@@ -198,7 +198,7 @@ namespace BelraVel
                                     DgnWorkSetInfo currentWorkSetInfo;
                                     DgnFile workSetFile = null;
                                     //open the dgnws file for the active workset.
-                                    workSetFile = DgnFile.Create(DgnDocument.CreateForLocalFile(path2), DgnFileOpenMode.ReadOnly).DgnFile;
+                                    workSetFile = DgnFile.Create(DgnDocument.CreateForLocalFile(workSetDgnwsPath), DgnFileOpenMode.ReadOnly).DgnFile;
                                     // The work set info is read once from the active work set's
                                     // dgnws file and then written unchanged into every seed file,
                                     // so this load must succeed before any file is touched.
