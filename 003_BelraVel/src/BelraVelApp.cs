@@ -193,7 +193,7 @@ namespace BelraVel
                                     // The active work set is assigned back to itself before its
                                     // data is read.
                                     WorkSpaceManager.ActiveWorkSet = WorkSpaceManager.ActiveWorkSet;
-                                    string activeWorksetName = WorkSpaceManager.ActiveWorkSet.WorkSpaceName;
+                                    string activeWorkSpaceName = WorkSpaceManager.ActiveWorkSet.WorkSpaceName;
                                     StatusInt openStatus;
                                     DgnWorkSetInfo currentWorkSetInfo;
                                     DgnFile workSetFile = null;
