@@ -25,13 +25,11 @@ namespace BelraVel
 
         protected override int Run(string[] commandLine)
         {
-            MdlApplicationType mdlApplicationType = this.ApplicationType;
-            int result;
             try
             {
                 // All work is done only when the add-in runs inside MicroStation; any other
                 // application type returns 0 and writes nothing.
-                if (mdlApplicationType == MdlApplicationType.MicroStation)
+                if (this.ApplicationType == MdlApplicationType.MicroStation)
                 {
                     string workSpace = "";
                     string workSet = "";
@@ -135,8 +133,7 @@ namespace BelraVel
                             checkWorkSetConfig[3] = "";
                         }
                         System.IO.File.WriteAllLines(Path.GetTempPath() + "\\" + "CheckConfig.txt", checkWorkSetConfig);
-                        result = 0;
-                        return result;
+                        return 0;
                     }
                     else if (methodType == "INSTALLEDCONFIGCHECK")
                     {
@@ -170,8 +167,7 @@ namespace BelraVel
                             initConfigs[2] = "";
                         }
                         System.IO.File.WriteAllLines(Path.GetTempPath() + "\\" + "initConfigs.txt", initConfigs);
-                        result = 0;
-                        return result;
+                        return 0;
                     }
                     else if (methodType == "RUNASSOCIATE")
                     {
@@ -258,8 +254,7 @@ namespace BelraVel
                                         // The return code is the number of files saved, so a run
                                         // that finds files but saves none returns 0, the same
                                         // value as the empty-list and config-check paths.
-                                        result = workSetAssociatedCount;
-                                        return result;
+                                        return workSetAssociatedCount;
                                     }
                                     else
                                     {
@@ -270,24 +265,21 @@ namespace BelraVel
                                         // means a missing workspace or work set argument, -4 means
                                         // the active work set differs from the one requested, and
                                         // -5 means the dgnws file could not be loaded.
-                                        result = -5;
-                                        return result;
+                                        return -5;
                                     }
                                 }
                                 else
                                 {
                                     filesAssociated.Add("Failed to Associate seed files with " + workSpace + " / " + workSet + ", Unable to find correct configuration");
                                     File.WriteAllLines(Path.GetTempPath() + "\\" + "FilesAssociated.txt", filesAssociated);
-                                    result = -4;
-                                    return result;
+                                    return -4;
                                 }
                             }
                             else
                             {
                                 filesAssociated.Add("Failed to Associate seed files with " + workSpace + " / " + workSet + ", Unable to find correct WorkSpace/Workset");
                                 File.WriteAllLines(Path.GetTempPath() + "\\" + "FilesAssociated.txt", filesAssociated);
-                                result = -3;
-                                return result;
+                                return -3;
                             }
 
                         }
@@ -296,8 +288,7 @@ namespace BelraVel
                             filesAssociated.Add("Failed to Associate seed files with " + workSpace + " / " + workSet + ", No Files found to update!");
                             File.WriteAllLines(Path.GetTempPath() + "\\" + "FilesAssociated.txt", filesAssociated);
                             // An empty file list is logged as a failure but still returns 0.
-                            result = 0;
-                            return result;
+                            return 0;
                         }
                     }
                 }
@@ -311,8 +302,7 @@ namespace BelraVel
                     File.WriteAllLines(Path.GetTempPath() + "\\" + "FilesAssociated.txt", new[] { "Failed to Associate seed files, Unforeseen Error: " + err.Message });
                 }
                 catch { }
-                result = -1;
-                return result;
+                return -1;
             }
             return 0;
         }
