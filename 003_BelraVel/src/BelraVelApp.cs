@@ -192,9 +192,8 @@ namespace BelraVel
                                     string activeWorkSpaceName = WorkSpaceManager.ActiveWorkSet.WorkSpaceName;
                                     StatusInt openStatus;
                                     DgnWorkSetInfo currentWorkSetInfo;
-                                    DgnFile workSetFile = null;
                                     //open the dgnws file for the active workset.
-                                    workSetFile = DgnFile.Create(DgnDocument.CreateForLocalFile(workSetDgnwsPath), DgnFileOpenMode.ReadOnly).DgnFile;
+                                    DgnFile workSetFile = DgnFile.Create(DgnDocument.CreateForLocalFile(workSetDgnwsPath), DgnFileOpenMode.ReadOnly).DgnFile;
                                     // The work set info is read once from the active work set's
                                     // dgnws file and then written unchanged into every seed file,
                                     // so this load must succeed before any file is touched.
@@ -212,8 +211,7 @@ namespace BelraVel
                                         {
                                             try
                                             {
-                                                DgnFile designFile = null;
-                                                designFile = DgnFile.Create(DgnDocument.CreateForLocalFile(fileToUpdate), DgnFileOpenMode.ReadWrite).DgnFile;
+                                                DgnFile designFile = DgnFile.Create(DgnDocument.CreateForLocalFile(fileToUpdate), DgnFileOpenMode.ReadWrite).DgnFile;
                                                 designFile.LoadDgnFile(out openStatus);
                                                 if (openStatus == StatusInt.Success)
                                                 {
