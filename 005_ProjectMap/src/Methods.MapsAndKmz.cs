@@ -24,7 +24,6 @@ namespace ProjectMap
             //Get Tile Map Layers from server
             string uri = "http://server.arcgisonline.com/arcgis/rest/services/World_Street_Map/MapServer/export?" +
                          "bbox=" + boundary + "&bboxSR=&layers=&layerDefs=&size=" + SizeW + "%2C" + SizeH + "&imageSR=&format=png&transparent=false&dpi=" + DPI + "&time=&layerTimeOptions=&dynamicLayers=&gdbVersion=&mapScale=&f=image";
-            HttpResponseMessage response = new HttpResponseMessage();
             // Blocking on Result waits on the caller's thread; a failed request surfaces as an
             // AggregateException.
             MyGlobals.basemapbytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
@@ -44,7 +43,6 @@ namespace ProjectMap
                          "bbox=" + boundary + "&bboxSR=&layers=&layerDefs=&size=" + SizeW + "%2C" + SizeH + "&imageSR=&format=png&transparent=true&dpi=" + DPI + "&time=&layerTimeOptions=&dynamicLayers=%5B%0D%0A%7B%0D%0A++++%22id%22%3A+1%2C%0D%0A++++%22source%22%3A%0D%0A++++%7B%0D%0A++++++%22type%22%3A+%22mapLayer%22%2C%0D%0A++++++%22mapLayerId%22%3A+1%0D%0A++++%7D%2C%0D%0A++++%22drawingInfo%22%3A%0D%0A++++%7B%0D%0A" + 
                          "++%22showLabels%22%3A+false%0D%0A++++%7D%2C%0D%0A++++%22definitionExpression%22%3A%22" + MyGlobals.selGISIDs + "%22%0D%0A++%7D%2C%0D%0A%7B%0D%0A++++%22id%22%3A+0%2C%0D%0A++++%22source%22%3A%0D%0A++++%7B%0D%0A++++++%22type%22%3A+%22mapLayer%22%2C%0D%0A++++++%22mapLayerId%22%3A+0%0D%0A++++%7D%2C%0D%0A++++%22drawingInfo%22%3A%0D%0A++++%7B%0D%0A" +
                          "++%22showLabels%22%3A+false%0D%0A++++%7D%2C%0D%0A++++%22definitionExpression%22%3A%22" + MyGlobals.selGISIDs + "%22%0D%0A++%7D%0D%0A%5D&gdbVersion=&mapScale=&rotation=&datumTransformations=&layerParameterValues=&mapRangeValues=&layerRangeValues=&f=image";
-            HttpResponseMessage response = new HttpResponseMessage();
             MyGlobals.projectbytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
             try
             {
@@ -75,7 +73,6 @@ namespace ProjectMap
             // and does not exist.
             if (MyGlobals.LinearAttList.Count > 0)
             {
-                HttpResponseMessage response = new HttpResponseMessage();
                 bytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
                 System.IO.File.WriteAllBytes(linearZip, bytes);
             }
@@ -84,7 +81,6 @@ namespace ProjectMap
                   "where=PID_NBR%3D" + PID + "&text=&objectIds=&time=&geometry=&geometryType=esriGeometryEnvelope&inSR=&spatialRel=esriSpatialRelIntersects&relationParam=&outFields=NLF_ID%2CROUTE_TYPE%2CROUTE_ID%2CCTL_BEGIN%2CCTL_END%2CPROJECT_NME%2CSTRUCTURE_FILE_NBR&returnGeometry=true&returnTrueCurves=false&maxAllowableOffset=&geometryPrecision=&outSR=&returnIdsOnly=false&returnCountOnly=false&orderByFields=&groupByFieldsForStatistics=&outStatistics=&returnZ=false&returnM=false&gdbVersion=&returnDistinctValues=false&resultOffset=&resultRecordCount=&queryByDistance=&returnExtentsOnly=false&datumTransformation=&parameterValues=&rangeValues=&f=kmz";
             if (MyGlobals.PointAttList.Count() > 0)
             {
-                HttpResponseMessage response = new HttpResponseMessage();
                 bytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
                 System.IO.File.WriteAllBytes(pointZip, bytes);
             }
