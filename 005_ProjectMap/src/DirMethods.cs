@@ -37,8 +37,7 @@ namespace ProjectMap
             if (theDialog.ShowDialog() == System.Windows.Forms.DialogResult.OK)
             {
                
-                string strFileName = theDialog.FileName;
-                return strFileName;
+                return theDialog.FileName;
             }
             else
             {
@@ -63,8 +62,7 @@ namespace ProjectMap
             UInt32 ulModule = 0;
             try
             {
-                bool IsSuccessfulInitialize = aaApi_Initialize(ulModule);
-                return IsSuccessfulInitialize;
+                return aaApi_Initialize(ulModule);
             }
 
 
@@ -77,9 +75,7 @@ namespace ProjectMap
 
         public IntPtr PWLogIn(IntPtr hWnd)
         {
-            IntPtr Loggedin = aaApi_LoginDlgExt(hWnd, null, 0, null, 50, null, null, null);
-            
-            return Loggedin;
+            return aaApi_LoginDlgExt(hWnd, null, 0, null, 50, null, null, null);
         }
 
     }

@@ -37,7 +37,7 @@ namespace ProjectMap
            
             // Runs before KMZSettingValues is read below, so any values it sets appear in the text
             // boxes.
-            bool setParams = ProjectMap.Methods.setKMZDefaults();
+            ProjectMap.Methods.setKMZDefaults();
 
             txtFileName.Text = ProjectMap.KMZSettingValues.kmzFileName;
             txtPlaceName.Text = ProjectMap.KMZSettingValues.kmzPlaceName;

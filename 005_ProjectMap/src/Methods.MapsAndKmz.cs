@@ -396,7 +396,6 @@ namespace ProjectMap
         /// </summary>
         public static bool setKMZDefaults(bool restore = false)
         {
-            bool results = true;
             if (restore || KMZSettingValues.kmzPointFolderName == null)
             {
                 KMZSettingValues.kmzFileName = "";
@@ -410,7 +409,7 @@ namespace ProjectMap
                 KMZSettingValues.kmzLineName = "";
             }
 
-            return results;
+            return true;
         }
     }
 }
