@@ -493,7 +493,7 @@ namespace ProjectMap
             MicroStationDGN.ElementScanCriteria cellSC = new MicroStationDGN.ElementScanCriteria();
             cellSC.ExcludeAllTypes();
             cellSC.IncludeType(MicroStationDGN.MsdElementType.msdElementTypeCellHeader);
-            MicroStationDGN.ModelReference graphicModelRef = (MicroStationDGN.ModelReference)bApp.ActiveModelReference;
+            MicroStationDGN.ModelReference graphicModelRef = bApp.ActiveModelReference;
 
             cellEE = graphicModelRef.Scan(cellSC);
 
