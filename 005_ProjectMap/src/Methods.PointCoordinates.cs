@@ -31,12 +31,12 @@ namespace ProjectMap
                 // The service reports a failure as an object with an "error" member.
                 if (JObject.Parse(result)["error"] == null)
                 {
-                    dynamic array = JsonConvert.DeserializeObject(result);
+                    dynamic outerobject = JsonConvert.DeserializeObject(result);
                     Point p = new Point();
-                    if (array.features.Count > 0)
+                    if (outerobject.features.Count > 0)
                     {
                         List<Location> locList = new List<Location>();
-                        foreach (var item in array.features)
+                        foreach (var item in outerobject.features)
                         {
                             List<Point> pointList = new List<Point> { };
                             // Point is a struct, so reusing p is fine: each Add below stores its
