@@ -66,7 +66,7 @@ namespace ProjectMap
             string uri = "http://gis.dot.state.oh.us/arcgis/rest/services/TIMS/Projects/MapServer/1/query?" +
                           "where=PID_NBR%3D" + PID + "&text=&objectIds=&time=&geometry=&geometryType=esriGeometryEnvelope&inSR=&spatialRel=esriSpatialRelIntersects&relationParam=&outFields=NLF_ID%2CROUTE_TYPE%2CROUTE_ID%2CCTL_BEGIN%2CCTL_END%2CPROJECT_NME%2CSTRUCTURE_FILE_NBR&returnGeometry=true&returnTrueCurves=false&maxAllowableOffset=&geometryPrecision=&outSR=&returnIdsOnly=false&returnCountOnly=false&orderByFields=&groupByFieldsForStatistics=&outStatistics=&returnZ=false&returnM=false&gdbVersion=&returnDistinctValues=false&resultOffset=&resultRecordCount=&queryByDistance=&returnExtentsOnly=false&datumTransformation=&parameterValues=&rangeValues=&f=kmz";
             Shell32.Shell shl;
-            Shell32.Folder objFolder, objFolder2;
+            Shell32.Folder pointShellFolder, linearShellFolder;
            
             // Each layer is downloaded only when attributes were chosen for it. Later steps assume
             // at least one of the two lists is non-empty; with both empty the linear file is read
@@ -86,8 +86,8 @@ namespace ProjectMap
             }
 
             shl = new Shell32.Shell();
-            objFolder = shl.NameSpace(pointDir);
-            objFolder2 = shl.NameSpace(linearDir);
+            pointShellFolder = shl.NameSpace(pointDir);
+            linearShellFolder = shl.NameSpace(linearDir);
 
             if (MyGlobals.PointAttList.Count > 0)
             {
@@ -97,7 +97,7 @@ namespace ProjectMap
                 {
                     // Option value 20 combines the Shell flags for no progress dialog and
                     // answering yes to all prompts, so extraction runs unattended and overwrites.
-                    objFolder.CopyHere(item, 20);
+                    pointShellFolder.CopyHere(item, 20);
                 }
             }
             if (MyGlobals.LinearAttList.Count() > 0)
@@ -106,7 +106,7 @@ namespace ProjectMap
                 Shell32.FolderItems items = SrcFlder.Items();
                 foreach (Shell32.FolderItem item in items)
                 {
-                    objFolder2.CopyHere(item, 20);
+                    linearShellFolder.CopyHere(item, 20);
                 }
             }
             if (MyGlobals.PointAttList.Count > 0 && MyGlobals.LinearAttList.Count > 0)
