@@ -73,7 +73,7 @@ namespace ProjectMap
                                 propPoints = AttributePointsList,
                                 propDisplayName = displayName,
                                 propGISID = entry.attributes.GIS_ID.ToString()
-                            }); ;
+                            });
                         }
                         return TotalList;
                     }
