@@ -24,7 +24,6 @@ namespace ProjectMap
             //Get Tile Map Layers from server
             string uri = "http://server.arcgisonline.com/arcgis/rest/services/World_Street_Map/MapServer/export?" +
                          "bbox=" + boundary + "&bboxSR=&layers=&layerDefs=&size=" + SizeW + "%2C" + SizeH + "&imageSR=&format=png&transparent=false&dpi=" + DPI + "&time=&layerTimeOptions=&dynamicLayers=&gdbVersion=&mapScale=&f=image";
-            HttpResponseMessage response = new HttpResponseMessage();
             // Blocking on Result waits on the caller's thread; a failed request surfaces as an
             // AggregateException.
             MyGlobals.basemapbytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
@@ -44,7 +43,6 @@ namespace ProjectMap
                          "bbox=" + boundary + "&bboxSR=&layers=&layerDefs=&size=" + SizeW + "%2C" + SizeH + "&imageSR=&format=png&transparent=true&dpi=" + DPI + "&time=&layerTimeOptions=&dynamicLayers=%5B%0D%0A%7B%0D%0A++++%22id%22%3A+1%2C%0D%0A++++%22source%22%3A%0D%0A++++%7B%0D%0A++++++%22type%22%3A+%22mapLayer%22%2C%0D%0A++++++%22mapLayerId%22%3A+1%0D%0A++++%7D%2C%0D%0A++++%22drawingInfo%22%3A%0D%0A++++%7B%0D%0A" + 
                          "++%22showLabels%22%3A+false%0D%0A++++%7D%2C%0D%0A++++%22definitionExpression%22%3A%22" + MyGlobals.selGISIDs + "%22%0D%0A++%7D%2C%0D%0A%7B%0D%0A++++%22id%22%3A+0%2C%0D%0A++++%22source%22%3A%0D%0A++++%7B%0D%0A++++++%22type%22%3A+%22mapLayer%22%2C%0D%0A++++++%22mapLayerId%22%3A+0%0D%0A++++%7D%2C%0D%0A++++%22drawingInfo%22%3A%0D%0A++++%7B%0D%0A" +
                          "++%22showLabels%22%3A+false%0D%0A++++%7D%2C%0D%0A++++%22definitionExpression%22%3A%22" + MyGlobals.selGISIDs + "%22%0D%0A++%7D%0D%0A%5D&gdbVersion=&mapScale=&rotation=&datumTransformations=&layerParameterValues=&mapRangeValues=&layerRangeValues=&f=image";
-            HttpResponseMessage response = new HttpResponseMessage();
             MyGlobals.projectbytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
             try
             {
@@ -68,14 +66,13 @@ namespace ProjectMap
             string uri = "http://gis.dot.state.oh.us/arcgis/rest/services/TIMS/Projects/MapServer/1/query?" +
                           "where=PID_NBR%3D" + PID + "&text=&objectIds=&time=&geometry=&geometryType=esriGeometryEnvelope&inSR=&spatialRel=esriSpatialRelIntersects&relationParam=&outFields=NLF_ID%2CROUTE_TYPE%2CROUTE_ID%2CCTL_BEGIN%2CCTL_END%2CPROJECT_NME%2CSTRUCTURE_FILE_NBR&returnGeometry=true&returnTrueCurves=false&maxAllowableOffset=&geometryPrecision=&outSR=&returnIdsOnly=false&returnCountOnly=false&orderByFields=&groupByFieldsForStatistics=&outStatistics=&returnZ=false&returnM=false&gdbVersion=&returnDistinctValues=false&resultOffset=&resultRecordCount=&queryByDistance=&returnExtentsOnly=false&datumTransformation=&parameterValues=&rangeValues=&f=kmz";
             Shell32.Shell shl;
-            Shell32.Folder objFolder, objFolder2;
+            Shell32.Folder pointShellFolder, linearShellFolder;
            
             // Each layer is downloaded only when attributes were chosen for it. Later steps assume
             // at least one of the two lists is non-empty; with both empty the linear file is read
             // and does not exist.
             if (MyGlobals.LinearAttList.Count > 0)
             {
-                HttpResponseMessage response = new HttpResponseMessage();
                 bytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
                 System.IO.File.WriteAllBytes(linearZip, bytes);
             }
@@ -84,14 +81,13 @@ namespace ProjectMap
                   "where=PID_NBR%3D" + PID + "&text=&objectIds=&time=&geometry=&geometryType=esriGeometryEnvelope&inSR=&spatialRel=esriSpatialRelIntersects&relationParam=&outFields=NLF_ID%2CROUTE_TYPE%2CROUTE_ID%2CCTL_BEGIN%2CCTL_END%2CPROJECT_NME%2CSTRUCTURE_FILE_NBR&returnGeometry=true&returnTrueCurves=false&maxAllowableOffset=&geometryPrecision=&outSR=&returnIdsOnly=false&returnCountOnly=false&orderByFields=&groupByFieldsForStatistics=&outStatistics=&returnZ=false&returnM=false&gdbVersion=&returnDistinctValues=false&resultOffset=&resultRecordCount=&queryByDistance=&returnExtentsOnly=false&datumTransformation=&parameterValues=&rangeValues=&f=kmz";
             if (MyGlobals.PointAttList.Count() > 0)
             {
-                HttpResponseMessage response = new HttpResponseMessage();
                 bytes = MyGlobals.client.GetByteArrayAsync(uri).Result;
                 System.IO.File.WriteAllBytes(pointZip, bytes);
             }
 
             shl = new Shell32.Shell();
-            objFolder = shl.NameSpace(pointDir);
-            objFolder2 = shl.NameSpace(linearDir);
+            pointShellFolder = shl.NameSpace(pointDir);
+            linearShellFolder = shl.NameSpace(linearDir);
 
             if (MyGlobals.PointAttList.Count > 0)
             {
@@ -101,7 +97,7 @@ namespace ProjectMap
                 {
                     // Option value 20 combines the Shell flags for no progress dialog and
                     // answering yes to all prompts, so extraction runs unattended and overwrites.
-                    objFolder.CopyHere(item, 20);
+                    pointShellFolder.CopyHere(item, 20);
                 }
             }
             if (MyGlobals.LinearAttList.Count() > 0)
@@ -110,7 +106,7 @@ namespace ProjectMap
                 Shell32.FolderItems items = SrcFlder.Items();
                 foreach (Shell32.FolderItem item in items)
                 {
-                    objFolder2.CopyHere(item, 20);
+                    linearShellFolder.CopyHere(item, 20);
                 }
             }
             if (MyGlobals.PointAttList.Count > 0 && MyGlobals.LinearAttList.Count > 0)
@@ -400,7 +396,6 @@ namespace ProjectMap
         /// </summary>
         public static bool setKMZDefaults(bool restore = false)
         {
-            bool results = true;
             if (restore || KMZSettingValues.kmzPointFolderName == null)
             {
                 KMZSettingValues.kmzFileName = "";
@@ -414,7 +409,7 @@ namespace ProjectMap
                 KMZSettingValues.kmzLineName = "";
             }
 
-            return results;
+            return true;
         }
     }
 }
