@@ -25,7 +25,6 @@ namespace EvraZo.Views
             if (null == s_window)
             {
                 s_window = new MainWindowView();
-                var vm = (ViewModels.MainWindowViewModel)s_window.DataContext;
                 s_window.Show();
             }
         }
