@@ -598,7 +598,7 @@ namespace EvraZo.Views
                 // The script is updated only after the elements are in the model, and it uses the
                 // same curGUID that named the signature cell. The GUID is changed only after that.
                 updatedscript();
-                curGUID = curGUID = Guid.NewGuid().ToString();
+                curGUID = Guid.NewGuid().ToString();
             }
             catch (Exception)
             {

@@ -294,7 +294,7 @@ namespace EvraZo.Views
 
                 // Take a fresh name only after the script has been written, so the entry just
                 // appended keeps the GUID of the cell that was just placed.
-                curGUID = curGUID = System.Guid.NewGuid().ToString();
+                curGUID = System.Guid.NewGuid().ToString();
             }
             catch (System.Exception)
             {
