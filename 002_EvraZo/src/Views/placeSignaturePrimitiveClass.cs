@@ -95,8 +95,8 @@ namespace EvraZo.Views
             {
                 //Save current text style parameters
                 TextStyle ts = app.ActiveSettings.TextStyle;
-                double curwidth = app.ActiveSettings.TextStyle.Height;
-                double curheight = app.ActiveSettings.TextStyle.Width;
+                double curheight = app.ActiveSettings.TextStyle.Height;
+                double curwidth = app.ActiveSettings.TextStyle.Width;
                 bool IsItalic = app.ActiveSettings.TextStyle.IsItalic;
 
                 // Every piece of the block is given the same graphic group, so the pieces select
@@ -231,8 +231,8 @@ namespace EvraZo.Views
                 // style, size and italic setting are restored afterwards so they are not left
                 // changed.
                 app.ActiveSettings.TextStyle = ts;
-                app.ActiveSettings.TextStyle.Height = curwidth;
-                app.ActiveSettings.TextStyle.Width = curheight;
+                app.ActiveSettings.TextStyle.Height = curheight;
+                app.ActiveSettings.TextStyle.Width = curwidth;
                 app.ActiveSettings.TextStyle.IsItalic = IsItalic;
             }
             catch (System.Exception)
