@@ -142,7 +142,7 @@ namespace EvraZo.Views
                 // Every piece gets this group number so that the block selects and moves as one
                 // unit.
                 intGG = app.CurrentGraphicGroup;
-                Level oLine = app.ActiveDesignFile.Levels["SH_Data"];
+                Level oLevelData = app.ActiveDesignFile.Levels["SH_Data"];
                 // A closed outline of five vertices, with the last one repeating the point. It
                 // marks the 0.5-unit-tall signature strip along the bottom edge of the block.
                 Point3d[] vertices = new Point3d[5];
@@ -175,7 +175,7 @@ namespace EvraZo.Views
                 }
                 vertices[4] = Point;
                 oShape[0] = app.CreateShapeElement1(null, ref vertices, MsdFillMode.NotFilled);
-                oShape[0].Level = oLine;
+                oShape[0].Level = oLevelData;
                 oShape[0].LineWeight = 0;
                 oShape[0].LineStyle = app.ActiveDesignFile.LineStyles["2"]; 
                 oShape[0].Color = 255;
@@ -197,7 +197,7 @@ namespace EvraZo.Views
                 oLine1 = app.CreateLineElement2(null, ref ptStart, ref ptEnd);
                 oLine1.LineWeight = 2;
                 oLine1.LineStyle = app.ActiveDesignFile.LineStyles["0"];
-                oLine1.Level = oLine;
+                oLine1.Level = oLevelData;
                 oLine1.GraphicGroup = intGG;
 
                 ptStart.X = Point.X;
@@ -338,7 +338,7 @@ namespace EvraZo.Views
                 app.ActiveSettings.TextStyle.Width = (0.17 * _Scale) / asf;
                 app.ActiveSettings.TextStyle.IsItalic = true;
                 txtSeal = app.CreateTextElement1(null, strHeader, ref centerpt, app.Matrix3dIdentity());
-                txtSeal.Level = oLine;
+                txtSeal.Level = oLevelData;
                 txtSeal.TextStyle = app.ActiveDesignFile.TextStyles[GlobalVars.strTextStylePrefix + "Label - CenterCenter"];
                 txtSeal.TextStyle.Height = (0.17 * _Scale) / asf;
                 txtSeal.TextStyle.Width = (0.17 * _Scale) / asf;
@@ -373,7 +373,7 @@ namespace EvraZo.Views
                 app.ActiveSettings.TextStyle.Width = (0.14 * _Scale) / asf;
                 app.ActiveSettings.TextStyle.IsItalic = true;
                 txtTitle = app.CreateTextElement1(null, strHeader, ref centerpt, app.Matrix3dIdentity());
-                txtTitle.Level = oLine;
+                txtTitle.Level = oLevelData;
                 txtTitle.TextStyle = app.ActiveDesignFile.TextStyles[GlobalVars.strTextStylePrefix + "Label - CenterCenter"];
                 txtTitle.TextStyle.Height = (0.14 * _Scale) / asf;
                 txtTitle.TextStyle.Width = (0.14 * _Scale) / asf;
@@ -405,7 +405,7 @@ namespace EvraZo.Views
                 app.ActiveSettings.TextStyle.Width = (0.14 * _Scale) / asf;
                 app.ActiveSettings.TextStyle.IsItalic = true;
                 txtSubTitle = app.CreateTextElement1(null, strHeader, ref centerpt, app.Matrix3dIdentity());
-                txtSubTitle.Level = oLine;
+                txtSubTitle.Level = oLevelData;
                 txtSubTitle.TextStyle = app.ActiveDesignFile.TextStyles[GlobalVars.strTextStylePrefix + "Label - CenterCenter"];
                 txtSubTitle.TextStyle.Height = (0.14 * _Scale) / asf;
                 txtSubTitle.TextStyle.Width = (0.14 * _Scale) / asf;
