@@ -909,13 +909,13 @@ namespace EvraZo.Views
                         fileExt.Append(".dscript");
                         int nWkFileExtension = PWWrappers.aaApi_GetFExtensionApplication(fileExt);
                         int nWorkspaceId = PWWrappers.aaApi_GetWorkspaceProfileId(ProjWiseID, 0);
-                        int newDocNum = 0;
+                        int nAttributeId = 0;
                         String strFullFileName = (dscriptFilePath);
                         String strFileName = "SOLRIMEX_WorkSet.dscript";
                         String strDocName = strFileName;
                         String strDescription = "";
-                        StringBuilder strSetMessage = new StringBuilder(1024);
-                        bool isNewModifiedDocSuccess = PWWrappers.aaApi_CreateDocument(ref docIndexID, ProjWiseID, 0, 0, 0, nWkFileExtension, 0, nWorkspaceId, strFullFileName, strFileName, strDocName, strDescription, null, false, 0, strSetMessage, 1024, ref newDocNum);
+                        StringBuilder strWorkingFile = new StringBuilder(1024);
+                        bool isNewModifiedDocSuccess = PWWrappers.aaApi_CreateDocument(ref docIndexID, ProjWiseID, 0, 0, 0, nWkFileExtension, 0, nWorkspaceId, strFullFileName, strFileName, strDocName, strDescription, null, false, 0, strWorkingFile, 1024, ref nAttributeId);
                         if (isNewModifiedDocSuccess == false)
                         {
                             app.ShowError("EvraZo: Unknown error occurred when creating Design Script File in ProjectWise!");

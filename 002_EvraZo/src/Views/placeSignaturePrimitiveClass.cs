@@ -605,13 +605,13 @@ namespace EvraZo.Views
                         sbExt.Append(".dscript");
                         int fileExtenstionApp = PWWrappers.aaApi_GetFExtensionApplication(sbExt);
                         int iWorkspaceId = PWWrappers.aaApi_GetWorkspaceProfileId(projectid, 0);
-                        int createFilename = 0;
+                        int attributeId = 0;
                         string filepath = strFilePath;
                         string filename = "SOLRIMEX_WorkSet.dscript";
-                        string datecreated = filename;
-                        string login = "";
-                        StringBuilder fileid = new StringBuilder(1024);
-                        if (PWWrappers.aaApi_CreateDocument(ref docnum, projectid, 0, 0, 0, fileExtenstionApp, 0, iWorkspaceId, filepath, filename, datecreated, login, null, false, 0, fileid, 1024, ref createFilename) == false)
+                        string docName = filename;
+                        string description = "";
+                        StringBuilder workingFile = new StringBuilder(1024);
+                        if (PWWrappers.aaApi_CreateDocument(ref docnum, projectid, 0, 0, 0, fileExtenstionApp, 0, iWorkspaceId, filepath, filename, docName, description, null, false, 0, workingFile, 1024, ref attributeId) == false)
                         {
                             app.ShowError("EvraZo: Unknown error occurred when creating Design Script File in ProjectWise!");
                         }
