@@ -453,8 +453,8 @@ namespace EvraZo.Views
                 // The first move steps from the cell header into its first child, and the do/while
                 // then visits every child. Placeholder texts are swapped for the user's names and
                 // licence number. Text that matches none of the placeholders stays unchanged.
-                var valiToHalt = 0;
-                oSealCell.MoveToNextElement(false, ref valiToHalt);
+                var nestDepth = 0;
+                oSealCell.MoveToNextElement(false, ref nestDepth);
                 do
                 {
                     Element oEl = oSealCell.CopyCurrentElement();
@@ -492,7 +492,7 @@ namespace EvraZo.Views
                         }
                     }
                 }
-                while (oSealCell.MoveToNextElement(false, ref valiToHalt));
+                while (oSealCell.MoveToNextElement(false, ref nestDepth));
                 oSealCell.GraphicGroup = intGG;
                 Level oLevelSeal = app.ActiveDesignFile.Levels["SH_Seal"];
                 oSealCell.Level = oLevelSeal;
