@@ -337,7 +337,7 @@ namespace EvraZo.Views
                                 PWWrappers.aaApi_GetUserStringSetting(171, sbWorkingDirectory, 1024);
                                 string workingdir = sbWorkingDirectory.ToString();
 
-                                StringBuilder sb3 = new StringBuilder(1024);
+                                StringBuilder sbLocalFile = new StringBuilder(1024);
                                 // If the checked-out query itself fails, treat the file as not
                                 // checked out to this user so a checkout is attempted.
                                 if (!PWWrappers.aaApi_IsDocumentCheckedOutToMe(projectid, docnum, ref chckout))
@@ -348,14 +348,14 @@ namespace EvraZo.Views
                                 bool bResult = false;
                                 // If the script is not yet checked out to this user, check it out
                                 // into the working directory. Otherwise just fetch the path of the
-                                // local copy. Either way sb3 receives the local file path.
+                                // local copy. Either way sbLocalFile receives the local file path.
                                 if (!chckout)
                                 {
-                                    bResult = PWWrappers.aaApi_CheckOutDocument(projectid, docnum, workingdir, sb3, 1024);
+                                    bResult = PWWrappers.aaApi_CheckOutDocument(projectid, docnum, workingdir, sbLocalFile, 1024);
                                 }
                                 else
                                 {
-                                    bResult = PWWrappers.aaApi_GetDocumentFileName(projectid, docnum, sb3, 1024);
+                                    bResult = PWWrappers.aaApi_GetDocumentFileName(projectid, docnum, sbLocalFile, 1024);
                                 }
 
                                 if (bResult == true)
@@ -363,7 +363,7 @@ namespace EvraZo.Views
                                     app.ShowError("EvraZo: Checked out/got local copy of workset design script file");
 
                                     addToScript = true;
-                                    strFilePath = sb3.ToString();
+                                    strFilePath = sbLocalFile.ToString();
                                     // Both branches leave the loop at the first matching script.
                                     // The only difference is that a file checked out here is
                                     // checked back in after writing.
