@@ -311,7 +311,7 @@ namespace EvraZo.Views
                 int projectid = -1;
                 int docnum = -1;
                 bool addToScript = false;
-                bool chckout = false;
+                bool checkedOutToMe = false;
 
                 // Find a workset ID for the workset running this script
                 if (Globals.GlobalVars.isPW)
@@ -340,16 +340,16 @@ namespace EvraZo.Views
                                 StringBuilder sbLocalFile = new StringBuilder(1024);
                                 // If the checked-out query itself fails, treat the file as not
                                 // checked out to this user so a checkout is attempted.
-                                if (!PWWrappers.aaApi_IsDocumentCheckedOutToMe(projectid, docnum, ref chckout))
+                                if (!PWWrappers.aaApi_IsDocumentCheckedOutToMe(projectid, docnum, ref checkedOutToMe))
                                 {
-                                    chckout = false;
+                                    checkedOutToMe = false;
                                 }
 
                                 bool bResult = false;
                                 // If the script is not yet checked out to this user, check it out
                                 // into the working directory. Otherwise just fetch the path of the
                                 // local copy. Either way sbLocalFile receives the local file path.
-                                if (!chckout)
+                                if (!checkedOutToMe)
                                 {
                                     bResult = PWWrappers.aaApi_CheckOutDocument(projectid, docnum, workingdir, sbLocalFile, 1024);
                                 }
@@ -367,7 +367,7 @@ namespace EvraZo.Views
                                     // Both branches leave the loop at the first matching script.
                                     // The only difference is that a file checked out here is
                                     // checked back in after writing.
-                                    if (!chckout)// found script file not checked out, check out/copyout and edit local version.
+                                    if (!checkedOutToMe)// found script file not checked out, check out/copyout and edit local version.
                                     {
                                         break;
                                     }
@@ -443,7 +443,7 @@ namespace EvraZo.Views
 
                     // Check in only when this call did the checkout. A script the user already had
                     // checked out stays checked out to them.
-                    if (Globals.GlobalVars.isPW == true && chckout == false)
+                    if (Globals.GlobalVars.isPW == true && checkedOutToMe == false)
                     {
                         if (PWWrappers.aaApi_CheckInDocument(projectid, docnum) == false)
                         {
