@@ -386,10 +386,10 @@ namespace EvraZo.Views
                                     int iNumLocations = PWWrappers.aaApi_SelectLocationsByProp(projectid, docnum, -1, "CO", null, null);  // "CO" check out
                                     if (iNumLocations > 0)
                                     {
-                                        int userLoc = PWWrappers.aaApi_GetLocationNumericProperty(5, 0);  // index
-                                        if (userLoc != 0)
+                                        int ownerUserId = PWWrappers.aaApi_GetLocationNumericProperty(5, 0);  // index
+                                        if (ownerUserId != 0)
                                         {
-                                            if (PWWrappers.aaApi_SelectUser(userLoc) == 1)
+                                            if (PWWrappers.aaApi_SelectUser(ownerUserId) == 1)
                                             {
                                                 checkedOutUser = PWWrappers.aaApi_GetUserStringProperty(2, 0);  // fullname
                                             }
