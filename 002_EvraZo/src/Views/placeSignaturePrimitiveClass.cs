@@ -428,16 +428,16 @@ namespace EvraZo.Views
                         twFileName.WriteLine("  action_item = field");
                         twFileName.WriteLine("  action_name = \"" + curGUID + "\"");
                         twFileName.WriteLine("  action_type = digsig_field");
-                        string x = _Title1;
+                        string spec = _Title1;
                         // Only one pass of collapsing is done, so four spaces become two, not one.
                         // Trimming is skipped for a title of length 1 or less, so a title of a
                         // single space is written as " ".
-                        x = x.Replace("  ", " ");
-                        if (x.Length > 1)
+                        spec = spec.Replace("  ", " ");
+                        if (spec.Length > 1)
                         {
-                            x = x.Trim(' ');
+                            spec = spec.Trim(' ');
                         }
-                        twFileName.WriteLine("  action_spec = \"" + x + "\"");
+                        twFileName.WriteLine("  action_spec = \"" + spec + "\"");
                         twFileName.WriteLine("endif");
                     }
 
@@ -586,13 +586,13 @@ namespace EvraZo.Views
                         twFileName.WriteLine("  action_item = field");
                         twFileName.WriteLine("  action_name = \"" + curGUID + "\"");
                         twFileName.WriteLine("  action_type = digsig_field");
-                        string x = _Title1;
-                        x = x.Replace("  ", " ");
-                        if (x.Length > 1)
+                        string spec = _Title1;
+                        spec = spec.Replace("  ", " ");
+                        if (spec.Length > 1)
                         {
-                            x = x.Trim(' ');
+                            spec = spec.Trim(' ');
                         }
-                        twFileName.WriteLine("  action_spec = \"" + x + "\"");
+                        twFileName.WriteLine("  action_spec = \"" + spec + "\"");
                         twFileName.WriteLine("endif");
                     }
 
