@@ -644,9 +644,9 @@ namespace EvraZo.Views
 
                             if (PWWrappers.aaApi_GetDocumentStringProperty(21, i).ToUpper() == "SOLRIMEX_WorkSet.dscript".ToUpper())
                             {
-                                StringBuilder strSetGetLocalCopyPathWorkspace = new StringBuilder(1024);
-                                PWWrappers.aaApi_GetUserStringSetting(171, strSetGetLocalCopyPathWorkspace, 1024);
-                                var strLocalCopyPath = strSetGetLocalCopyPathWorkspace.ToString();
+                                StringBuilder strWorkingDirectory = new StringBuilder(1024);
+                                PWWrappers.aaApi_GetUserStringSetting(171, strWorkingDirectory, 1024);
+                                var strLocalCopyPath = strWorkingDirectory.ToString();
                                 StringBuilder strGetDocCopyPath = new StringBuilder(1024);
                                 // A failed status query counts as "not checked out to me", which
                                 // leads to an attempt to check the document out.
