@@ -683,8 +683,8 @@ namespace EvraZo.Views
                                     // On a failed checkout the current checkout location is looked
                                     // up, so the message can name who holds the document. The script
                                     // is then left alone: no new one is written or created.
-                                    var cookie = PWWrappers.aaApi_SelectLocationsByProp(ProjWiseID, docIndexID, -1, "CO", null, null);
-                                    if (cookie > 0)
+                                    var nLocations = PWWrappers.aaApi_SelectLocationsByProp(ProjWiseID, docIndexID, -1, "CO", null, null);
+                                    if (nLocations > 0)
                                     {
                                         var ownerUserID = PWWrappers.aaApi_GetLocationNumericProperty(5, 0);
                                         if (ownerUserID != 0)
