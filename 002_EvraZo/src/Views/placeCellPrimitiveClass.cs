@@ -142,7 +142,7 @@ namespace EvraZo.Views
                 // Every piece gets this group number so that the block selects and moves as one
                 // unit.
                 intGG = app.CurrentGraphicGroup;
-                Level oLine = app.ActiveDesignFile.Levels["SH_Data"];
+                Level oLevelData = app.ActiveDesignFile.Levels["SH_Data"];
                 // A closed outline of five vertices, with the last one repeating the point. It
                 // marks the 0.5-unit-tall signature strip along the bottom edge of the block.
                 Point3d[] vertices = new Point3d[5];
@@ -175,7 +175,7 @@ namespace EvraZo.Views
                 }
                 vertices[4] = Point;
                 oShape[0] = app.CreateShapeElement1(null, ref vertices, MsdFillMode.NotFilled);
-                oShape[0].Level = oLine;
+                oShape[0].Level = oLevelData;
                 oShape[0].LineWeight = 0;
                 oShape[0].LineStyle = app.ActiveDesignFile.LineStyles["2"]; 
                 oShape[0].Color = 255;
@@ -197,7 +197,7 @@ namespace EvraZo.Views
                 oLine1 = app.CreateLineElement2(null, ref ptStart, ref ptEnd);
                 oLine1.LineWeight = 2;
                 oLine1.LineStyle = app.ActiveDesignFile.LineStyles["0"];
-                oLine1.Level = oLine;
+                oLine1.Level = oLevelData;
                 oLine1.GraphicGroup = intGG;
 
                 ptStart.X = Point.X;
@@ -338,7 +338,7 @@ namespace EvraZo.Views
                 app.ActiveSettings.TextStyle.Width = (0.17 * _Scale) / asf;
                 app.ActiveSettings.TextStyle.IsItalic = true;
                 txtSeal = app.CreateTextElement1(null, strHeader, ref centerpt, app.Matrix3dIdentity());
-                txtSeal.Level = oLine;
+                txtSeal.Level = oLevelData;
                 txtSeal.TextStyle = app.ActiveDesignFile.TextStyles[GlobalVars.strTextStylePrefix + "Label - CenterCenter"];
                 txtSeal.TextStyle.Height = (0.17 * _Scale) / asf;
                 txtSeal.TextStyle.Width = (0.17 * _Scale) / asf;
@@ -373,7 +373,7 @@ namespace EvraZo.Views
                 app.ActiveSettings.TextStyle.Width = (0.14 * _Scale) / asf;
                 app.ActiveSettings.TextStyle.IsItalic = true;
                 txtTitle = app.CreateTextElement1(null, strHeader, ref centerpt, app.Matrix3dIdentity());
-                txtTitle.Level = oLine;
+                txtTitle.Level = oLevelData;
                 txtTitle.TextStyle = app.ActiveDesignFile.TextStyles[GlobalVars.strTextStylePrefix + "Label - CenterCenter"];
                 txtTitle.TextStyle.Height = (0.14 * _Scale) / asf;
                 txtTitle.TextStyle.Width = (0.14 * _Scale) / asf;
@@ -405,7 +405,7 @@ namespace EvraZo.Views
                 app.ActiveSettings.TextStyle.Width = (0.14 * _Scale) / asf;
                 app.ActiveSettings.TextStyle.IsItalic = true;
                 txtSubTitle = app.CreateTextElement1(null, strHeader, ref centerpt, app.Matrix3dIdentity());
-                txtSubTitle.Level = oLine;
+                txtSubTitle.Level = oLevelData;
                 txtSubTitle.TextStyle = app.ActiveDesignFile.TextStyles[GlobalVars.strTextStylePrefix + "Label - CenterCenter"];
                 txtSubTitle.TextStyle.Height = (0.14 * _Scale) / asf;
                 txtSubTitle.TextStyle.Width = (0.14 * _Scale) / asf;
@@ -453,8 +453,8 @@ namespace EvraZo.Views
                 // The first move steps from the cell header into its first child, and the do/while
                 // then visits every child. Placeholder texts are swapped for the user's names and
                 // licence number. Text that matches none of the placeholders stays unchanged.
-                var valiToHalt = 0;
-                oSealCell.MoveToNextElement(false, ref valiToHalt);
+                var nestDepth = 0;
+                oSealCell.MoveToNextElement(false, ref nestDepth);
                 do
                 {
                     Element oEl = oSealCell.CopyCurrentElement();
@@ -492,7 +492,7 @@ namespace EvraZo.Views
                         }
                     }
                 }
-                while (oSealCell.MoveToNextElement(false, ref valiToHalt));
+                while (oSealCell.MoveToNextElement(false, ref nestDepth));
                 oSealCell.GraphicGroup = intGG;
                 Level oLevelSeal = app.ActiveDesignFile.Levels["SH_Seal"];
                 oSealCell.Level = oLevelSeal;
@@ -598,7 +598,7 @@ namespace EvraZo.Views
                 // The script is updated only after the elements are in the model, and it uses the
                 // same curGUID that named the signature cell. The GUID is changed only after that.
                 updatedscript();
-                curGUID = curGUID = Guid.NewGuid().ToString();
+                curGUID = Guid.NewGuid().ToString();
             }
             catch (Exception)
             {
@@ -644,9 +644,9 @@ namespace EvraZo.Views
 
                             if (PWWrappers.aaApi_GetDocumentStringProperty(21, i).ToUpper() == "SOLRIMEX_WorkSet.dscript".ToUpper())
                             {
-                                StringBuilder strSetGetLocalCopyPathWorkspace = new StringBuilder(1024);
-                                PWWrappers.aaApi_GetUserStringSetting(171, strSetGetLocalCopyPathWorkspace, 1024);
-                                var strLocalCopyPath = strSetGetLocalCopyPathWorkspace.ToString();
+                                StringBuilder strWorkingDirectory = new StringBuilder(1024);
+                                PWWrappers.aaApi_GetUserStringSetting(171, strWorkingDirectory, 1024);
+                                var strLocalCopyPath = strWorkingDirectory.ToString();
                                 StringBuilder strGetDocCopyPath = new StringBuilder(1024);
                                 // A failed status query counts as "not checked out to me", which
                                 // leads to an attempt to check the document out.
@@ -683,8 +683,8 @@ namespace EvraZo.Views
                                     // On a failed checkout the current checkout location is looked
                                     // up, so the message can name who holds the document. The script
                                     // is then left alone: no new one is written or created.
-                                    var cookie = PWWrappers.aaApi_SelectLocationsByProp(ProjWiseID, docIndexID, -1, "CO", null, null);
-                                    if (cookie > 0)
+                                    var nLocations = PWWrappers.aaApi_SelectLocationsByProp(ProjWiseID, docIndexID, -1, "CO", null, null);
+                                    if (nLocations > 0)
                                     {
                                         var ownerUserID = PWWrappers.aaApi_GetLocationNumericProperty(5, 0);
                                         if (ownerUserID != 0)
@@ -909,13 +909,13 @@ namespace EvraZo.Views
                         fileExt.Append(".dscript");
                         int nWkFileExtension = PWWrappers.aaApi_GetFExtensionApplication(fileExt);
                         int nWorkspaceId = PWWrappers.aaApi_GetWorkspaceProfileId(ProjWiseID, 0);
-                        int newDocNum = 0;
+                        int nAttributeId = 0;
                         String strFullFileName = (dscriptFilePath);
                         String strFileName = "SOLRIMEX_WorkSet.dscript";
                         String strDocName = strFileName;
                         String strDescription = "";
-                        StringBuilder strSetMessage = new StringBuilder(1024);
-                        bool isNewModifiedDocSuccess = PWWrappers.aaApi_CreateDocument(ref docIndexID, ProjWiseID, 0, 0, 0, nWkFileExtension, 0, nWorkspaceId, strFullFileName, strFileName, strDocName, strDescription, null, false, 0, strSetMessage, 1024, ref newDocNum);
+                        StringBuilder strWorkingFile = new StringBuilder(1024);
+                        bool isNewModifiedDocSuccess = PWWrappers.aaApi_CreateDocument(ref docIndexID, ProjWiseID, 0, 0, 0, nWkFileExtension, 0, nWorkspaceId, strFullFileName, strFileName, strDocName, strDescription, null, false, 0, strWorkingFile, 1024, ref nAttributeId);
                         if (isNewModifiedDocSuccess == false)
                         {
                             app.ShowError("EvraZo: Unknown error occurred when creating Design Script File in ProjectWise!");

@@ -95,8 +95,8 @@ namespace EvraZo.Views
             {
                 //Save current text style parameters
                 TextStyle ts = app.ActiveSettings.TextStyle;
-                double curwidth = app.ActiveSettings.TextStyle.Height;
-                double curheight = app.ActiveSettings.TextStyle.Width;
+                double curheight = app.ActiveSettings.TextStyle.Height;
+                double curwidth = app.ActiveSettings.TextStyle.Width;
                 bool IsItalic = app.ActiveSettings.TextStyle.IsItalic;
 
                 // Every piece of the block is given the same graphic group, so the pieces select
@@ -231,8 +231,8 @@ namespace EvraZo.Views
                 // style, size and italic setting are restored afterwards so they are not left
                 // changed.
                 app.ActiveSettings.TextStyle = ts;
-                app.ActiveSettings.TextStyle.Height = curwidth;
-                app.ActiveSettings.TextStyle.Width = curheight;
+                app.ActiveSettings.TextStyle.Height = curheight;
+                app.ActiveSettings.TextStyle.Width = curwidth;
                 app.ActiveSettings.TextStyle.IsItalic = IsItalic;
             }
             catch (System.Exception)
@@ -294,7 +294,7 @@ namespace EvraZo.Views
 
                 // Take a fresh name only after the script has been written, so the entry just
                 // appended keeps the GUID of the cell that was just placed.
-                curGUID = curGUID = System.Guid.NewGuid().ToString();
+                curGUID = System.Guid.NewGuid().ToString();
             }
             catch (System.Exception)
             {
@@ -311,7 +311,7 @@ namespace EvraZo.Views
                 int projectid = -1;
                 int docnum = -1;
                 bool addToScript = false;
-                bool chckout = false;
+                bool checkedOutToMe = false;
 
                 // Find a workset ID for the workset running this script
                 if (Globals.GlobalVars.isPW)
@@ -337,25 +337,25 @@ namespace EvraZo.Views
                                 PWWrappers.aaApi_GetUserStringSetting(171, sbWorkingDirectory, 1024);
                                 string workingdir = sbWorkingDirectory.ToString();
 
-                                StringBuilder sb3 = new StringBuilder(1024);
+                                StringBuilder sbLocalFile = new StringBuilder(1024);
                                 // If the checked-out query itself fails, treat the file as not
                                 // checked out to this user so a checkout is attempted.
-                                if (!PWWrappers.aaApi_IsDocumentCheckedOutToMe(projectid, docnum, ref chckout))
+                                if (!PWWrappers.aaApi_IsDocumentCheckedOutToMe(projectid, docnum, ref checkedOutToMe))
                                 {
-                                    chckout = false;
+                                    checkedOutToMe = false;
                                 }
 
                                 bool bResult = false;
                                 // If the script is not yet checked out to this user, check it out
                                 // into the working directory. Otherwise just fetch the path of the
-                                // local copy. Either way sb3 receives the local file path.
-                                if (!chckout)
+                                // local copy. Either way sbLocalFile receives the local file path.
+                                if (!checkedOutToMe)
                                 {
-                                    bResult = PWWrappers.aaApi_CheckOutDocument(projectid, docnum, workingdir, sb3, 1024);
+                                    bResult = PWWrappers.aaApi_CheckOutDocument(projectid, docnum, workingdir, sbLocalFile, 1024);
                                 }
                                 else
                                 {
-                                    bResult = PWWrappers.aaApi_GetDocumentFileName(projectid, docnum, sb3, 1024);
+                                    bResult = PWWrappers.aaApi_GetDocumentFileName(projectid, docnum, sbLocalFile, 1024);
                                 }
 
                                 if (bResult == true)
@@ -363,11 +363,11 @@ namespace EvraZo.Views
                                     app.ShowError("EvraZo: Checked out/got local copy of workset design script file");
 
                                     addToScript = true;
-                                    strFilePath = sb3.ToString();
+                                    strFilePath = sbLocalFile.ToString();
                                     // Both branches leave the loop at the first matching script.
                                     // The only difference is that a file checked out here is
                                     // checked back in after writing.
-                                    if (!chckout)// found script file not checked out, check out/copyout and edit local version.
+                                    if (!checkedOutToMe)// found script file not checked out, check out/copyout and edit local version.
                                     {
                                         break;
                                     }
@@ -386,10 +386,10 @@ namespace EvraZo.Views
                                     int iNumLocations = PWWrappers.aaApi_SelectLocationsByProp(projectid, docnum, -1, "CO", null, null);  // "CO" check out
                                     if (iNumLocations > 0)
                                     {
-                                        int userLoc = PWWrappers.aaApi_GetLocationNumericProperty(5, 0);  // index
-                                        if (userLoc != 0)
+                                        int ownerUserId = PWWrappers.aaApi_GetLocationNumericProperty(5, 0);  // index
+                                        if (ownerUserId != 0)
                                         {
-                                            if (PWWrappers.aaApi_SelectUser(userLoc) == 1)
+                                            if (PWWrappers.aaApi_SelectUser(ownerUserId) == 1)
                                             {
                                                 checkedOutUser = PWWrappers.aaApi_GetUserStringProperty(2, 0);  // fullname
                                             }
@@ -428,22 +428,22 @@ namespace EvraZo.Views
                         twFileName.WriteLine("  action_item = field");
                         twFileName.WriteLine("  action_name = \"" + curGUID + "\"");
                         twFileName.WriteLine("  action_type = digsig_field");
-                        string x = _Title1;
+                        string spec = _Title1;
                         // Only one pass of collapsing is done, so four spaces become two, not one.
                         // Trimming is skipped for a title of length 1 or less, so a title of a
                         // single space is written as " ".
-                        x = x.Replace("  ", " ");
-                        if (x.Length > 1)
+                        spec = spec.Replace("  ", " ");
+                        if (spec.Length > 1)
                         {
-                            x = x.Trim(' ');
+                            spec = spec.Trim(' ');
                         }
-                        twFileName.WriteLine("  action_spec = \"" + x + "\"");
+                        twFileName.WriteLine("  action_spec = \"" + spec + "\"");
                         twFileName.WriteLine("endif");
                     }
 
                     // Check in only when this call did the checkout. A script the user already had
                     // checked out stays checked out to them.
-                    if (Globals.GlobalVars.isPW == true && chckout == false)
+                    if (Globals.GlobalVars.isPW == true && checkedOutToMe == false)
                     {
                         if (PWWrappers.aaApi_CheckInDocument(projectid, docnum) == false)
                         {
@@ -586,13 +586,13 @@ namespace EvraZo.Views
                         twFileName.WriteLine("  action_item = field");
                         twFileName.WriteLine("  action_name = \"" + curGUID + "\"");
                         twFileName.WriteLine("  action_type = digsig_field");
-                        string x = _Title1;
-                        x = x.Replace("  ", " ");
-                        if (x.Length > 1)
+                        string spec = _Title1;
+                        spec = spec.Replace("  ", " ");
+                        if (spec.Length > 1)
                         {
-                            x = x.Trim(' ');
+                            spec = spec.Trim(' ');
                         }
-                        twFileName.WriteLine("  action_spec = \"" + x + "\"");
+                        twFileName.WriteLine("  action_spec = \"" + spec + "\"");
                         twFileName.WriteLine("endif");
                     }
 
@@ -605,13 +605,13 @@ namespace EvraZo.Views
                         sbExt.Append(".dscript");
                         int fileExtenstionApp = PWWrappers.aaApi_GetFExtensionApplication(sbExt);
                         int iWorkspaceId = PWWrappers.aaApi_GetWorkspaceProfileId(projectid, 0);
-                        int createFilename = 0;
+                        int attributeId = 0;
                         string filepath = strFilePath;
                         string filename = "SOLRIMEX_WorkSet.dscript";
-                        string datecreated = filename;
-                        string login = "";
-                        StringBuilder fileid = new StringBuilder(1024);
-                        if (PWWrappers.aaApi_CreateDocument(ref docnum, projectid, 0, 0, 0, fileExtenstionApp, 0, iWorkspaceId, filepath, filename, datecreated, login, null, false, 0, fileid, 1024, ref createFilename) == false)
+                        string docName = filename;
+                        string description = "";
+                        StringBuilder workingFile = new StringBuilder(1024);
+                        if (PWWrappers.aaApi_CreateDocument(ref docnum, projectid, 0, 0, 0, fileExtenstionApp, 0, iWorkspaceId, filepath, filename, docName, description, null, false, 0, workingFile, 1024, ref attributeId) == false)
                         {
                             app.ShowError("EvraZo: Unknown error occurred when creating Design Script File in ProjectWise!");
                         }
