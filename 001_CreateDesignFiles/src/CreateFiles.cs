@@ -1106,7 +1106,7 @@ where T : UIElement
         {
             var myComboBox = (ComboBox)sender;
             int selIndex = myComboBox.SelectedIndex;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
             var mytestname = "";
 
@@ -1224,7 +1224,7 @@ where T : UIElement
         {
             var myComboBox = (ComboBox)sender;
             int selIndex = myComboBox.SelectedIndex;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
             var mytestname = "";
 
@@ -1362,7 +1362,7 @@ where T : UIElement
         {
             var myComboBox = (ComboBox)sender;
             int selIndex = myComboBox.SelectedIndex;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
 
             if (selIndex == -1 || selIndex == curFile.propFolderSelIndex)
@@ -1400,7 +1400,7 @@ where T : UIElement
         {
             var myComboBox = (ComboBox)sender;
             int selIndex = myComboBox.SelectedIndex;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
 
             bool found = false;
@@ -1464,7 +1464,7 @@ where T : UIElement
         private void seedlist_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var myComboBox = (ComboBox)sender;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
             curFile.propSeed = myComboBox.SelectedItem.ToString();
             curFile.propSelSeedPath = CreateFiles.WorkSetSeedLocs[myComboBox.SelectedIndex];
@@ -1474,7 +1474,7 @@ where T : UIElement
         private void seedlistsub_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var myComboBox = (ComboBox)sender;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
             curFile.propSeed2 = myComboBox.SelectedItem.ToString();
             curFile.propSelSeedPath2 = CreateFiles.WorkSetSeedLocs[myComboBox.SelectedIndex];
@@ -1505,7 +1505,7 @@ where T : UIElement
         private void tb_LostFocus(object sender, RoutedEventArgs e)
         {
             var t_textbox = (TextBox)sender;
-            var rowContainer = DataGridRow.GetRowContainingElement((TextBox)t_textbox);
+            var rowContainer = DataGridRow.GetRowContainingElement(t_textbox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
             int NewValue = 0;
             if (t_textbox.Text == "")
@@ -1705,7 +1705,7 @@ where T : UIElement
         {
             var t_textbox = (TextBox)sender;
             string t_text = t_textbox.Text;
-            var rowContainer = DataGridRow.GetRowContainingElement((TextBox)t_textbox);
+            var rowContainer = DataGridRow.GetRowContainingElement(t_textbox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
             var t_validvalue = false;
             if (t_text.Length == 3)
@@ -1740,7 +1740,7 @@ where T : UIElement
         {
             var t_textbox = (TextBox)sender;
             string t_text = t_textbox.Text;
-            var rowContainer = DataGridRow.GetRowContainingElement((TextBox)t_textbox);
+            var rowContainer = DataGridRow.GetRowContainingElement(t_textbox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
 
             bool found = false;
@@ -2225,7 +2225,7 @@ where T : UIElement
                         // The path that the value yields is used as the copy-out location.
                         int publicgroupIDsPropID = 100 + 71;
                         System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                        bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
+                        bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
                         string strPublic = strVal.ToString();
                         int count = docinfo.GetLength(0);
                         if (isValid)
@@ -3016,7 +3016,7 @@ where T : UIElement
 
                                 int publicgroupIDsPropID = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
                                 string strPublic = strVal.ToString();
                                 string dmsdir;
                                 // Builds the local working-folder name from the folder id. For
@@ -3219,7 +3219,7 @@ where T : UIElement
 
                                                     int publicgroupIDsPropID = 100 + 71;
                                                     System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
+                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
                                                     string strPublic = strVal.ToString();
                                                     PWWrappers.AADOC_ITEM item;
                                                     item = new PWWrappers.AADOC_ITEM();
@@ -3832,7 +3832,7 @@ where T : UIElement
 
                                                     int publicgroupIDsPropID = 100 + 71;
                                                     System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
+                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
                                                     string strPublic = strVal.ToString();
                                                     PWWrappers.AADOC_ITEM item;
                                                     item = new PWWrappers.AADOC_ITEM();
@@ -4294,7 +4294,7 @@ where T : UIElement
                                 //Download the file for MicroStation to open using the specified copy to path and permission level so that the file can be opened for edit.
                                 int publicgroupIDsPropID = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
                                 string strPublic = strVal.ToString();
                                 PWWrappers.AADOC_ITEM item;
                                 item = new PWWrappers.AADOC_ITEM();
@@ -4450,7 +4450,7 @@ where T : UIElement
                                 //Download the file for MicroStation to open using the specified copy to path and permission level so that the file can be opened for edit.
                                 int publicgroupIDsPropID = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
                                 string strPublic = strVal.ToString();
                                 PWWrappers.AADOC_ITEM item;
                                 item = new PWWrappers.AADOC_ITEM();
