@@ -2431,8 +2431,7 @@ where T : UIElement
 
                             // Every catalogue row starts with an empty secondary list, because
                             // other methods iterate it without a null check.
-                            ObservableCollection<SOLRIMEX2ndaryFile> tempoffices2 = new ObservableCollection<SOLRIMEX2ndaryFile>();
-                            t_File.propSecondaryFiles = tempoffices2;
+                            t_File.propSecondaryFiles = new ObservableCollection<SOLRIMEX2ndaryFile>();
                             FileList.Add(t_File);
                         }
                     }
@@ -3000,13 +2999,12 @@ where T : UIElement
                             int prProfileId = PWWrappers.aaApi_GetWorkspaceProfileId(pathID, 0);
 
                             int newid = 0;
-                            string t_SeedPath = SeedPath;
                             var t_filename = curFile.propFile + curFile.propFileSuffix + ".dgn";
                             var t_fstype = t_filename;
                             var t_description = curFile.propTitle + " " + curFile.propComments;
                             StringBuilder diadocpath = new StringBuilder(1024);
                             bool t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                            prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                            prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
                             //Purge the folder and try making the file again if it fails to create.  Common issue when attempting re make deleted files
                             if (t_result == false)
                             {
@@ -3042,7 +3040,7 @@ where T : UIElement
                                     }
                                 }
                                 t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                                prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
                             }
 
                             if (t_result)
@@ -3334,13 +3332,12 @@ where T : UIElement
 
 
                                     int newid = 0;
-                                    string t_SeedPath = SeedPath;
                                     var t_filename = curFile.propFile + collectorSuffix + ".dgn";
                                     var t_fstype = t_filename;
                                     var t_description = curFile.propTitle + " Collector File";
                                     StringBuilder diadocpath = new StringBuilder(1024);
                                     bool t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                    prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                                    prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
                                     if (t_result)
                                     {
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Created collector file named " + curFile.propFile + collectorSuffix + ".dgn in " + curFile.propBaseFolder + curFile.propFolder + " successfully!"));
@@ -3664,7 +3661,6 @@ where T : UIElement
                             int prProfileId = PWWrappers.aaApi_GetWorkspaceProfileId(pathID, 0);
 
                             int newid = 0;
-                            string t_SeedPath = SeedPath;
                             var t_filename = curFile.propFile2 + curFile.propFileSuffix2 + ".dgn";
                             var t_fstype = t_filename;
                             var t_description = curFile.propTitle2 + " " + curFile.propComments2;
@@ -3672,7 +3668,7 @@ where T : UIElement
                             // The first create is tried only once here, with no purge and second
                             // try like the main-file overload.
                             if (PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                            prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid))
+                            prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid))
                             {
                                 fullpath = diadocpath.ToString();
                                 MyGlobals.pwDoccreated = true;
@@ -3938,13 +3934,12 @@ where T : UIElement
                                     pathID = PWWrappers.aaApi_GetProjectIdByNamePath(t_pathname);
                                     int prProfileId = PWWrappers.aaApi_GetWorkspaceProfileId(pathID, 0);
                                     int newid = 0;
-                                    string t_SeedPath = SeedPath;
                                     var t_filename = curFile.propFile2 + collectorSuffix + ".dgn";
                                     var t_fstype = t_filename;
                                     var t_description = curFile.propTitle2 + " Collector File";
                                     StringBuilder diadocpath = new StringBuilder(1024);
                                     if (PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                    prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid))
+                                    prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid))
                                     {
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Created collector file named " + curFile.propFile2 + collectorSuffix + ".dgn in " + curFile.propBaseFolder2 + curFile.propFolder2 + " successfully!"));
                                         string collectorPath = diadocpath.ToString();
@@ -4764,11 +4759,10 @@ where T : UIElement
             {
                 var t_item = (SOLRIMEXFile)e.Item;
                 var t_mytype = t_item.propType;
-                var t_temptexttype = t_mytype;
                 var t_comparetext = (string)s_window.cboxTypes.SelectedItem;
                 if (t_comparetext.ToUpper() != "ALL")
                 {
-                    if (t_comparetext.ToUpper() != t_temptexttype.ToUpper())
+                    if (t_comparetext.ToUpper() != t_mytype.ToUpper())
                     {
                         e.Accepted = false;
                     }
@@ -4782,8 +4776,7 @@ where T : UIElement
         public void CVS_DescFilter(object sender, FilterEventArgs e)
         {
             var t_item = (SOLRIMEXFile)e.Item;
-            var t_mydescfull = t_item.propDescription;
-            var t_mydesc = t_mydescfull;
+            var t_mydesc = t_item.propDescription;
             var t_comparetext = s_window.tboxDesc.Text;
             if (!t_mydesc.ToUpper().Contains(t_comparetext.ToUpper()))
             {
