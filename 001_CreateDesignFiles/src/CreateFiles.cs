@@ -2223,10 +2223,10 @@ where T : UIElement
                         string[,] docinfo = PWHelpers.getPWdocs(t_projectid, true, PWConstants.getPWDocsreturnOptions.retDocIDProjID);
                         // The same settings value is read here as in the other check-out calls.
                         // The path that the value yields is used as the copy-out location.
-                        int publicgroupIDsPropID = 100 + 71;
+                        int workDirSettingId = 100 + 71;
                         System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                        bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
-                        string strPublic = strVal.ToString();
+                        bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                        string workDir = strVal.ToString();
                         int count = docinfo.GetLength(0);
                         if (isValid)
                         {
@@ -2244,7 +2244,7 @@ where T : UIElement
                                     Marshal.StructureToPtr(item, itemItr, false);
                                     StringBuilder strDocPath = new StringBuilder(1024);
                                     StringBuilder strDocName = new StringBuilder(1024);
-                                    strDocName.Append(strPublic);
+                                    strDocName.Append(workDir);
                                     ulong lFlags = 0;
                                     PWWrappers.aaApi_CopyOutDocuments(lFlags, 1, itemItr, strDocPath, strDocName, (1024));
                                     //free the unmanaged pointer
@@ -3012,10 +3012,10 @@ where T : UIElement
                                 PWWrappers.aaApi_PurgeProjectCopy(pathID, curUser, false);
 
 
-                                int publicgroupIDsPropID = 100 + 71;
+                                int workDirSettingId = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
-                                string strPublic = strVal.ToString();
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                string workDir = strVal.ToString();
                                 string dmsdir;
                                 // Builds the local working-folder name from the folder id. For
                                 // example, id 1234 gives "dms01234" and id 1234567 gives
@@ -3028,7 +3028,7 @@ where T : UIElement
                                 {
                                     dmsdir = "d" + pathID.ToString("0000000");
                                 }
-                                string checkPath = strPublic + "\\" + dmsdir;
+                                string checkPath = workDir + "\\" + dmsdir;
                                 if (Directory.Exists(checkPath))
                                 {
                                     // A stale local copy with the same name is deleted before the
@@ -3215,10 +3215,10 @@ where T : UIElement
                                                 {
                                                     int t_docid = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
 
-                                                    int publicgroupIDsPropID = 100 + 71;
+                                                    int workDirSettingId = 100 + 71;
                                                     System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
-                                                    string strPublic = strVal.ToString();
+                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                                    string workDir = strVal.ToString();
                                                     PWWrappers.AADOC_ITEM item;
                                                     item = new PWWrappers.AADOC_ITEM();
                                                     item.lProjectId = pathID;
@@ -3241,7 +3241,7 @@ where T : UIElement
                                                     }
                                                     else
                                                     {
-                                                        if (PWWrappers.aaApi_CheckOutDocument(pathID, t_docid, strPublic, strDocName, (1024)))
+                                                        if (PWWrappers.aaApi_CheckOutDocument(pathID, t_docid, workDir, strDocName, (1024)))
                                                         {
                                                             DesignFile t_miscFile = MyApplication.OpenDesignFileForProgram(strDocName.ToString(), false);
                                                             Attachment t_myattachment = t_miscFile.Models[1].Attachments.AddCoincident(fullpath, "Design", "",
@@ -3826,10 +3826,10 @@ where T : UIElement
                                                 {
                                                     int t_docid = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
 
-                                                    int publicgroupIDsPropID = 100 + 71;
+                                                    int workDirSettingId = 100 + 71;
                                                     System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
-                                                    string strPublic = strVal.ToString();
+                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                                    string workDir = strVal.ToString();
                                                     PWWrappers.AADOC_ITEM item;
                                                     item = new PWWrappers.AADOC_ITEM();
                                                     item.lProjectId = pathID;
@@ -3854,7 +3854,7 @@ where T : UIElement
                                                     }
                                                     else
                                                     {
-                                                        if (PWWrappers.aaApi_CheckOutDocument(pathID, t_docid, strPublic, strDocName, (1024)))
+                                                        if (PWWrappers.aaApi_CheckOutDocument(pathID, t_docid, workDir, strDocName, (1024)))
                                                         {
                                                             DesignFile t_miscFile = MyApplication.OpenDesignFileForProgram(strDocName.ToString(), false);
                                                             Attachment t_myattachment = t_miscFile.Models[1].Attachments.AddCoincident(fullpath, "Design", "",
@@ -4287,10 +4287,10 @@ where T : UIElement
                             if (t_fileExists)
                             {
                                 //Download the file for MicroStation to open using the specified copy to path and permission level so that the file can be opened for edit.
-                                int publicgroupIDsPropID = 100 + 71;
+                                int workDirSettingId = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
-                                string strPublic = strVal.ToString();
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                string workDir = strVal.ToString();
                                 PWWrappers.AADOC_ITEM item;
                                 item = new PWWrappers.AADOC_ITEM();
                                 item.lProjectId = t_tempid;
@@ -4310,7 +4310,7 @@ where T : UIElement
                                 }
                                 else
                                 {
-                                    if (PWWrappers.aaApi_CheckOutDocument(t_tempid, t_tempdocid, strPublic, strDocName, (1024)))
+                                    if (PWWrappers.aaApi_CheckOutDocument(t_tempid, t_tempdocid, workDir, strDocName, (1024)))
                                     {
                                         DesignFile t_miscFile = MyApplication.OpenDesignFile(strDocName.ToString(), false, MsdV7Action.msdV7ActionAskUser);
                                         updateProgressBar(MyGlobals.numcurFile, string.Format("Checked out and opened Last created file, " + t_miscFile.Name));
@@ -4443,10 +4443,10 @@ where T : UIElement
                             if (t_fileExists)
                             {
                                 //Download the file for MicroStation to open using the specified copy to path and permission level so that the file can be opened for edit.
-                                int publicgroupIDsPropID = 100 + 71;
+                                int workDirSettingId = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(publicgroupIDsPropID, strVal, 1024);
-                                string strPublic = strVal.ToString();
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                string workDir = strVal.ToString();
                                 PWWrappers.AADOC_ITEM item;
                                 item = new PWWrappers.AADOC_ITEM();
                                 item.lProjectId = t_tempid;
@@ -4466,7 +4466,7 @@ where T : UIElement
                                 }
                                 else
                                 {
-                                    if (PWWrappers.aaApi_CheckOutDocument(t_tempid, t_tempdocid, strPublic, strDocName, (1024)))
+                                    if (PWWrappers.aaApi_CheckOutDocument(t_tempid, t_tempdocid, workDir, strDocName, (1024)))
                                     {
                                         DesignFile t_miscFile = MyApplication.OpenDesignFile(strDocName.ToString(), false, MsdV7Action.msdV7ActionAskUser);
                                         updateProgressBar(MyGlobals.numcurFile, string.Format("Checked out and opened Last created file, " + t_miscFile.Name));
