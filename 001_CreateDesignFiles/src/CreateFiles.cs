@@ -3000,11 +3000,11 @@ where T : UIElement
 
                             int newid = 0;
                             var t_filename = curFile.propFile + curFile.propFileSuffix + ".dgn";
-                            var t_fstype = t_filename;
+                            var t_docName = t_filename;
                             var t_description = curFile.propTitle + " " + curFile.propComments;
-                            StringBuilder diadocpath = new StringBuilder(1024);
+                            StringBuilder workingFile = new StringBuilder(1024);
                             bool t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                            prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                            prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid);
                             //Purge the folder and try making the file again if it fails to create.  Common issue when attempting re make deleted files
                             if (t_result == false)
                             {
@@ -3040,12 +3040,12 @@ where T : UIElement
                                     }
                                 }
                                 t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                                prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid);
                             }
 
                             if (t_result)
                             {
-                                fullpath = diadocpath.ToString();
+                                fullpath = workingFile.ToString();
                                 MyGlobals.pwDoccreated = true;
                             }
                             else
@@ -3333,15 +3333,15 @@ where T : UIElement
 
                                     int newid = 0;
                                     var t_filename = curFile.propFile + collectorSuffix + ".dgn";
-                                    var t_fstype = t_filename;
+                                    var t_docName = t_filename;
                                     var t_description = curFile.propTitle + " Collector File";
-                                    StringBuilder diadocpath = new StringBuilder(1024);
+                                    StringBuilder workingFile = new StringBuilder(1024);
                                     bool t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                    prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                                    prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid);
                                     if (t_result)
                                     {
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Created collector file named " + curFile.propFile + collectorSuffix + ".dgn in " + curFile.propBaseFolder + curFile.propFolder + " successfully!"));
-                                        string collectorPath = diadocpath.ToString();
+                                        string collectorPath = workingFile.ToString();
 
 
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Attaching " + curFile.propFile + curFile.propFileSuffix + ".dgn to collector file, " + curFile.propFile + collectorSuffix + ".dgn"));
@@ -3662,15 +3662,15 @@ where T : UIElement
 
                             int newid = 0;
                             var t_filename = curFile.propFile2 + curFile.propFileSuffix2 + ".dgn";
-                            var t_fstype = t_filename;
+                            var t_docName = t_filename;
                             var t_description = curFile.propTitle2 + " " + curFile.propComments2;
-                            StringBuilder diadocpath = new StringBuilder(1024);
+                            StringBuilder workingFile = new StringBuilder(1024);
                             // The first create is tried only once here, with no purge and second
                             // try like the main-file overload.
                             if (PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                            prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid))
+                            prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid))
                             {
-                                fullpath = diadocpath.ToString();
+                                fullpath = workingFile.ToString();
                                 MyGlobals.pwDoccreated = true;
                             }
                             else
@@ -3935,14 +3935,14 @@ where T : UIElement
                                     int prProfileId = PWWrappers.aaApi_GetWorkspaceProfileId(pathID, 0);
                                     int newid = 0;
                                     var t_filename = curFile.propFile2 + collectorSuffix + ".dgn";
-                                    var t_fstype = t_filename;
+                                    var t_docName = t_filename;
                                     var t_description = curFile.propTitle2 + " Collector File";
-                                    StringBuilder diadocpath = new StringBuilder(1024);
+                                    StringBuilder workingFile = new StringBuilder(1024);
                                     if (PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                    prProfileId, SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid))
+                                    prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid))
                                     {
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Created collector file named " + curFile.propFile2 + collectorSuffix + ".dgn in " + curFile.propBaseFolder2 + curFile.propFolder2 + " successfully!"));
-                                        string collectorPath = diadocpath.ToString();
+                                        string collectorPath = workingFile.ToString();
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Attaching " + curFile.propFile2 + curFile.propFileSuffix2 + ".dgn to collector file, " + curFile.propFile2 + collectorSuffix + ".dgn"));
                                         Application MyApplication = Utilities.ComApp;
                                         DesignFile t_miscFile = MyApplication.OpenDesignFileForProgram(collectorPath, false);
