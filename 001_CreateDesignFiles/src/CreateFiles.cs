@@ -1896,7 +1896,7 @@ where T : UIElement
             // nothing else is loaded.
             if (EngOptions.Count() > 0 && SurveyOptions.Count() > 0)
             {
-                if (GetWorkSetSeeds2())
+                if (GetWorkSetSeeds())
                 {
                     if (GetData())
                     {
@@ -2080,7 +2080,7 @@ where T : UIElement
         /// gives a name and its path. It also resolves the four default seed names. It returns
         /// false when no seed file at all was found, and RefreshData then stops.
         /// </summary>
-        private static bool GetWorkSetSeeds2()
+        private static bool GetWorkSetSeeds()
         {
             WorkSetSeedNames.Clear();
             WorkSetSeedLocs.Clear();
@@ -2596,7 +2596,7 @@ where T : UIElement
 
         /// <summary>
         /// Sets only the seed colour. The four names checked here are the fallback defaults that
-        /// GetWorkSetSeeds2 assigns when a configured seed was not found. Red therefore means there
+        /// GetWorkSetSeeds assigns when a configured seed was not found. Red therefore means there
         /// is no real seed behind the name, and workerthread skips that file.
         /// </summary>
         private static void verifyseed(SOLRIMEXFile curFile, int secondindex)     // also is the setter
