@@ -1108,7 +1108,7 @@ where T : UIElement
             int selIndex = myComboBox.SelectedIndex;
             var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
-            var mytestname = "";
+            var newFolder = "";
 
             // The event also fires when the bound index is set from code. Returning when nothing
             // changed stops those updates from repeating the folder and suffix checks.
@@ -1130,7 +1130,7 @@ where T : UIElement
                     // The first subfolder entry is taken, so the chosen engineering folder must
                     // have at least one Structures or Roadway child. An empty list throws here.
                     curFile.propFolder = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex = 0;
                     curFile.propBaseFolder = curFile.propBaseList[selIndex];
                 }
@@ -1143,7 +1143,7 @@ where T : UIElement
                     }
                     curFile.propStructures = t_subStruct;
                     curFile.propFolder = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex = 0;
                     curFile.propBaseFolder = curFile.propBaseList[selIndex];
                 }
@@ -1159,7 +1159,7 @@ where T : UIElement
                     }
                     curFile.propStructures = t_subStruct;
                     curFile.propFolder = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex = 0;
                     curFile.propBaseFolder = curFile.propBaseList[selIndex];
                 }
@@ -1172,7 +1172,7 @@ where T : UIElement
                     }
                     curFile.propStructures = t_subStruct;
                     curFile.propFolder = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex = 0;
                     curFile.propBaseFolder = curFile.propBaseList[selIndex];
                 }
@@ -1188,13 +1188,13 @@ where T : UIElement
             }
             // An empty name means a survey or other category with no structure folder, so the
             // plain PID_CODE form is used.
-            if (mytestname == "")
+            if (newFolder == "")
             {
                 curFile.propFile = s_window.txtPID.Text + "_" + curFile.propCode;
             }
-            else if (mytestname.ToUpper().StartsWith(@"STRUCTURES\"))
+            else if (newFolder.ToUpper().StartsWith(@"STRUCTURES\"))
             {
-                var t_holder = mytestname.Split('\\');
+                var t_holder = newFolder.Split('\\');
                 if (t_holder[1].ToUpper().StartsWith(@"WALL_"))
                 {
                     curFile.propFile = s_window.txtPID.Text + "_" + t_holder[1].Substring(5) + "_" + curFile.propCode;
@@ -1226,7 +1226,7 @@ where T : UIElement
             int selIndex = myComboBox.SelectedIndex;
             var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
-            var mytestname = "";
+            var newFolder = "";
 
             bool found = false;
             SOLRIMEXFile t_parent = new SOLRIMEXFile();
@@ -1268,7 +1268,7 @@ where T : UIElement
                     }
                     curFile.propStructures2 = t_subStruct;
                     curFile.propFolder2 = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex2 = 0;
                     curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
                 }
@@ -1281,7 +1281,7 @@ where T : UIElement
                     }
                     curFile.propStructures2 = t_subStruct;
                     curFile.propFolder2 = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex2 = 0;
                     curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
                 }
@@ -1297,7 +1297,7 @@ where T : UIElement
                     }
                     curFile.propStructures2 = t_subStruct;
                     curFile.propFolder2 = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex2 = 0;
                     curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
                 }
@@ -1310,7 +1310,7 @@ where T : UIElement
                     }
                     curFile.propStructures2 = t_subStruct;
                     curFile.propFolder2 = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex2 = 0;
                     curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
                 }
@@ -1324,13 +1324,13 @@ where T : UIElement
             {
                 curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
             }
-            if (mytestname == "")
+            if (newFolder == "")
             {
                 curFile.propFile2 = s_window.txtPID.Text + "_" + t_parent.propCode;
             }
-            else if (mytestname.ToUpper().StartsWith(@"STRUCTURES\"))
+            else if (newFolder.ToUpper().StartsWith(@"STRUCTURES\"))
             {
-                var t_holder = mytestname.Split('\\');
+                var t_holder = newFolder.Split('\\');
                 if (t_holder[1].ToUpper().StartsWith(@"WALL_"))
                 {
                     curFile.propFile2 = s_window.txtPID.Text + "_" + t_holder[1].Substring(5) + "_" + t_parent.propCode;
@@ -1874,8 +1874,8 @@ where T : UIElement
             }
             else
             {
-                var subDirectories1 = Directory.GetDirectories(MyGlobals.PIDFolder);
-                foreach (var t_strng in subDirectories1)
+                var subDirectories = Directory.GetDirectories(MyGlobals.PIDFolder);
+                foreach (var t_strng in subDirectories)
                 {
                     var t_foldername = Path.GetFileName(t_strng) + "\\";
                     if (Regex.IsMatch(t_foldername.ToUpper(), WildCardToRegular("4??-ENGINEERING*")))
@@ -1906,9 +1906,9 @@ where T : UIElement
                         DgnFile file = Session.GetActiveDgnFile();
                         // Every scale definition known to the session is listed. The name list and
                         // the prescale list stay index-aligned, and CreateFile relies on that.
-                        ScaleCollection Test = new ScaleCollection(new ScaleIteratorOptions());
+                        ScaleCollection scales = new ScaleCollection(new ScaleIteratorOptions());
 
-                        foreach (ScaleDefinition curScale in Test)
+                        foreach (ScaleDefinition curScale in scales)
                         {
 
                             AvailableScales.Add(curScale.Name);
@@ -2138,8 +2138,8 @@ where T : UIElement
                             {
                                 int t_docid = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
                                 String t_foldername = PWWrappers.aaApi_GetDocumentStringProperty(21, i);
-                                System.Text.StringBuilder TirCopy = new System.Text.StringBuilder(1024);
-                                PWWrappers.aaApi_CopyOutDocument(t_projectid, t_docid, null, TirCopy, (1024));
+                                System.Text.StringBuilder copiedFile = new System.Text.StringBuilder(1024);
+                                PWWrappers.aaApi_CopyOutDocument(t_projectid, t_docid, null, copiedFile, (1024));
                                 t_list.Add(t_foldername.ToUpper());
                             }
                         }
@@ -2489,14 +2489,14 @@ where T : UIElement
 
                     //Select another project first so the access mask is read fresh, PW does not always update its cache
                     PWWrappers.aaApi_SelectProject(1234567);
-                    int fr = PWWrappers.aaApi_SelectProject(projectid);
+                    int selectResult = PWWrappers.aaApi_SelectProject(projectid);
 
                     //Ancestor positions are needed by aaApi_GetAccessMaskForUser
                     int t_folderAncestorPIdPosition = 0;
                     int t_folderAncestorDocIdPosition = 0;
                     // The ancestor positions stay 0 if the project could not be selected, and the
                     // mask call still runs with those values.
-                    if (fr == 1)
+                    if (selectResult == 1)
                     {
                         t_folderAncestorPIdPosition = PWWrappers.aaApi_GetProjectNumericProperty((int)PWConstants.ePWProject_NumericPropId.ePWProject_NumericPropId_ProjectAncestorPId, 0);
                         t_folderAncestorDocIdPosition = PWWrappers.aaApi_GetProjectNumericProperty((int)PWConstants.ePWProject_NumericPropId.ePWProject_NumericPropId_ProjectAncestorDocId, 0);
@@ -4711,8 +4711,8 @@ where T : UIElement
             {
                 var t_item = (SOLRIMEXFile)e.Item;
                 var t_mycreatebool = t_item.propCreate;
-                var t_temptext = s_window.cboxCreate.SelectedItem as ComboBoxItem;
-                var t_mycreatetype = t_temptext.Content.ToString();
+                var t_selItem = s_window.cboxCreate.SelectedItem as ComboBoxItem;
+                var t_mycreatetype = t_selItem.Content.ToString();
                 if (t_mycreatetype.ToUpper() != "ALL")
                 {
                     if (t_mycreatetype.ToUpper() == "ON")
