@@ -3210,8 +3210,8 @@ where T : UIElement
                                             for (int i = 0; i <= DocCount - 1; i++)
                                             {
                                                 String t_filename = PWWrappers.aaApi_GetDocumentStringProperty(21, i);
-                                                String testval = curFile.propFile + collectorSuffix + ".dgn";
-                                                if (t_filename.ToUpper() == testval.ToUpper())
+                                                String collectorName = curFile.propFile + collectorSuffix + ".dgn";
+                                                if (t_filename.ToUpper() == collectorName.ToUpper())
                                                 {
                                                     int t_docid = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
 
@@ -3230,7 +3230,7 @@ where T : UIElement
                                                     StringBuilder strDocName = new StringBuilder(1024);
                                                     Application MyApplication = Utilities.ComApp;
                                                     //Check if the file is already opened and editable.
-                                                    if (MyApplication.ActiveDesignFile.FullName.ToUpper().Contains(testval.ToUpper()) && MyApplication.ActiveModelReference.IsReadOnly == false)
+                                                    if (MyApplication.ActiveDesignFile.FullName.ToUpper().Contains(collectorName.ToUpper()) && MyApplication.ActiveModelReference.IsReadOnly == false)
                                                     {
                                                         DesignFile t_miscFile = MyApplication.ActiveDesignFile;
                                                         Attachment t_myattachment = t_miscFile.Models[1].Attachments.AddCoincident(fullpath, "Design", "",
@@ -3821,8 +3821,8 @@ where T : UIElement
                                             for (int i = 0; i <= DocCount - 1; i++)
                                             {
                                                 String t_filename = PWWrappers.aaApi_GetDocumentStringProperty(21, i);
-                                                String testval = curFile.propFile2 + collectorSuffix + ".dgn";
-                                                if (t_filename.ToUpper() == testval.ToUpper())
+                                                String collectorName = curFile.propFile2 + collectorSuffix + ".dgn";
+                                                if (t_filename.ToUpper() == collectorName.ToUpper())
                                                 {
                                                     int t_docid = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
 
@@ -3842,7 +3842,7 @@ where T : UIElement
                                                     Application MyApplication;
                                                     MyApplication = Utilities.ComApp;
                                                     //Check if the file is already opened and editable.
-                                                    if (MyApplication.ActiveDesignFile.FullName.ToUpper().Contains(testval.ToUpper()) && MyApplication.ActiveModelReference.IsReadOnly == false)
+                                                    if (MyApplication.ActiveDesignFile.FullName.ToUpper().Contains(collectorName.ToUpper()) && MyApplication.ActiveModelReference.IsReadOnly == false)
                                                     {
                                                         DesignFile t_miscFile = MyApplication.ActiveDesignFile;
                                                         Attachment t_myattachment = t_miscFile.Models[1].Attachments.AddCoincident(fullpath, "Design", "",
@@ -4234,7 +4234,7 @@ where T : UIElement
                 s_window.Dispatcher.Invoke(() =>
                 {
                     bool t_fileExists = false;
-                    var testval = lastFile.propFile + lastFile.propFileSuffix + ".dgn";
+                    var lastFileName = lastFile.propFile + lastFile.propFileSuffix + ".dgn";
                     System.Text.StringBuilder curProjectpath = new System.Text.StringBuilder(1024);
                     PWWrappers.aaApi_GetProjectNamePath2(MyGlobals.PIDFolderID, false, '\\', curProjectpath, (1024));
                     var t_pathname = curProjectpath.ToString() + @"\" + lastFile.propBaseFolder + lastFile.propFolder;
@@ -4392,7 +4392,7 @@ where T : UIElement
                 s_window.Dispatcher.Invoke(() =>
                 {
                     bool t_fileExists = false;
-                    var testval = lastFile.propFile2 + lastFile.propFileSuffix2 + ".dgn";
+                    var lastFileName = lastFile.propFile2 + lastFile.propFileSuffix2 + ".dgn";
                     System.Text.StringBuilder curProjectpath = new System.Text.StringBuilder(1024);
                     PWWrappers.aaApi_GetProjectNamePath2(MyGlobals.PIDFolderID, false, '\\', curProjectpath, (1024));
                     var t_pathname = curProjectpath.ToString() + @"\" + lastFile.propBaseFolder2 + lastFile.propFolder2;
@@ -4489,11 +4489,11 @@ where T : UIElement
                                         }
                                         if (t_owner != "")
                                         {
-                                            updateProgressBar(MyGlobals.numcurFile, string.Format("Failed to Check out and open Last created file, " + testval + ", File checked out by " + t_owner));
+                                            updateProgressBar(MyGlobals.numcurFile, string.Format("Failed to Check out and open Last created file, " + lastFileName + ", File checked out by " + t_owner));
                                         }
                                         else
                                         {
-                                            updateProgressBar(MyGlobals.numcurFile, string.Format("Failed to Check out and open Last created file, " + testval));
+                                            updateProgressBar(MyGlobals.numcurFile, string.Format("Failed to Check out and open Last created file, " + lastFileName));
                                         }
                                     }
                                 }
