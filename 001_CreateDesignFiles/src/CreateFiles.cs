@@ -1106,9 +1106,9 @@ where T : UIElement
         {
             var myComboBox = (ComboBox)sender;
             int selIndex = myComboBox.SelectedIndex;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
-            var mytestname = "";
+            var newFolder = "";
 
             // The event also fires when the bound index is set from code. Returning when nothing
             // changed stops those updates from repeating the folder and suffix checks.
@@ -1130,7 +1130,7 @@ where T : UIElement
                     // The first subfolder entry is taken, so the chosen engineering folder must
                     // have at least one Structures or Roadway child. An empty list throws here.
                     curFile.propFolder = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex = 0;
                     curFile.propBaseFolder = curFile.propBaseList[selIndex];
                 }
@@ -1143,7 +1143,7 @@ where T : UIElement
                     }
                     curFile.propStructures = t_subStruct;
                     curFile.propFolder = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex = 0;
                     curFile.propBaseFolder = curFile.propBaseList[selIndex];
                 }
@@ -1159,7 +1159,7 @@ where T : UIElement
                     }
                     curFile.propStructures = t_subStruct;
                     curFile.propFolder = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex = 0;
                     curFile.propBaseFolder = curFile.propBaseList[selIndex];
                 }
@@ -1172,7 +1172,7 @@ where T : UIElement
                     }
                     curFile.propStructures = t_subStruct;
                     curFile.propFolder = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex = 0;
                     curFile.propBaseFolder = curFile.propBaseList[selIndex];
                 }
@@ -1188,13 +1188,13 @@ where T : UIElement
             }
             // An empty name means a survey or other category with no structure folder, so the
             // plain PID_CODE form is used.
-            if (mytestname == "")
+            if (newFolder == "")
             {
                 curFile.propFile = s_window.txtPID.Text + "_" + curFile.propCode;
             }
-            else if (mytestname.ToUpper().StartsWith(@"STRUCTURES\"))
+            else if (newFolder.ToUpper().StartsWith(@"STRUCTURES\"))
             {
-                var t_holder = mytestname.Split('\\');
+                var t_holder = newFolder.Split('\\');
                 if (t_holder[1].ToUpper().StartsWith(@"WALL_"))
                 {
                     curFile.propFile = s_window.txtPID.Text + "_" + t_holder[1].Substring(5) + "_" + curFile.propCode;
@@ -1224,9 +1224,9 @@ where T : UIElement
         {
             var myComboBox = (ComboBox)sender;
             int selIndex = myComboBox.SelectedIndex;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
-            var mytestname = "";
+            var newFolder = "";
 
             bool found = false;
             SOLRIMEXFile t_parent = new SOLRIMEXFile();
@@ -1268,7 +1268,7 @@ where T : UIElement
                     }
                     curFile.propStructures2 = t_subStruct;
                     curFile.propFolder2 = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex2 = 0;
                     curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
                 }
@@ -1281,7 +1281,7 @@ where T : UIElement
                     }
                     curFile.propStructures2 = t_subStruct;
                     curFile.propFolder2 = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex2 = 0;
                     curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
                 }
@@ -1297,7 +1297,7 @@ where T : UIElement
                     }
                     curFile.propStructures2 = t_subStruct;
                     curFile.propFolder2 = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex2 = 0;
                     curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
                 }
@@ -1310,7 +1310,7 @@ where T : UIElement
                     }
                     curFile.propStructures2 = t_subStruct;
                     curFile.propFolder2 = t_subStruct[0];
-                    mytestname = t_subStruct[0];
+                    newFolder = t_subStruct[0];
                     curFile.propFolderSelIndex2 = 0;
                     curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
                 }
@@ -1324,13 +1324,13 @@ where T : UIElement
             {
                 curFile.propBaseFolder2 = curFile.propBaseList2[selIndex];
             }
-            if (mytestname == "")
+            if (newFolder == "")
             {
                 curFile.propFile2 = s_window.txtPID.Text + "_" + t_parent.propCode;
             }
-            else if (mytestname.ToUpper().StartsWith(@"STRUCTURES\"))
+            else if (newFolder.ToUpper().StartsWith(@"STRUCTURES\"))
             {
-                var t_holder = mytestname.Split('\\');
+                var t_holder = newFolder.Split('\\');
                 if (t_holder[1].ToUpper().StartsWith(@"WALL_"))
                 {
                     curFile.propFile2 = s_window.txtPID.Text + "_" + t_holder[1].Substring(5) + "_" + t_parent.propCode;
@@ -1362,7 +1362,7 @@ where T : UIElement
         {
             var myComboBox = (ComboBox)sender;
             int selIndex = myComboBox.SelectedIndex;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
 
             if (selIndex == -1 || selIndex == curFile.propFolderSelIndex)
@@ -1400,7 +1400,7 @@ where T : UIElement
         {
             var myComboBox = (ComboBox)sender;
             int selIndex = myComboBox.SelectedIndex;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
 
             bool found = false;
@@ -1464,7 +1464,7 @@ where T : UIElement
         private void seedlist_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var myComboBox = (ComboBox)sender;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
             curFile.propSeed = myComboBox.SelectedItem.ToString();
             curFile.propSelSeedPath = CreateFiles.WorkSetSeedLocs[myComboBox.SelectedIndex];
@@ -1474,7 +1474,7 @@ where T : UIElement
         private void seedlistsub_SelectionChanged(object sender, SelectionChangedEventArgs e)
         {
             var myComboBox = (ComboBox)sender;
-            var rowContainer = DataGridRow.GetRowContainingElement((ComboBox)myComboBox);
+            var rowContainer = DataGridRow.GetRowContainingElement(myComboBox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
             curFile.propSeed2 = myComboBox.SelectedItem.ToString();
             curFile.propSelSeedPath2 = CreateFiles.WorkSetSeedLocs[myComboBox.SelectedIndex];
@@ -1505,7 +1505,7 @@ where T : UIElement
         private void tb_LostFocus(object sender, RoutedEventArgs e)
         {
             var t_textbox = (TextBox)sender;
-            var rowContainer = DataGridRow.GetRowContainingElement((TextBox)t_textbox);
+            var rowContainer = DataGridRow.GetRowContainingElement(t_textbox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
             int NewValue = 0;
             if (t_textbox.Text == "")
@@ -1705,7 +1705,7 @@ where T : UIElement
         {
             var t_textbox = (TextBox)sender;
             string t_text = t_textbox.Text;
-            var rowContainer = DataGridRow.GetRowContainingElement((TextBox)t_textbox);
+            var rowContainer = DataGridRow.GetRowContainingElement(t_textbox);
             var curFile = (SOLRIMEXFile)rowContainer.Item;
             var t_validvalue = false;
             if (t_text.Length == 3)
@@ -1740,7 +1740,7 @@ where T : UIElement
         {
             var t_textbox = (TextBox)sender;
             string t_text = t_textbox.Text;
-            var rowContainer = DataGridRow.GetRowContainingElement((TextBox)t_textbox);
+            var rowContainer = DataGridRow.GetRowContainingElement(t_textbox);
             var curFile = (SOLRIMEX2ndaryFile)rowContainer.Item;
 
             bool found = false;
@@ -1874,8 +1874,8 @@ where T : UIElement
             }
             else
             {
-                var subDirectories1 = Directory.GetDirectories(MyGlobals.PIDFolder);
-                foreach (var t_strng in subDirectories1)
+                var subDirectories = Directory.GetDirectories(MyGlobals.PIDFolder);
+                foreach (var t_strng in subDirectories)
                 {
                     var t_foldername = Path.GetFileName(t_strng) + "\\";
                     if (Regex.IsMatch(t_foldername.ToUpper(), WildCardToRegular("4??-ENGINEERING*")))
@@ -1896,7 +1896,7 @@ where T : UIElement
             // nothing else is loaded.
             if (EngOptions.Count() > 0 && SurveyOptions.Count() > 0)
             {
-                if (GetWorkSetSeeds2())
+                if (GetWorkSetSeeds())
                 {
                     if (GetData())
                     {
@@ -1906,9 +1906,9 @@ where T : UIElement
                         DgnFile file = Session.GetActiveDgnFile();
                         // Every scale definition known to the session is listed. The name list and
                         // the prescale list stay index-aligned, and CreateFile relies on that.
-                        ScaleCollection Test = new ScaleCollection(new ScaleIteratorOptions());
+                        ScaleCollection scales = new ScaleCollection(new ScaleIteratorOptions());
 
-                        foreach (ScaleDefinition curScale in Test)
+                        foreach (ScaleDefinition curScale in scales)
                         {
 
                             AvailableScales.Add(curScale.Name);
@@ -2080,7 +2080,7 @@ where T : UIElement
         /// gives a name and its path. It also resolves the four default seed names. It returns
         /// false when no seed file at all was found, and RefreshData then stops.
         /// </summary>
-        private static bool GetWorkSetSeeds2()
+        private static bool GetWorkSetSeeds()
         {
             WorkSetSeedNames.Clear();
             WorkSetSeedLocs.Clear();
@@ -2138,8 +2138,8 @@ where T : UIElement
                             {
                                 int t_docid = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
                                 String t_foldername = PWWrappers.aaApi_GetDocumentStringProperty(21, i);
-                                System.Text.StringBuilder TirCopy = new System.Text.StringBuilder(1024);
-                                PWWrappers.aaApi_CopyOutDocument(t_projectid, t_docid, null, TirCopy, (1024));
+                                System.Text.StringBuilder copiedFile = new System.Text.StringBuilder(1024);
+                                PWWrappers.aaApi_CopyOutDocument(t_projectid, t_docid, null, copiedFile, (1024));
                                 t_list.Add(t_foldername.ToUpper());
                             }
                         }
@@ -2223,10 +2223,10 @@ where T : UIElement
                         string[,] docinfo = PWHelpers.getPWdocs(t_projectid, true, PWConstants.getPWDocsreturnOptions.retDocIDProjID);
                         // The same settings value is read here as in the other check-out calls.
                         // The path that the value yields is used as the copy-out location.
-                        int publicgroupIDsPropID = 100 + 71;
+                        int workDirSettingId = 100 + 71;
                         System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                        bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
-                        string strPublic = strVal.ToString();
+                        bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                        string workDir = strVal.ToString();
                         int count = docinfo.GetLength(0);
                         if (isValid)
                         {
@@ -2244,7 +2244,7 @@ where T : UIElement
                                     Marshal.StructureToPtr(item, itemItr, false);
                                     StringBuilder strDocPath = new StringBuilder(1024);
                                     StringBuilder strDocName = new StringBuilder(1024);
-                                    strDocName.Append(strPublic);
+                                    strDocName.Append(workDir);
                                     ulong lFlags = 0;
                                     PWWrappers.aaApi_CopyOutDocuments(lFlags, 1, itemItr, strDocPath, strDocName, (1024));
                                     //free the unmanaged pointer
@@ -2431,8 +2431,7 @@ where T : UIElement
 
                             // Every catalogue row starts with an empty secondary list, because
                             // other methods iterate it without a null check.
-                            ObservableCollection<SOLRIMEX2ndaryFile> tempoffices2 = new ObservableCollection<SOLRIMEX2ndaryFile>();
-                            t_File.propSecondaryFiles = tempoffices2;
+                            t_File.propSecondaryFiles = new ObservableCollection<SOLRIMEX2ndaryFile>();
                             FileList.Add(t_File);
                         }
                     }
@@ -2490,14 +2489,14 @@ where T : UIElement
 
                     //Select another project first so the access mask is read fresh, PW does not always update its cache
                     PWWrappers.aaApi_SelectProject(1234567);
-                    int fr = PWWrappers.aaApi_SelectProject(projectid);
+                    int selectResult = PWWrappers.aaApi_SelectProject(projectid);
 
                     //Ancestor positions are needed by aaApi_GetAccessMaskForUser
                     int t_folderAncestorPIdPosition = 0;
                     int t_folderAncestorDocIdPosition = 0;
                     // The ancestor positions stay 0 if the project could not be selected, and the
                     // mask call still runs with those values.
-                    if (fr == 1)
+                    if (selectResult == 1)
                     {
                         t_folderAncestorPIdPosition = PWWrappers.aaApi_GetProjectNumericProperty((int)PWConstants.ePWProject_NumericPropId.ePWProject_NumericPropId_ProjectAncestorPId, 0);
                         t_folderAncestorDocIdPosition = PWWrappers.aaApi_GetProjectNumericProperty((int)PWConstants.ePWProject_NumericPropId.ePWProject_NumericPropId_ProjectAncestorDocId, 0);
@@ -2597,7 +2596,7 @@ where T : UIElement
 
         /// <summary>
         /// Sets only the seed colour. The four names checked here are the fallback defaults that
-        /// GetWorkSetSeeds2 assigns when a configured seed was not found. Red therefore means there
+        /// GetWorkSetSeeds assigns when a configured seed was not found. Red therefore means there
         /// is no real seed behind the name, and workerthread skips that file.
         /// </summary>
         private static void verifyseed(SOLRIMEXFile curFile, int secondindex)     // also is the setter
@@ -3000,13 +2999,12 @@ where T : UIElement
                             int prProfileId = PWWrappers.aaApi_GetWorkspaceProfileId(pathID, 0);
 
                             int newid = 0;
-                            string t_SeedPath = SeedPath;
                             var t_filename = curFile.propFile + curFile.propFileSuffix + ".dgn";
-                            var t_fstype = t_filename;
+                            var t_docName = t_filename;
                             var t_description = curFile.propTitle + " " + curFile.propComments;
-                            StringBuilder diadocpath = new StringBuilder(1024);
+                            StringBuilder workingFile = new StringBuilder(1024);
                             bool t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                            prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                            prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid);
                             //Purge the folder and try making the file again if it fails to create.  Common issue when attempting re make deleted files
                             if (t_result == false)
                             {
@@ -3014,10 +3012,10 @@ where T : UIElement
                                 PWWrappers.aaApi_PurgeProjectCopy(pathID, curUser, false);
 
 
-                                int publicgroupIDsPropID = 100 + 71;
+                                int workDirSettingId = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
-                                string strPublic = strVal.ToString();
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                string workDir = strVal.ToString();
                                 string dmsdir;
                                 // Builds the local working-folder name from the folder id. For
                                 // example, id 1234 gives "dms01234" and id 1234567 gives
@@ -3030,7 +3028,7 @@ where T : UIElement
                                 {
                                     dmsdir = "d" + pathID.ToString("0000000");
                                 }
-                                string checkPath = strPublic + "\\" + dmsdir;
+                                string checkPath = workDir + "\\" + dmsdir;
                                 if (Directory.Exists(checkPath))
                                 {
                                     // A stale local copy with the same name is deleted before the
@@ -3042,12 +3040,12 @@ where T : UIElement
                                     }
                                 }
                                 t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                                prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid);
                             }
 
                             if (t_result)
                             {
-                                fullpath = diadocpath.ToString();
+                                fullpath = workingFile.ToString();
                                 MyGlobals.pwDoccreated = true;
                             }
                             else
@@ -3212,15 +3210,15 @@ where T : UIElement
                                             for (int i = 0; i <= DocCount - 1; i++)
                                             {
                                                 String t_filename = PWWrappers.aaApi_GetDocumentStringProperty(21, i);
-                                                String testval = curFile.propFile + collectorSuffix + ".dgn";
-                                                if (t_filename.ToUpper() == testval.ToUpper())
+                                                String collectorName = curFile.propFile + collectorSuffix + ".dgn";
+                                                if (t_filename.ToUpper() == collectorName.ToUpper())
                                                 {
                                                     int t_docid = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
 
-                                                    int publicgroupIDsPropID = 100 + 71;
+                                                    int workDirSettingId = 100 + 71;
                                                     System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
-                                                    string strPublic = strVal.ToString();
+                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                                    string workDir = strVal.ToString();
                                                     PWWrappers.AADOC_ITEM item;
                                                     item = new PWWrappers.AADOC_ITEM();
                                                     item.lProjectId = pathID;
@@ -3232,7 +3230,7 @@ where T : UIElement
                                                     StringBuilder strDocName = new StringBuilder(1024);
                                                     Application MyApplication = Utilities.ComApp;
                                                     //Check if the file is already opened and editable.
-                                                    if (MyApplication.ActiveDesignFile.FullName.ToUpper().Contains(testval.ToUpper()) && MyApplication.ActiveModelReference.IsReadOnly == false)
+                                                    if (MyApplication.ActiveDesignFile.FullName.ToUpper().Contains(collectorName.ToUpper()) && MyApplication.ActiveModelReference.IsReadOnly == false)
                                                     {
                                                         DesignFile t_miscFile = MyApplication.ActiveDesignFile;
                                                         Attachment t_myattachment = t_miscFile.Models[1].Attachments.AddCoincident(fullpath, "Design", "",
@@ -3243,7 +3241,7 @@ where T : UIElement
                                                     }
                                                     else
                                                     {
-                                                        if (PWWrappers.aaApi_CheckOutDocument(pathID, t_docid, strPublic, strDocName, (1024)))
+                                                        if (PWWrappers.aaApi_CheckOutDocument(pathID, t_docid, workDir, strDocName, (1024)))
                                                         {
                                                             DesignFile t_miscFile = MyApplication.OpenDesignFileForProgram(strDocName.ToString(), false);
                                                             Attachment t_myattachment = t_miscFile.Models[1].Attachments.AddCoincident(fullpath, "Design", "",
@@ -3334,17 +3332,16 @@ where T : UIElement
 
 
                                     int newid = 0;
-                                    string t_SeedPath = SeedPath;
                                     var t_filename = curFile.propFile + collectorSuffix + ".dgn";
-                                    var t_fstype = t_filename;
+                                    var t_docName = t_filename;
                                     var t_description = curFile.propTitle + " Collector File";
-                                    StringBuilder diadocpath = new StringBuilder(1024);
+                                    StringBuilder workingFile = new StringBuilder(1024);
                                     bool t_result = PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                    prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid);
+                                    prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid);
                                     if (t_result)
                                     {
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Created collector file named " + curFile.propFile + collectorSuffix + ".dgn in " + curFile.propBaseFolder + curFile.propFolder + " successfully!"));
-                                        string collectorPath = diadocpath.ToString();
+                                        string collectorPath = workingFile.ToString();
 
 
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Attaching " + curFile.propFile + curFile.propFileSuffix + ".dgn to collector file, " + curFile.propFile + collectorSuffix + ".dgn"));
@@ -3664,17 +3661,16 @@ where T : UIElement
                             int prProfileId = PWWrappers.aaApi_GetWorkspaceProfileId(pathID, 0);
 
                             int newid = 0;
-                            string t_SeedPath = SeedPath;
                             var t_filename = curFile.propFile2 + curFile.propFileSuffix2 + ".dgn";
-                            var t_fstype = t_filename;
+                            var t_docName = t_filename;
                             var t_description = curFile.propTitle2 + " " + curFile.propComments2;
-                            StringBuilder diadocpath = new StringBuilder(1024);
+                            StringBuilder workingFile = new StringBuilder(1024);
                             // The first create is tried only once here, with no purge and second
                             // try like the main-file overload.
                             if (PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                            prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid))
+                            prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid))
                             {
-                                fullpath = diadocpath.ToString();
+                                fullpath = workingFile.ToString();
                                 MyGlobals.pwDoccreated = true;
                             }
                             else
@@ -3825,15 +3821,15 @@ where T : UIElement
                                             for (int i = 0; i <= DocCount - 1; i++)
                                             {
                                                 String t_filename = PWWrappers.aaApi_GetDocumentStringProperty(21, i);
-                                                String testval = curFile.propFile2 + collectorSuffix + ".dgn";
-                                                if (t_filename.ToUpper() == testval.ToUpper())
+                                                String collectorName = curFile.propFile2 + collectorSuffix + ".dgn";
+                                                if (t_filename.ToUpper() == collectorName.ToUpper())
                                                 {
                                                     int t_docid = PWWrappers.aaApi_GetDocumentNumericProperty(1, i);
 
-                                                    int publicgroupIDsPropID = 100 + 71;
+                                                    int workDirSettingId = 100 + 71;
                                                     System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
-                                                    string strPublic = strVal.ToString();
+                                                    bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                                    string workDir = strVal.ToString();
                                                     PWWrappers.AADOC_ITEM item;
                                                     item = new PWWrappers.AADOC_ITEM();
                                                     item.lProjectId = pathID;
@@ -3846,7 +3842,7 @@ where T : UIElement
                                                     Application MyApplication;
                                                     MyApplication = Utilities.ComApp;
                                                     //Check if the file is already opened and editable.
-                                                    if (MyApplication.ActiveDesignFile.FullName.ToUpper().Contains(testval.ToUpper()) && MyApplication.ActiveModelReference.IsReadOnly == false)
+                                                    if (MyApplication.ActiveDesignFile.FullName.ToUpper().Contains(collectorName.ToUpper()) && MyApplication.ActiveModelReference.IsReadOnly == false)
                                                     {
                                                         DesignFile t_miscFile = MyApplication.ActiveDesignFile;
                                                         Attachment t_myattachment = t_miscFile.Models[1].Attachments.AddCoincident(fullpath, "Design", "",
@@ -3858,7 +3854,7 @@ where T : UIElement
                                                     }
                                                     else
                                                     {
-                                                        if (PWWrappers.aaApi_CheckOutDocument(pathID, t_docid, strPublic, strDocName, (1024)))
+                                                        if (PWWrappers.aaApi_CheckOutDocument(pathID, t_docid, workDir, strDocName, (1024)))
                                                         {
                                                             DesignFile t_miscFile = MyApplication.OpenDesignFileForProgram(strDocName.ToString(), false);
                                                             Attachment t_myattachment = t_miscFile.Models[1].Attachments.AddCoincident(fullpath, "Design", "",
@@ -3938,16 +3934,15 @@ where T : UIElement
                                     pathID = PWWrappers.aaApi_GetProjectIdByNamePath(t_pathname);
                                     int prProfileId = PWWrappers.aaApi_GetWorkspaceProfileId(pathID, 0);
                                     int newid = 0;
-                                    string t_SeedPath = SeedPath;
                                     var t_filename = curFile.propFile2 + collectorSuffix + ".dgn";
-                                    var t_fstype = t_filename;
+                                    var t_docName = t_filename;
                                     var t_description = curFile.propTitle2 + " Collector File";
-                                    StringBuilder diadocpath = new StringBuilder(1024);
+                                    StringBuilder workingFile = new StringBuilder(1024);
                                     if (PWWrappers.aaApi_CreateDocument(ref docid, pathID, 0, 0, 0, ExtID, 0,
-                                    prProfileId, t_SeedPath, t_filename, t_fstype, t_description, null, true, 0, diadocpath, (1024), ref newid))
+                                    prProfileId, SeedPath, t_filename, t_docName, t_description, null, true, 0, workingFile, (1024), ref newid))
                                     {
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Created collector file named " + curFile.propFile2 + collectorSuffix + ".dgn in " + curFile.propBaseFolder2 + curFile.propFolder2 + " successfully!"));
-                                        string collectorPath = diadocpath.ToString();
+                                        string collectorPath = workingFile.ToString();
                                         updateProgressBar(MyGlobals.numcurProcess, string.Format("Processing file " + MyGlobals.numcurFile + " of " + MyGlobals.numFiles + ", Attaching " + curFile.propFile2 + curFile.propFileSuffix2 + ".dgn to collector file, " + curFile.propFile2 + collectorSuffix + ".dgn"));
                                         Application MyApplication = Utilities.ComApp;
                                         DesignFile t_miscFile = MyApplication.OpenDesignFileForProgram(collectorPath, false);
@@ -4239,7 +4234,7 @@ where T : UIElement
                 s_window.Dispatcher.Invoke(() =>
                 {
                     bool t_fileExists = false;
-                    var testval = lastFile.propFile + lastFile.propFileSuffix + ".dgn";
+                    var lastFileName = lastFile.propFile + lastFile.propFileSuffix + ".dgn";
                     System.Text.StringBuilder curProjectpath = new System.Text.StringBuilder(1024);
                     PWWrappers.aaApi_GetProjectNamePath2(MyGlobals.PIDFolderID, false, '\\', curProjectpath, (1024));
                     var t_pathname = curProjectpath.ToString() + @"\" + lastFile.propBaseFolder + lastFile.propFolder;
@@ -4292,10 +4287,10 @@ where T : UIElement
                             if (t_fileExists)
                             {
                                 //Download the file for MicroStation to open using the specified copy to path and permission level so that the file can be opened for edit.
-                                int publicgroupIDsPropID = 100 + 71;
+                                int workDirSettingId = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
-                                string strPublic = strVal.ToString();
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                string workDir = strVal.ToString();
                                 PWWrappers.AADOC_ITEM item;
                                 item = new PWWrappers.AADOC_ITEM();
                                 item.lProjectId = t_tempid;
@@ -4315,7 +4310,7 @@ where T : UIElement
                                 }
                                 else
                                 {
-                                    if (PWWrappers.aaApi_CheckOutDocument(t_tempid, t_tempdocid, strPublic, strDocName, (1024)))
+                                    if (PWWrappers.aaApi_CheckOutDocument(t_tempid, t_tempdocid, workDir, strDocName, (1024)))
                                     {
                                         DesignFile t_miscFile = MyApplication.OpenDesignFile(strDocName.ToString(), false, MsdV7Action.msdV7ActionAskUser);
                                         updateProgressBar(MyGlobals.numcurFile, string.Format("Checked out and opened Last created file, " + t_miscFile.Name));
@@ -4397,7 +4392,7 @@ where T : UIElement
                 s_window.Dispatcher.Invoke(() =>
                 {
                     bool t_fileExists = false;
-                    var testval = lastFile.propFile2 + lastFile.propFileSuffix2 + ".dgn";
+                    var lastFileName = lastFile.propFile2 + lastFile.propFileSuffix2 + ".dgn";
                     System.Text.StringBuilder curProjectpath = new System.Text.StringBuilder(1024);
                     PWWrappers.aaApi_GetProjectNamePath2(MyGlobals.PIDFolderID, false, '\\', curProjectpath, (1024));
                     var t_pathname = curProjectpath.ToString() + @"\" + lastFile.propBaseFolder2 + lastFile.propFolder2;
@@ -4448,10 +4443,10 @@ where T : UIElement
                             if (t_fileExists)
                             {
                                 //Download the file for MicroStation to open using the specified copy to path and permission level so that the file can be opened for edit.
-                                int publicgroupIDsPropID = 100 + 71;
+                                int workDirSettingId = 100 + 71;
                                 System.Text.StringBuilder strVal = new System.Text.StringBuilder(1024);
-                                bool isValid = PWWrappers.aaApi_GetUserStringSetting((int)publicgroupIDsPropID, strVal, 1024);
-                                string strPublic = strVal.ToString();
+                                bool isValid = PWWrappers.aaApi_GetUserStringSetting(workDirSettingId, strVal, 1024);
+                                string workDir = strVal.ToString();
                                 PWWrappers.AADOC_ITEM item;
                                 item = new PWWrappers.AADOC_ITEM();
                                 item.lProjectId = t_tempid;
@@ -4471,7 +4466,7 @@ where T : UIElement
                                 }
                                 else
                                 {
-                                    if (PWWrappers.aaApi_CheckOutDocument(t_tempid, t_tempdocid, strPublic, strDocName, (1024)))
+                                    if (PWWrappers.aaApi_CheckOutDocument(t_tempid, t_tempdocid, workDir, strDocName, (1024)))
                                     {
                                         DesignFile t_miscFile = MyApplication.OpenDesignFile(strDocName.ToString(), false, MsdV7Action.msdV7ActionAskUser);
                                         updateProgressBar(MyGlobals.numcurFile, string.Format("Checked out and opened Last created file, " + t_miscFile.Name));
@@ -4494,11 +4489,11 @@ where T : UIElement
                                         }
                                         if (t_owner != "")
                                         {
-                                            updateProgressBar(MyGlobals.numcurFile, string.Format("Failed to Check out and open Last created file, " + testval + ", File checked out by " + t_owner));
+                                            updateProgressBar(MyGlobals.numcurFile, string.Format("Failed to Check out and open Last created file, " + lastFileName + ", File checked out by " + t_owner));
                                         }
                                         else
                                         {
-                                            updateProgressBar(MyGlobals.numcurFile, string.Format("Failed to Check out and open Last created file, " + testval));
+                                            updateProgressBar(MyGlobals.numcurFile, string.Format("Failed to Check out and open Last created file, " + lastFileName));
                                         }
                                     }
                                 }
@@ -4716,8 +4711,8 @@ where T : UIElement
             {
                 var t_item = (SOLRIMEXFile)e.Item;
                 var t_mycreatebool = t_item.propCreate;
-                var t_temptext = s_window.cboxCreate.SelectedItem as ComboBoxItem;
-                var t_mycreatetype = t_temptext.Content.ToString();
+                var t_selItem = s_window.cboxCreate.SelectedItem as ComboBoxItem;
+                var t_mycreatetype = t_selItem.Content.ToString();
                 if (t_mycreatetype.ToUpper() != "ALL")
                 {
                     if (t_mycreatetype.ToUpper() == "ON")
@@ -4764,11 +4759,10 @@ where T : UIElement
             {
                 var t_item = (SOLRIMEXFile)e.Item;
                 var t_mytype = t_item.propType;
-                var t_temptexttype = t_mytype;
                 var t_comparetext = (string)s_window.cboxTypes.SelectedItem;
                 if (t_comparetext.ToUpper() != "ALL")
                 {
-                    if (t_comparetext.ToUpper() != t_temptexttype.ToUpper())
+                    if (t_comparetext.ToUpper() != t_mytype.ToUpper())
                     {
                         e.Accepted = false;
                     }
@@ -4782,8 +4776,7 @@ where T : UIElement
         public void CVS_DescFilter(object sender, FilterEventArgs e)
         {
             var t_item = (SOLRIMEXFile)e.Item;
-            var t_mydescfull = t_item.propDescription;
-            var t_mydesc = t_mydescfull;
+            var t_mydesc = t_item.propDescription;
             var t_comparetext = s_window.tboxDesc.Text;
             if (!t_mydesc.ToUpper().Contains(t_comparetext.ToUpper()))
             {
