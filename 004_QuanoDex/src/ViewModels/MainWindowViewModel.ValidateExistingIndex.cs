@@ -28,13 +28,13 @@ namespace QuanoDex.ViewModels
             {
                 if (GlobalVars.xlWorkBook != null)
                 {
-                    bool files_lr_legend_is_ok = false;
+                    bool files_sheet_is_found = false;
                     bool project_files_is_correct = false;
                     bool project_folders_is_correct = false;
-                    bool folder_owners_sheet_links_is_correct = false;
-                    bool key_values_is_correct = false;
-                    bool is_key_values_format_sheet = false;
-                    bool links_are_broken = false;
+                    bool folder_owners_sheet_is_found = false;
+                    bool dgn_info_sheet_is_found = false;
+                    bool misc_data_sheet_is_found = false;
+                    bool a_header_is_wrong = false;
 
                     // Reset first so that a workbook with no MiscData sheet, or an empty A1 on it,
                     // leaves the flag false.
@@ -50,7 +50,7 @@ namespace QuanoDex.ViewModels
                         // differs only in case is not recognised.
                         if (worksheet.Name == "Files")
                         {
-                            files_lr_legend_is_ok = true;
+                            files_sheet_is_found = true;
 
 							// Each header must match exactly, including spelling such as
 							// "Extention" and letter case. An empty cell counts as a mismatch.
@@ -58,83 +58,83 @@ namespace QuanoDex.ViewModels
 							{
 								// This flag is only ever set to true, so one wrong header on
 								// either sheet fails the whole index.
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,2].Value != "Category")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,3].Value != "Discipline")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,4].Value != "Name")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,5].Value != "Extention")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,6].Value != "Type")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,7].Value != "Desc")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,8].Value != "XML Contents")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,9].Value != "File Title")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,10].Value != "File Comments")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,11].Value != "Page Num")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,12].Value != "SubPage Num")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,13].Value != "Sheet Title")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,14].Value != "# Missing Refs")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,15].Value != "# Broken Refs")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
                             // The first table with this name is enough.
-                            for (int lostbl = 1; lostbl <= worksheet.ListObjects.Count; lostbl++)
+                            for (int table_num = 1; table_num <= worksheet.ListObjects.Count; table_num++)
                             {
-                                if (worksheet.ListObjects[lostbl].Name == "ProjectFiles")
+                                if (worksheet.ListObjects[table_num].Name == "ProjectFiles")
                                 {
                                     project_files_is_correct = true;
                                     break;
@@ -143,26 +143,26 @@ namespace QuanoDex.ViewModels
                         }
                         else if (worksheet.Name == "FolderOwners")
                         {
-                            folder_owners_sheet_links_is_correct = true;
+                            folder_owners_sheet_is_found = true;
 
 							if (worksheet.Cells[1,1].Value != "RootSubFolderName")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,2].Value != "OwnerFullName")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
 							if (worksheet.Cells[1,3].Value != "OwnerShortName")
 							{
-								links_are_broken = true;
+								a_header_is_wrong = true;
 							}
 
-                            for (int lostbl = 1; lostbl <= worksheet.ListObjects.Count; lostbl++)
+                            for (int table_num = 1; table_num <= worksheet.ListObjects.Count; table_num++)
                             {
-                                if (worksheet.ListObjects[lostbl].Name == "ProjectFolders")
+                                if (worksheet.ListObjects[table_num].Name == "ProjectFolders")
                                 {
                                     project_folders_is_correct = true;
                                     break;
@@ -171,11 +171,11 @@ namespace QuanoDex.ViewModels
                         }
                         else if (worksheet.Name == "DGNInfo")
                         {
-                            key_values_is_correct = true;
+                            dgn_info_sheet_is_found = true;
                         }
                         else if (worksheet.Name == "MiscData")
                         {
-                            is_key_values_format_sheet = true;
+                            misc_data_sheet_is_found = true;
                             string indexOHDOTPID = "";
 
                             try {
@@ -213,9 +213,9 @@ namespace QuanoDex.ViewModels
                     }
 
 
-                    bool isIndexFileLinksValid = (folder_owners_sheet_links_is_correct && project_files_is_correct && project_folders_is_correct && key_values_is_correct && !links_are_broken);
+                    bool isIndexFileValid = (folder_owners_sheet_is_found && project_files_is_correct && project_folders_is_correct && dgn_info_sheet_is_found && !a_header_is_wrong);
 
-                    if (!isIndexFileLinksValid)
+                    if (!isIndexFileValid)
                     {
                         storedIndexFileValid = false;
                         return false;
