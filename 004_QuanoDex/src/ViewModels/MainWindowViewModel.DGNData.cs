@@ -226,7 +226,7 @@ namespace QuanoDex.ViewModels
 
                                 //Populate SheetNumber INT
                                 string SheetNumberNoText = "";
-                                int securityClearanceNumberAsInt = 0;
+                                int sheetNumberAsInt = 0;
                                 
                                 if(!string.IsNullOrEmpty(newSheet.SheetNumber))
                                 {
@@ -244,10 +244,10 @@ namespace QuanoDex.ViewModels
 
                                     // If only non-digits remain, the string is empty, TryParse
                                     // fails and SheetNumberINT is left unset here.
-                                    if (int.TryParse(SheetNumberNoText, out securityClearanceNumberAsInt))
+                                    if (int.TryParse(SheetNumberNoText, out sheetNumberAsInt))
                                     {
                                        //if the string can be converted into an int then set the sheet number int.
-                                        newSheet.SheetNumberINT = securityClearanceNumberAsInt;
+                                        newSheet.SheetNumberINT = sheetNumberAsInt;
                                     }
                                     else
                                     {
@@ -257,7 +257,7 @@ namespace QuanoDex.ViewModels
                                 //Populate SheetSubNumber INT
 
                                 string SheetSubNumberNoText = "";
-                                int ssecurityClearanceNumberAsInt = 0;
+                                int sheetSubNumberAsInt = 0;
 
                                 if (!string.IsNullOrEmpty(newSheet.SheetSubNumber))
                                 {
@@ -270,10 +270,10 @@ namespace QuanoDex.ViewModels
                                     //remove any non digit char
                                     SheetSubNumberNoText = new string(SheetSubNumberNoText.Where(c => char.IsNumber(c)).ToArray());
 
-                                    if (int.TryParse(SheetSubNumberNoText, out ssecurityClearanceNumberAsInt))
+                                    if (int.TryParse(SheetSubNumberNoText, out sheetSubNumberAsInt))
                                     {
                                         //if the string can be converted into an int then set the sheet sub number int.
-                                        newSheet.SheetSubNumberINT = ssecurityClearanceNumberAsInt;
+                                        newSheet.SheetSubNumberINT = sheetSubNumberAsInt;
                                     }
                                     else
                                     {
