@@ -22,8 +22,7 @@ namespace SOLRIMEXGetDGNInfo
 
         protected override int Run(string[] commandLine)
         {
-            MdlApplicationType mdlApplicationType = this.ApplicationType;
-            if (mdlApplicationType == MdlApplicationType.MicroStation)
+            if (this.ApplicationType == MdlApplicationType.MicroStation)
             {
                 string methodType = "";
                 string xmlFile = "";

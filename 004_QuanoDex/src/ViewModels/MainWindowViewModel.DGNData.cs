@@ -433,9 +433,7 @@ namespace QuanoDex.ViewModels
             }
 
             // This method always returns true.
-            bool restCode = true;
-
-            return restCode;
+            return true;
         }
 
         #endregion Array CleanUp
