@@ -53,11 +53,11 @@ namespace QuanoDex.ViewModels
                     if (storedIndexFilePWDocID > 0)
                     {
                         bool docWasCheckedOutToMe = false;
-                        StringBuilder currentuser = new StringBuilder(1024);
+                        StringBuilder workingDirectory = new StringBuilder(1024);
                         // A failure here means no checkout is attempted, and the else branch below
                         // starts a new index instead.
-                        bool success = PWWrappers.aaApi_GetUserStringSetting(171, currentuser, 1024);
-                        string sss = currentuser.ToString();
+                        bool success = PWWrappers.aaApi_GetUserStringSetting(171, workingDirectory, 1024);
+                        string workingDirectoryPath = workingDirectory.ToString();
 
                         StringBuilder tempfileName = new StringBuilder(1024);
                         if (success)
@@ -77,7 +77,7 @@ namespace QuanoDex.ViewModels
                             // again. Only its local file name is fetched.
                             if (!docWasCheckedOutToMe)
                             {
-                                PWActionSuccess = PWWrappers.aaApi_CheckOutDocument(storedIndexFilePWFolderID, storedIndexFilePWDocID, sss, tempfileName, 1024);
+                                PWActionSuccess = PWWrappers.aaApi_CheckOutDocument(storedIndexFilePWFolderID, storedIndexFilePWDocID, workingDirectoryPath, tempfileName, 1024);
                             }
                             else
                             {
@@ -102,13 +102,13 @@ namespace QuanoDex.ViewModels
                                 // backslash found from index 2 is dropped, so
                                 // "\\srv\share\dir\a.xlsx" gives "dir\a.xlsx". Paths shorter than
                                 // three characters throw into the outer catch.
-                                string xlMajorVersionRebuilt = ""; if (tempFilePath.Substring(1, 1) == ":") { xlMajorVersionRebuilt = tempFilePath.Substring(3, tempFilePath.Length - 3); }
-                                else {int one = tempFilePath.IndexOf("\\", 2); int two = tempFilePath.IndexOf("\\", one + 1); xlMajorVersionRebuilt = tempFilePath.Substring(two + 1, tempFilePath.Length - two - 1); }
+                                string workbookName = ""; if (tempFilePath.Substring(1, 1) == ":") { workbookName = tempFilePath.Substring(3, tempFilePath.Length - 3); }
+                                else {int one = tempFilePath.IndexOf("\\", 2); int two = tempFilePath.IndexOf("\\", one + 1); workbookName = tempFilePath.Substring(two + 1, tempFilePath.Length - two - 1); }
 
-                                bool fileopen = excelConnectorMethods.isExcelOpenbyName(xlMajorVersionRebuilt);
+                                bool fileopen = excelConnectorMethods.isExcelOpenbyName(workbookName);
                                 if (fileopen)
                                 {
-                                    QuanoDex.Globals.GlobalVars.xlWorkBook = excelConnectorMethods.getExcelWBObjectbyName(xlMajorVersionRebuilt);
+                                    QuanoDex.Globals.GlobalVars.xlWorkBook = excelConnectorMethods.getExcelWBObjectbyName(workbookName);
                                     QuanoDex.Globals.GlobalVars.xlApp = QuanoDex.Globals.GlobalVars.xlWorkBook.Parent;
                                     // These flags mark the workbook and Excel instance as the
                                     // user's visible ones rather than ones started hidden.
@@ -125,7 +125,7 @@ namespace QuanoDex.ViewModels
                                     System.Threading.Thread.Sleep(5000);
 
                                     log.Add(new Logger { Type = LogTypes.Message, message = " Opened Index File from ProjectWise", BrushColor = Brushes.White });
-                                    QuanoDex.Globals.GlobalVars.xlWorkBook = excelConnectorMethods.getExcelWBObjectbyName(xlMajorVersionRebuilt);
+                                    QuanoDex.Globals.GlobalVars.xlWorkBook = excelConnectorMethods.getExcelWBObjectbyName(workbookName);
                                     QuanoDex.Globals.GlobalVars.xlApp = QuanoDex.Globals.GlobalVars.xlWorkBook.Parent;
                                     QuanoDex.Globals.GlobalVars.hiddenxlApp = false; QuanoDex.Globals.GlobalVars.hiddenxlWorkBook = false;
                                 }
@@ -198,7 +198,7 @@ namespace QuanoDex.ViewModels
                     {
                         // No usable stored path: any exception while reaching the "Files" sheet
                         // starts a new index, including when no workbook is open.
-                        var xx = GlobalVars.xlWorkBook.Sheets["Files"];
+                        var filesSheet = GlobalVars.xlWorkBook.Sheets["Files"];
                     }
                     catch
                     {
@@ -220,12 +220,12 @@ namespace QuanoDex.ViewModels
                     //Excel file should be open to write data to
                     bool locatedFilesSuccess = false;
                     //Make sure original file is corrrect format before moving forward
-                    dynamic xx;
+                    dynamic filesSheet;
                     // Checked again because setupNewIndex or the user may have left a workbook
                     // without a "Files" sheet, or closed it.
                     try
                     {
-                        xx = GlobalVars.xlWorkBook.Sheets["Files"];
+                        filesSheet = GlobalVars.xlWorkBook.Sheets["Files"];
                     }
                     catch
                     {
@@ -243,7 +243,7 @@ namespace QuanoDex.ViewModels
                     {
                         // Only a probe. The sheet reference is released at once because it is not
                         // used further.
-                        Marshal.ReleaseComObject(xx);
+                        Marshal.ReleaseComObject(filesSheet);
                     }
                     catch { }                                       
 
@@ -276,10 +276,10 @@ namespace QuanoDex.ViewModels
                     }
 
                     //Place into Dictionaries to store iFile count and iRef file count for each insert
-                    Dictionary<string, string> hasMicroStationCounts = new Dictionary<string, string>();
+                    Dictionary<string, string> rootFolders = new Dictionary<string, string>();
 
                     // The dictionary created above is replaced by the out value.
-                    placeFilesDatatoExcel(foundCheckonFiles, out hasMicroStationCounts);
+                    placeFilesDatatoExcel(foundCheckonFiles, out rootFolders);
 
                     log.Add(new Logger { Type = LogTypes.Message, message = "Placed selected files to Index", BrushColor = Brushes.White });
                     locatedFilesSuccess = true;
@@ -289,10 +289,10 @@ namespace QuanoDex.ViewModels
                     #endregion
 
                     #region Root Sub Files and Folder Owners
-                    dynamic unSheet = null;
+                    dynamic folderOwnersSheet = null;
                     try
                     {
-                        unSheet = GlobalVars.xlWorkBook.Sheets["FolderOwners"];
+                        folderOwnersSheet = GlobalVars.xlWorkBook.Sheets["FolderOwners"];
                     }
                     catch
                     {
@@ -302,9 +302,9 @@ namespace QuanoDex.ViewModels
                         enableFolderTab = false; enableIndexProcessingTab = false;
                         try
                         {
-                            // unSheet is still null here, so this release throws and the empty
+                            // folderOwnersSheet is still null here, so this release throws and the empty
                             // catch swallows it.
-                            Marshal.ReleaseComObject(unSheet);
+                            Marshal.ReleaseComObject(folderOwnersSheet);
                         }
                         catch { }
                         return;
@@ -312,7 +312,7 @@ namespace QuanoDex.ViewModels
 
                     try
                     {
-                        Marshal.ReleaseComObject(unSheet);
+                        Marshal.ReleaseComObject(folderOwnersSheet);
                     }
                     catch { }
 
