@@ -99,26 +99,26 @@ namespace QuanoDex.ViewModels
                 try
                 {
                     // Zip file password stuff
-                    bool zipPasswordSelected = false;
+                    bool zipFolderSelected = false;
                     // The password folder picker is tried only after a successful login. If it
                     // selects nothing or the login fails, the plain folder picker is used instead.
                     if (logintoPW())
                     {
                         if (selectZipFolderPW())
                         {
-                            zipPasswordSelected = true;
+                            zipFolderSelected = true;
                         }
                         else
                         {
-                            zipPasswordSelected = selectZipFolder();
+                            zipFolderSelected = selectZipFolder();
                         }
                     }
                     else
                     {
-                        zipPasswordSelected = selectZipFolder();
+                        zipFolderSelected = selectZipFolder();
                     }
 
-                    if (zipPasswordSelected)
+                    if (zipFolderSelected)
                     {
                         log.Add(new Logger { Type = LogTypes.Message, message = "Folder to save zip file selected, \n" + selectedZipFolder, BrushColor = Brushes.White });
                     }
@@ -146,13 +146,13 @@ namespace QuanoDex.ViewModels
 
                 bool flag = false;
 
-                bool indexMissingRootFolderOwnerInvoled = false;
+                bool missingFiles = false;
                 List<string> MissingFolderOwner;
                 // This out flag is checked again at the end. When it is set, even a successful zip
                 // is reported as having issues.
-                List<FileItem> PIDDataSource = getExistingIndexData(out indexMissingRootFolderOwnerInvoled);
+                List<FileItem> indexFiles = getExistingIndexData(out missingFiles);
 
-                setupFolderOwnerstab(PIDDataSource, out MissingFolderOwner);
+                setupFolderOwnerstab(indexFiles, out MissingFolderOwner);
 
                 // Any missing owner aborts the run before any archive is written.
                 if (MissingFolderOwner.Count > 0)
@@ -176,15 +176,15 @@ namespace QuanoDex.ViewModels
                 {
                     // A positive id selects the password-protected archive. Zero or less selects
                     // the plain one.
-                    flag = createPWZIP(PIDDataSource);
+                    flag = createPWZIP(indexFiles);
                 }
                 else
                 {
-                    flag = createZIP(PIDDataSource);
+                    flag = createZIP(indexFiles);
                 }
 
                 //Results
-                if (flag && indexMissingRootFolderOwnerInvoled == false)
+                if (flag && missingFiles == false)
                 {
                     resultText = "Zip file created successfully";
                     resultBrushColor = Brushes.Green;

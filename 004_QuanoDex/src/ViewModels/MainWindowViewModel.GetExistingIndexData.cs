@@ -28,8 +28,8 @@ namespace QuanoDex.ViewModels
             List<FileItem> allSelectedFiles = new List<FileItem>();
             try
             {
-                Dictionary<string, string> apiSettingsInfo;
-                List<FileItem> curIndexInfo = readExistingIndexData(out apiSettingsInfo);
+                Dictionary<string, string> indexRootSubFolders;
+                List<FileItem> curIndexInfo = readExistingIndexData(out indexRootSubFolders);
                 foreach (FileItem curIndexFile in curIndexInfo)
                 {
                     //first check to see if its in the foundCheckonFiles

@@ -68,7 +68,7 @@ namespace QuanoDex.ViewModels
                 }
 
                 //get existing data from excel file
-                List<FileItem> allFiles = getExistingIndexData(out bool hasBlankName);
+                List<FileItem> allFiles = getExistingIndexData(out bool missingFiles);
 
 
 
@@ -358,15 +358,15 @@ namespace QuanoDex.ViewModels
                         //place it all into the Excel sheet
                         if (!hasErr)
                         {
-                            Dictionary<string, string> misc;
+                            Dictionary<string, string> rootFolders;
                             // This returns true on success, hence the negation.
-                            hasErr = !placeFilesDatatoExcel(allFiles, out misc);
+                            hasErr = !placeFilesDatatoExcel(allFiles, out rootFolders);
 
                             if (!hasErr)
                             {
-                                List<string> xrefOwners;
+                                List<string> ownersNotListed;
                                 // This step does not affect hasErr; the next one does.
-                                setupFolderOwnerstab(allFiles, out xrefOwners);
+                                setupFolderOwnerstab(allFiles, out ownersNotListed);
 
                                 hasErr = !placeDGNInfoMiscDatatoExcel();
 
