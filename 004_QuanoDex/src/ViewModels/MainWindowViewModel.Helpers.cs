@@ -339,16 +339,16 @@ namespace QuanoDex.ViewModels
             bool aa = PWWrappers.aaApi_GetUserStringSetting(171, theStr, 1024);
             // Forward slashes in the setting are turned into backslashes so the prefix can match a
             // Windows path.
-            string topFolderID = theStr.ToString().Replace("/", "\\");
+            string topFolderPath = theStr.ToString().Replace("/", "\\");
 
             // The prefix is compared without regard to case. The top folder itself has nothing
             // after it to map.
-            if (localPath.Length > topFolderID.Length && localPath.ToUpper().StartsWith(topFolderID.ToUpper()))
+            if (localPath.Length > topFolderPath.Length && localPath.ToUpper().StartsWith(topFolderPath.ToUpper()))
             {
                 // The +1 also drops the separator after the top folder. For example, with a top
                 // folder of C:\pw\work and a path of C:\pw\work\dms00123\a.dgn, strShort is
                 // dms00123\a.dgn.
-                string strShort = localPath.Remove(0, topFolderID.Count() + 1);
+                string strShort = localPath.Remove(0, topFolderPath.Count() + 1);
                 string[] strList = strShort.Split('\\');
 
                 // Only a path of the form folder\file directly under the top folder is mapped.
