@@ -27,10 +27,10 @@ namespace QuanoDex.ViewModels
             foundCheckonDGNFiles = new List<FileItem>();
             indexContainsDGNs = false;
             rootFolders = new Dictionary<string, string>();
-            dynamic tbl;
+            dynamic filesSheet;
             try
             {
-                tbl = GlobalVars.xlWorkBook.Sheets["Files"];
+                filesSheet = GlobalVars.xlWorkBook.Sheets["Files"];
             } catch
             {
                 resultText = "Project Index Excel file was closed or is not formatted correctly! Can not place any data to excel file!";
@@ -39,14 +39,14 @@ namespace QuanoDex.ViewModels
                 return false;
             }
 
-            dynamic dataRange;
+            dynamic filesTable;
 
             // ListObjects is a 1-based COM collection.
-            for (int i = 1; i <= tbl.ListObjects.Count; i++)
+            for (int i = 1; i <= filesSheet.ListObjects.Count; i++)
             {
-                if (tbl.ListObjects[i].Name == "ProjectFiles")
+                if (filesSheet.ListObjects[i].Name == "ProjectFiles")
                 {
-                    dataRange = tbl.ListObjects[i];
+                    filesTable = filesSheet.ListObjects[i];
                     // There are 15 columns, matching A:O. Index 13 holds the missing-reference
                     // count and index 14 the broken-reference count.
                     string[,] excelFormattedFileData = new string[filestoUpdate.Count, 15];
@@ -105,9 +105,9 @@ namespace QuanoDex.ViewModels
 
                     // DataBodyRange is null when the table has no body rows. Deleting the old rows
                     // first keeps stale rows from surviving when the new list is shorter.
-                    if (dataRange.DataBodyRange != null)
+                    if (filesTable.DataBodyRange != null)
                     {
-                        dataRange.DataBodyRange.Delete();
+                        filesTable.DataBodyRange.Delete();
                     }
 
                     // The table range includes the header row, so N files need N+1 rows (40 files
@@ -115,18 +115,18 @@ namespace QuanoDex.ViewModels
                     // rows).
                     if (excelFormattedFileData.GetLength(0) > 1)
                     {
-                        dataRange.Resize(dataRange.Range.Resize[excelFormattedFileData.GetLength(0) + 1, 15]);
+                        filesTable.Resize(filesTable.Range.Resize[excelFormattedFileData.GetLength(0) + 1, 15]);
                     } else
                     {
-                        dataRange.Resize(dataRange.Range.Resize[excelFormattedFileData.GetLength(0) + 2, 15]);
+                        filesTable.Resize(filesTable.Range.Resize[excelFormattedFileData.GetLength(0) + 2, 15]);
                     }
 
                     // The whole 2-D array is written in one call. The array is 0-based but the
                     // cells are 1-based, so row j lands in body row j+1.
-                    tbl.Range[dataRange.DataBodyRange.Cells[1, 1], dataRange.DataBodyRange.Cells[excelFormattedFileData.GetLength(0), 15]] = excelFormattedFileData;
+                    filesSheet.Range[filesTable.DataBodyRange.Cells[1, 1], filesTable.DataBodyRange.Cells[excelFormattedFileData.GetLength(0), 15]] = excelFormattedFileData;
 
-                    tbl.Columns["A:O"].AutoFit();
-                    tbl.Activate();
+                    filesSheet.Columns["A:O"].AutoFit();
+                    filesSheet.Activate();
 
                     // Comments are added only after the values are written, because the old body
                     // rows and their comments were deleted above. Column 14 (N) explains missing
@@ -140,18 +140,18 @@ namespace QuanoDex.ViewModels
                                 // Excel raises an error when AddComment targets a cell that
                                 // already has a comment. The old one is deleted first, and the
                                 // empty catch covers cells that have none.
-                                dataRange.DataBodyRange.Cells[j + 1, 14].Comment.Delete();
+                                filesTable.DataBodyRange.Cells[j + 1, 14].Comment.Delete();
                             } catch { }
                             if (filestoUpdate[j].fileExtention.ToUpper() == ".DGN" && filestoUpdate[j].fullyLoaded == false)
                             {
                                 try
                                 {
-                                    dataRange.DataBodyRange.Cells[j + 1, 14].AddComment("File's DGN references not checked!");
+                                    filesTable.DataBodyRange.Cells[j + 1, 14].AddComment("File's DGN references not checked!");
                                 } catch { }
 
                                 try
                                 {
-                                    dataRange.DataBodyRange.Cells[j + 1, 14].Comment.Shape.TextFrame.AutoSize = true;
+                                    filesTable.DataBodyRange.Cells[j + 1, 14].Comment.Shape.TextFrame.AutoSize = true;
                                 }
                                 catch { }
                             }
@@ -167,19 +167,19 @@ namespace QuanoDex.ViewModels
 
                             try
                             {
-                                dataRange.DataBodyRange.Cells[j + 1, 14].Comment.Delete();
+                                filesTable.DataBodyRange.Cells[j + 1, 14].Comment.Delete();
                             }
                             catch { }
 
                             try
                             {
-                                dataRange.DataBodyRange.Cells[j + 1, 14].AddComment(msg);
+                                filesTable.DataBodyRange.Cells[j + 1, 14].AddComment(msg);
                             }
                             catch { }
 
                             try
                             {
-                                dataRange.DataBodyRange.Cells[j + 1, 14].Comment.Shape.TextFrame.AutoSize = true;
+                                filesTable.DataBodyRange.Cells[j + 1, 14].Comment.Shape.TextFrame.AutoSize = true;
                             } catch { }
                         }
 
@@ -187,20 +187,20 @@ namespace QuanoDex.ViewModels
                         {
                             try
                             {
-                                dataRange.DataBodyRange.Cells[j + 1, 15].Comment.Delete();
+                                filesTable.DataBodyRange.Cells[j + 1, 15].Comment.Delete();
                             }
                             catch { }
                             if (filestoUpdate[j].fileExtention.ToUpper() == ".DGN" && filestoUpdate[j].fullyLoaded == false)
                             {
                                 try
                                 {
-                                    dataRange.DataBodyRange.Cells[j + 1, 15].AddComment("File's DGN references not checked!");
+                                    filesTable.DataBodyRange.Cells[j + 1, 15].AddComment("File's DGN references not checked!");
                                 }
                                 catch { }
 
                                 try
                                 {
-                                    dataRange.DataBodyRange.Cells[j + 1, 15].Comment.Shape.TextFrame.AutoSize = true;
+                                    filesTable.DataBodyRange.Cells[j + 1, 15].Comment.Shape.TextFrame.AutoSize = true;
                                 }
                                 catch { }
                             }
@@ -216,19 +216,19 @@ namespace QuanoDex.ViewModels
 
                             try
                             {
-                                dataRange.DataBodyRange.Cells[j + 1, 15].Comment.Delete();
+                                filesTable.DataBodyRange.Cells[j + 1, 15].Comment.Delete();
                             }
                             catch { }
 
                             try
                             {
-                                dataRange.DataBodyRange.Cells[j + 1, 15].AddComment(msg);
+                                filesTable.DataBodyRange.Cells[j + 1, 15].AddComment(msg);
                             }
                             catch { }
 
                             try
                             {
-                                dataRange.DataBodyRange.Cells[j + 1, 15].Comment.Shape.TextFrame.AutoSize = true;
+                                filesTable.DataBodyRange.Cells[j + 1, 15].Comment.Shape.TextFrame.AutoSize = true;
                             }
                             catch { }
                         }
@@ -242,7 +242,7 @@ namespace QuanoDex.ViewModels
             {
                 // Releases this method's COM reference to the sheet so Excel is not held open by
                 // it.
-                Marshal.ReleaseComObject(tbl);
+                Marshal.ReleaseComObject(filesSheet);
             }
             catch { }
 

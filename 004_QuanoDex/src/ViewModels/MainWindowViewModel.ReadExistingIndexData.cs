@@ -37,14 +37,14 @@ namespace QuanoDex.ViewModels
 
             if (GlobalVars.xlWorkBook != null)
             {
-                dynamic md_worksheet = GlobalVars.xlWorkBook.Sheets["Files"];
+                dynamic filesSheet = GlobalVars.xlWorkBook.Sheets["Files"];
                 dynamic tblFiles = null;
 
-                for (int n = 1; n <= md_worksheet.ListObjects.Count; n++)
+                for (int n = 1; n <= filesSheet.ListObjects.Count; n++)
                 {
-                    if (md_worksheet.ListObjects[n].Name == "ProjectFiles")
+                    if (filesSheet.ListObjects[n].Name == "ProjectFiles")
                     {
-                        tblFiles = md_worksheet.ListObjects[n];
+                        tblFiles = filesSheet.ListObjects[n];
                         if (tblFiles.DataBodyRange != null)
                         {
                             // Value gives a 1-based two-dimensional array, so every index here
@@ -112,9 +112,9 @@ namespace QuanoDex.ViewModels
 
                 }
 
-                if (md_worksheet != null)
+                if (filesSheet != null)
                 {
-                    Marshal.ReleaseComObject(md_worksheet);
+                    Marshal.ReleaseComObject(filesSheet);
                 }
             }
 

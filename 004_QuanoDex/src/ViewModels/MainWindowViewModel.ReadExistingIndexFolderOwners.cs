@@ -46,15 +46,15 @@ namespace QuanoDex.ViewModels
                             // run from 1 to GetLength.
                             dynamic dataValues = listObject.DataBodyRange.Value;
                             //replace empty cells with empty strings
-                            for (int rowShortName = 1; rowShortName <= dataValues.GetLength(0); rowShortName++)
+                            for (int rowNum = 1; rowNum <= dataValues.GetLength(0); rowNum++)
                             {
                                 for (int columnNum = 1; columnNum <= dataValues.GetLength(1); columnNum++)
                                 {
-                                    if (dataValues[rowShortName, columnNum] == null)
+                                    if (dataValues[rowNum, columnNum] == null)
                                     {
                                         // Blank cells come back as null. Empty text lets the
                                         // ToUpper and ToString calls below run on blank rows.
-                                        dataValues[rowShortName, columnNum] = "";
+                                        dataValues[rowNum, columnNum] = "";
                                     }
                                 }
                             }
