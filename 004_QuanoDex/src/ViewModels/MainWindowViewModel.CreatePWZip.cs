@@ -54,7 +54,7 @@ namespace QuanoDex.ViewModels
             }
             catch { }
             ZipFile zipFile = ZipFile.Create(tempFolderPath + cty + "-" + PID + "-CADDFiles.zip");
-            FilesList lstFilesJSON = new FilesList();
+            FilesList dgnFilesList = new FilesList();
             foreach (FileItem fi in filesToZip)
             {
                 StringBuilder sPath = new StringBuilder(1024);
@@ -94,20 +94,20 @@ namespace QuanoDex.ViewModels
                 {
                     // The Imp fields start empty. Only the Org and Exp fields are filled from the
                     // fetched file.
-                    File fjson = new File();
-                    fjson.ExpLocalPath = fi.CopiedOutPath;
-                    fjson.ImpLocalPath = "";
-                    fjson.ImpPWDocID = "";
-                    fjson.ImpPWFolderID = "";
-                    fjson.ImpPWPath = "";
-                    fjson.Name = fi.Name;
-                    fjson.OrgLocalPath = fi.LocalPath;
-                    fjson.OrgPath = fi.FullPath;
-                    fjson.OrgPWDocID = fi.PWDocID.ToString();
-                    fjson.OrgPWFolderID = fi.PWFolderID.ToString();
-                    fjson.RelPath = fi.RelPath;
-                    fjson.Models.Models = fi.Models.ToList();
-                    lstFilesJSON.Files.Add(fjson);
+                    File dgnFile = new File();
+                    dgnFile.ExpLocalPath = fi.CopiedOutPath;
+                    dgnFile.ImpLocalPath = "";
+                    dgnFile.ImpPWDocID = "";
+                    dgnFile.ImpPWFolderID = "";
+                    dgnFile.ImpPWPath = "";
+                    dgnFile.Name = fi.Name;
+                    dgnFile.OrgLocalPath = fi.LocalPath;
+                    dgnFile.OrgPath = fi.FullPath;
+                    dgnFile.OrgPWDocID = fi.PWDocID.ToString();
+                    dgnFile.OrgPWFolderID = fi.PWFolderID.ToString();
+                    dgnFile.RelPath = fi.RelPath;
+                    dgnFile.Models.Models = fi.Models.ToList();
+                    dgnFilesList.Files.Add(dgnFile);
                 }
             }
             // Restores setting 151 once fetching is done, before the add-in runs.
@@ -124,7 +124,7 @@ namespace QuanoDex.ViewModels
                 XmlSerializer xsSubmit = new XmlSerializer(typeof(FilesList));
                 using (var sww = new System.IO.StringWriter())
                 {
-                    xsSubmit.Serialize(sww, lstFilesJSON);
+                    xsSubmit.Serialize(sww, dgnFilesList);
                     var sFilesListXML = sww.ToString();
                     // The XML is split into lines, one per cell of column A. Transpose turns the
                     // row array into a column, so 40 lines fill A1:A40. The column is cleared
@@ -161,9 +161,9 @@ namespace QuanoDex.ViewModels
 
             bool error = false;
             // The add-in step runs only when at least one DGN is listed.
-            if (lstFilesJSON.Files.Count() > 0)
+            if (dgnFilesList.Files.Count() > 0)
             {
-                if (savexmlFile(lstFilesJSON, tempFolderPath + "DGNInfo.xml"))
+                if (savexmlFile(dgnFilesList, tempFolderPath + "DGNInfo.xml"))
                 {
                     var assembly = System.Reflection.Assembly.GetExecutingAssembly();
                     var resources = assembly.GetManifestResourceNames();
@@ -303,21 +303,21 @@ namespace QuanoDex.ViewModels
                         if (System.IO.File.Exists(tempFolderPath + "DGNInfo.xml"))
                         {
 
-                            XmlDocument xmlDocTREZIP = new XmlDocument();
-                            xmlDocTREZIP.Load(tempFolderPath + "DGNInfo.xml");
+                            XmlDocument xmlDoc = new XmlDocument();
+                            xmlDoc.Load(tempFolderPath + "DGNInfo.xml");
                             XmlSerializer serializer = new XmlSerializer(typeof(FilesList));
-                            using (System.IO.TextReader reader = new System.IO.StringReader(xmlDocTREZIP.InnerXml))
+                            using (System.IO.TextReader reader = new System.IO.StringReader(xmlDoc.InnerXml))
                             {
-                                lstFilesJSON = (FilesList)serializer.Deserialize(reader);
+                                dgnFilesList = (FilesList)serializer.Deserialize(reader);
                             }
-                            lstFilesJSON = removeNulls(lstFilesJSON);
+                            dgnFilesList = removeNulls(dgnFilesList);
                             shtDGNInfo = null;
                             try
                             {
                                 XmlSerializer xsSubmit = new XmlSerializer(typeof(FilesList));
                                 using (var sww = new System.IO.StringWriter())
                                 {
-                                    xsSubmit.Serialize(sww, lstFilesJSON);
+                                    xsSubmit.Serialize(sww, dgnFilesList);
                                     var sFilesListXML = sww.ToString();
                                     var sFilesListXMLRows = sFilesListXML.Split(new[] { Environment.NewLine }, StringSplitOptions.RemoveEmptyEntries);
 
