@@ -45,7 +45,7 @@ namespace QuanoDex.Models
                 string fileExtention = Path.GetExtension(file.Name);
                 string fileTitle;
                 string fileComment;
-                getTileComments(fullPath, out fileTitle, out fileComment);
+                getTitleComments(fullPath, out fileTitle, out fileComment);
                 string dgnXMLDesc = "";
                 bool gotfile = true;
                 FileTypes typeFile = fileTypeFromPath(relPath, fileExtention);
@@ -255,7 +255,7 @@ namespace QuanoDex.Models
         /// Reads a design file's title and comments. Returns false, with both empty, for a file that
         /// is not a design file or can't be read.
         /// </summary>
-        public static bool getTileComments(string path, out string title, out string comments)
+        public static bool getTitleComments(string path, out string title, out string comments)
         {
             title = "";
             comments = "";

@@ -413,7 +413,7 @@ namespace QuanoDex.ViewModels
                                     string fileExtention = Path.GetExtension(selectedPIDFolder + curIndexFile.RelPath);
                                     string fileTitle = "";
                                     string fileComment = "";
-                                    bool gotfile = ItemProvider.getTileComments(selectedPIDFolder + curIndexFile.RelPath, out fileTitle, out fileComment);
+                                    bool gotfile = ItemProvider.getTitleComments(selectedPIDFolder + curIndexFile.RelPath, out fileTitle, out fileComment);
                                     // The description joins title and comment with a space, e.g.
                                     // "Plan" and "Rev" give "Plan Rev", and both empty give a
                                     // single space. The index value then replaces it.
