@@ -73,22 +73,22 @@ namespace QuanoDex.ViewModels
         /// </summary>
         List<FileItem> checkonFiles(FolderItem curFolder)
         {
-            List<FileItem> ab = new List<FileItem>();
+            List<FileItem> checkedFiles = new List<FileItem>();
             foreach (Item item in curFolder.Items)
             {
                 if (item is FileItem)
                 {
                     if ((item as FileItem).ischecked == true)
                     {
-                        ab.Add((FileItem)item);
+                        checkedFiles.Add((FileItem)item);
                     }
                 }
                 else if (item is FolderItem)
                 {
-                    ab.AddRange(checkonFiles((FolderItem)item));
+                    checkedFiles.AddRange(checkonFiles((FolderItem)item));
                 }
             }
-            return ab;
+            return checkedFiles;
         }
         /// <summary>
         /// Returns the first file whose RelPath matches, ignoring case, or null when none does. Any
@@ -125,7 +125,7 @@ namespace QuanoDex.ViewModels
         /// </summary>
         public bool createZIP(List<FileItem> filesToZip)
         {
-            bool ez = true;
+            bool success = true;
             bool dontCleanup = false;
             List<FileItem> notfound = new List<FileItem>();
             // The GUID gives each run its own folder, so a leftover zip from another run cannot
@@ -177,7 +177,7 @@ namespace QuanoDex.ViewModels
                     {
                         // A missing file does not stop the zip. It is logged and the result becomes
                         // false.
-                        ez = false;
+                        success = false;
                         log.Add(new Logger() { Type = LogTypes.Warning, message = "Could not add file to zip, \n " + f.RelPath, BrushColor = Brushes.Orange });
                         notfound.Add(f);
                     }
@@ -246,17 +246,17 @@ namespace QuanoDex.ViewModels
                         if (names.Exists(x => x.ToUpper() == (cty + "-" + PID + "-CADDFiles.zip").ToUpper()))
                         {
                             int i = 1;
-                            bool not = true;
+                            bool searching = true;
                             do
                             {
                                 i = i + 1;
                                 if (!names.Exists(x => x.ToUpper() == (cty + "-" + PID + "-CADDFiles" + i.ToString() + ".zip").ToUpper()))
                                 {
                                     zipName = cty + "-" + PID + "-CADDFiles" + i.ToString() + ".zip";
-                                    not = false;
+                                    searching = false;
                                 }
                             }
-                            while (not);
+                            while (searching);
                         }
                         else
                         {
@@ -291,7 +291,7 @@ namespace QuanoDex.ViewModels
                     else
                     {
                         log.Add(new Logger() { Type = LogTypes.Error, message = "Zip file created but failed to save to PW, zip file saved to temp location, \n " + filePath, BrushColor = Brushes.Red });
-                        ez = false;
+                        success = false;
                         // The temp folder is kept on a failed upload so the zip is still at the
                         // path given in the log.
                         dontCleanup = true;
@@ -326,7 +326,7 @@ namespace QuanoDex.ViewModels
             catch (Exception ex)
             {
                 log.Add(new Logger() { Type = LogTypes.Error, message = "Unforeseen error happened while creating zip file, \n " + ex.Message.ToString(), BrushColor = Brushes.Red });
-                ez = false;
+                success = false;
                 // The zip is closed first, or its open handle stops the delete.
                 z.Close();
                 File.Delete(tempFolder + cty + "-" + PID + "-CADDFiles.zip");
@@ -342,7 +342,7 @@ namespace QuanoDex.ViewModels
                 {
                 }
             }
-            return ez;
+            return success;
         }
         /// <summary>
         /// Maps a OneDrive or SharePoint URL to its local synced path by using the sync-engine
