@@ -1021,15 +1021,15 @@ namespace QuanoDex.ViewModels
                         }
                         var subFolderItms = Models.ItemProvider.GetPWItems(itm.PWFolderID, selectedPIDFolder);
 
-                        var roodItem = new FolderItem { Name = foldersubname, FullPath = resultString, RelPath = relPath, Items = subFolderItms };
-                        roodItem.isEnabled = itm.isEnabled;
+                        var rootItem = new FolderItem { Name = foldersubname, FullPath = resultString, RelPath = relPath, Items = subFolderItms };
+                        rootItem.isEnabled = itm.isEnabled;
                         // Enabled folders start checked. The disabled workset standards folder
                         // keeps whatever ischecked FolderItem has by default.
                         if (itm.isEnabled == true)
                         {
-                            roodItem.ischecked = true;
+                            rootItem.ischecked = true;
                         }
-                        this.SelectedRootSubFolders.Add(roodItem);
+                        this.SelectedRootSubFolders.Add(rootItem);
                     }
                     else
                     {
@@ -1047,13 +1047,13 @@ namespace QuanoDex.ViewModels
                         }
                         var subFolderItms = Models.ItemProvider.GetItems(itm.folderPath, selectedPIDFolder);
 
-                        var roodItem = new FolderItem { Name = currentFolderName, FullPath = resultString, RelPath = relPath, LocalPath = resultString, Items = subFolderItms };
-                        roodItem.isEnabled = itm.isEnabled;
+                        var rootItem = new FolderItem { Name = currentFolderName, FullPath = resultString, RelPath = relPath, LocalPath = resultString, Items = subFolderItms };
+                        rootItem.isEnabled = itm.isEnabled;
                         if (itm.isEnabled == true)
                         {
-                            roodItem.ischecked = true;
+                            rootItem.ischecked = true;
                         }
-                        this.SelectedRootSubFolders.Add(roodItem);
+                        this.SelectedRootSubFolders.Add(rootItem);
                     }
 
 
