@@ -468,27 +468,27 @@ namespace QuanoDex.ViewModels
                     {
                         sPWFileName = cty + "-" + PID + "-CADDFiles.zip";
                     }
-                    int projectId, folderId, fileType, stateId, workflowId, appId;
-                    projectId = 0;
+                    int documentId, folderId, storageId, departmentId, workspaceProfileId, appId;
+                    documentId = 0;
                     folderId = _selectedZipFolderPWID;
-                    fileType = 0;
-                    stateId = 0;
-                    workflowId = 0;
+                    storageId = 0;
+                    departmentId = 0;
+                    workspaceProfileId = 0;
                     StringBuilder sExtension = new StringBuilder();
                     sExtension.Append("zip");
                     appId = PWWrappers.aaApi_GetFExtensionApplication(sExtension);
                     string sPathName = tempFolderPath + cty + "-" + PID + "-CADDFiles.zip";
                     string sFilename = sPWFileName;
-                    string sAssociatedFile, sRevisionFile;
-                    sAssociatedFile = sRevisionFile = null;
+                    string sDescription, sVersion;
+                    sDescription = sVersion = null;
 
-                    StringBuilder sBufStringOut = new System.Text.StringBuilder(2048, 2048);
-                    int iBufSizeIn = 0;
+                    StringBuilder sWorkingFile = new System.Text.StringBuilder(2048, 2048);
+                    int iAttributeId = 0;
 
 
                     // Uploads the local temp zip, which always has the base name, under the free
                     // name chosen above.
-                    bool ret = PWWrappers.aaApi_CreateDocument(ref projectId, folderId, fileType, 0, 0, appId, stateId, workflowId, sPathName, sFilename, sFilename, sAssociatedFile, sRevisionFile, false, 2, sBufStringOut, sBufStringOut.MaxCapacity, ref iBufSizeIn);
+                    bool ret = PWWrappers.aaApi_CreateDocument(ref documentId, folderId, storageId, 0, 0, appId, departmentId, workspaceProfileId, sPathName, sFilename, sFilename, sDescription, sVersion, false, 2, sWorkingFile, sWorkingFile.MaxCapacity, ref iAttributeId);
 
                     if (ret)
                     {

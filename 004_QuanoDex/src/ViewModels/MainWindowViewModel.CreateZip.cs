@@ -267,22 +267,22 @@ namespace QuanoDex.ViewModels
                     {
                         zipName = cty + "-" + PID + "-CADDFiles.zip";
                     }
-                    int newDocPtr = 0;
-                    int ret = 0;
+                    int documentId = 0;
+                    int storageId = 0;
                     StringBuilder strExt = new StringBuilder();
                     strExt.Append("zip");
                     var Ext = ODOTPWWrappers.PWWrappers.aaApi_GetFExtensionApplication(strExt);
-                    int catType = 0;
-                    int disposal = 0;
+                    int departmentId = 0;
+                    int workspaceProfileId = 0;
                     // The local temp file always keeps the base name. Only the document name takes
                     // the number.
                     string filePath = tempFolder + cty + "-" + PID + "-CADDFiles.zip";
                     string fileName = zipName;
-                    string fileTitle = null;
-                    string fileDesc = null;
-                    StringBuilder strError = new StringBuilder(2048, 2048);
-                    int errorLocation = 0;
-                    var status = ODOTPWWrappers.PWWrappers.aaApi_CreateDocument(ref newDocPtr, this._selectedZipFolderPWID, ret, 0, 0, Ext, catType, disposal, filePath, fileName, fileName, fileTitle, fileDesc, false, 2u, strError, strError.MaxCapacity, ref errorLocation);
+                    string description = null;
+                    string version = null;
+                    StringBuilder workingFile = new StringBuilder(2048, 2048);
+                    int attributeId = 0;
+                    var status = ODOTPWWrappers.PWWrappers.aaApi_CreateDocument(ref documentId, this._selectedZipFolderPWID, storageId, 0, 0, Ext, departmentId, workspaceProfileId, filePath, fileName, fileName, description, version, false, 2u, workingFile, workingFile.MaxCapacity, ref attributeId);
                     if (status)
                     {
                         log.Add(new Logger() { Type = LogTypes.Message, message = "Zip file created, \n " + selectedZipFolder + zipName, BrushColor = Brushes.White });
