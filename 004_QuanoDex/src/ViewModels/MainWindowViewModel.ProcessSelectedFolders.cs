@@ -182,10 +182,10 @@ namespace QuanoDex.ViewModels
                             {
                                 log.Add(new Logger { Type = LogTypes.Message, message = "Selected Index file validated", BrushColor = System.Windows.Media.Brushes.White });
                                 //read in the index files ready to check for all unadded files
-                                Dictionary<string, string> existingIndexedItemList;
+                                Dictionary<string, string> indexRootSubFolders;
                                 // The folder lookup below upper-cases the folder name, so the
                                 // dictionary keys must be upper case to match.
-                                listExistingIndexFiles = readExistingIndexData(out existingIndexedItemList);
+                                listExistingIndexFiles = readExistingIndexData(out indexRootSubFolders);
 
                                 //populate all the root folders with check marks on the selected RootSubFolders based on the IndexCombiel list
                                 //we can use this to populate the flags into the folders in Files olde to hightlight that the folder needs to be processed fully 
@@ -194,7 +194,7 @@ namespace QuanoDex.ViewModels
                                 {
                                     // Folders already listed in the index are only ever checked
                                     // here, never unchecked.
-                                    if (existingIndexedItemList.ContainsKey(rootsubfolder.folderName.ToUpper()))
+                                    if (indexRootSubFolders.ContainsKey(rootsubfolder.folderName.ToUpper()))
                                     {
                                         if (!rootsubfolder.ischecked)
                                         {
