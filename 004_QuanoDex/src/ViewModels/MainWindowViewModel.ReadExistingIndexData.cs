@@ -26,14 +26,14 @@ namespace QuanoDex.ViewModels
 
         /// <summary>
         /// Returns one FileItem per row of the ProjectFiles table on the Files sheet, and fills
-        /// RootSubFolders with each distinct top-level folder, keyed and valued by the same
+        /// indexRootSubFolders with each distinct top-level folder, keyed and valued by the same
         /// uppercased name. With no open workbook, both come back empty.
         /// </summary>
-        public List<FileItem> readExistingIndexData( out Dictionary<string, string> RootSubFolders)
+        public List<FileItem> readExistingIndexData( out Dictionary<string, string> indexRootSubFolders)
         {
             FileTypes fileType = default(FileTypes);
             List<FileItem> Files = new List<FileItem>();
-            RootSubFolders = new Dictionary<string, string>();
+            indexRootSubFolders = new Dictionary<string, string>();
 
             if (GlobalVars.xlWorkBook != null)
             {
@@ -70,9 +70,9 @@ namespace QuanoDex.ViewModels
                                 // "ARCH". A blank row or a file at the project root has none.
                                 int slash = tf[pnfile, 1].IndexOf("\\");
                                 string subf = slash < 0 ? "" : tf[pnfile, 1].Substring(0, slash).ToUpper();
-                                if (subf != "" && !RootSubFolders.ContainsKey(subf))
+                                if (subf != "" && !indexRootSubFolders.ContainsKey(subf))
                                 {
-                                    RootSubFolders.Add(subf, subf);
+                                    indexRootSubFolders.Add(subf, subf);
                                 }
 
                                 // When the text does not parse, TryParse sets fileType to its
