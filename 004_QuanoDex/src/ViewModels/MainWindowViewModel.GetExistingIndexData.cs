@@ -170,11 +170,11 @@ namespace QuanoDex.ViewModels
                                                     char separator = '\\';
                                                     StringBuilder str = new StringBuilder(1024);
                                                     // The path written here is capped at 1024 characters
-                                                    // and becomes FullPath. This RelPath is the
+                                                    // and becomes FullPath. This docPath is the
                                                     // document's path in the system, not the index's
                                                     // relative path.
                                                     bool isFileinWIP = ODOTPWWrappers.PWWrappers.aaApi_GetDocumentNamePath2(PWFolderID, PWDocID, false, separator, str, 1024);
-                                                    string RelPath = str.ToString();
+                                                    string docPath = str.ToString();
                                                     string temppath = curIndexFile.RelPath;
                                                     string category = "";
                                                     string discipline = "";
@@ -203,9 +203,9 @@ namespace QuanoDex.ViewModels
                                                     // extensions.
                                                     if (fileExtention.ToUpper() == ".DGN" || fileExtention.ToUpper() == ".DWG")
                                                     {
-                                                        if (RelPath.ToUpper().Contains("BASEMAPS"))
+                                                        if (docPath.ToUpper().Contains("BASEMAPS"))
                                                         {
-                                                            if (RelPath.ToUpper().Contains("-SURVEY"))
+                                                            if (docPath.ToUpper().Contains("-SURVEY"))
                                                             {
                                                                 typeFile = FileTypes.Basemap_FieldBook;
                                                             }
@@ -214,7 +214,7 @@ namespace QuanoDex.ViewModels
                                                                 typeFile = FileTypes.Basemap;
                                                             }
                                                         }
-                                                        else if(RelPath.ToUpper().Contains("SHEETS"))
+                                                        else if(docPath.ToUpper().Contains("SHEETS"))
                                                         {
                                                             typeFile = FileTypes.Sheet;
                                                         }
@@ -279,11 +279,11 @@ namespace QuanoDex.ViewModels
                                                     else
                                                     {
                                                         gotfile = true;
-                                                        if (RelPath.ToUpper().Contains("-SURVEY"))
+                                                        if (docPath.ToUpper().Contains("-SURVEY"))
                                                         {
                                                             typeFile = FileTypes.SurvData;
                                                         }
-                                                        else if (RelPath.ToUpper().Contains("-ENGINEERING"))
+                                                        else if (docPath.ToUpper().Contains("-ENGINEERING"))
                                                         {
                                                             typeFile = FileTypes.EngData;
                                                         }
@@ -300,7 +300,7 @@ namespace QuanoDex.ViewModels
                                                     FileItem newFile = new FileItem()
                                                     {
                                                         Name = curname2,
-                                                        FullPath = RelPath,
+                                                        FullPath = docPath,
                                                         RelPath = temppath,
                                                         LocalPath = "",
                                                         PWFolderID = PWFolderID,
