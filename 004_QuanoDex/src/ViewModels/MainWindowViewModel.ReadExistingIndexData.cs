@@ -26,25 +26,25 @@ namespace QuanoDex.ViewModels
 
         /// <summary>
         /// Returns one FileItem per row of the ProjectFiles table on the Files sheet, and fills
-        /// RootSubFolders with each distinct top-level folder, keyed and valued by the same
+        /// indexRootSubFolders with each distinct top-level folder, keyed and valued by the same
         /// uppercased name. With no open workbook, both come back empty.
         /// </summary>
-        public List<FileItem> readExistingIndexData( out Dictionary<string, string> RootSubFolders)
+        public List<FileItem> readExistingIndexData( out Dictionary<string, string> indexRootSubFolders)
         {
             FileTypes fileType = default(FileTypes);
             List<FileItem> Files = new List<FileItem>();
-            RootSubFolders = new Dictionary<string, string>();
+            indexRootSubFolders = new Dictionary<string, string>();
 
             if (GlobalVars.xlWorkBook != null)
             {
-                dynamic md_worksheet = GlobalVars.xlWorkBook.Sheets["Files"];
+                dynamic filesSheet = GlobalVars.xlWorkBook.Sheets["Files"];
                 dynamic tblFiles = null;
 
-                for (int n = 1; n <= md_worksheet.ListObjects.Count; n++)
+                for (int n = 1; n <= filesSheet.ListObjects.Count; n++)
                 {
-                    if (md_worksheet.ListObjects[n].Name == "ProjectFiles")
+                    if (filesSheet.ListObjects[n].Name == "ProjectFiles")
                     {
-                        tblFiles = md_worksheet.ListObjects[n];
+                        tblFiles = filesSheet.ListObjects[n];
                         if (tblFiles.DataBodyRange != null)
                         {
                             // Value gives a 1-based two-dimensional array, so every index here
@@ -70,9 +70,9 @@ namespace QuanoDex.ViewModels
                                 // "ARCH". A blank row or a file at the project root has none.
                                 int slash = tf[pnfile, 1].IndexOf("\\");
                                 string subf = slash < 0 ? "" : tf[pnfile, 1].Substring(0, slash).ToUpper();
-                                if (subf != "" && !RootSubFolders.ContainsKey(subf))
+                                if (subf != "" && !indexRootSubFolders.ContainsKey(subf))
                                 {
-                                    RootSubFolders.Add(subf, subf);
+                                    indexRootSubFolders.Add(subf, subf);
                                 }
 
                                 // When the text does not parse, TryParse sets fileType to its
@@ -112,9 +112,9 @@ namespace QuanoDex.ViewModels
 
                 }
 
-                if (md_worksheet != null)
+                if (filesSheet != null)
                 {
-                    Marshal.ReleaseComObject(md_worksheet);
+                    Marshal.ReleaseComObject(filesSheet);
                 }
             }
 

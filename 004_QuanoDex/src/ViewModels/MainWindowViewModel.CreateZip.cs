@@ -73,22 +73,22 @@ namespace QuanoDex.ViewModels
         /// </summary>
         List<FileItem> checkonFiles(FolderItem curFolder)
         {
-            List<FileItem> ab = new List<FileItem>();
+            List<FileItem> checkedFiles = new List<FileItem>();
             foreach (Item item in curFolder.Items)
             {
                 if (item is FileItem)
                 {
                     if ((item as FileItem).ischecked == true)
                     {
-                        ab.Add((FileItem)item);
+                        checkedFiles.Add((FileItem)item);
                     }
                 }
                 else if (item is FolderItem)
                 {
-                    ab.AddRange(checkonFiles((FolderItem)item));
+                    checkedFiles.AddRange(checkonFiles((FolderItem)item));
                 }
             }
-            return ab;
+            return checkedFiles;
         }
         /// <summary>
         /// Returns the first file whose RelPath matches, ignoring case, or null when none does. Any
@@ -125,7 +125,7 @@ namespace QuanoDex.ViewModels
         /// </summary>
         public bool createZIP(List<FileItem> filesToZip)
         {
-            bool ez = true;
+            bool success = true;
             bool dontCleanup = false;
             List<FileItem> notfound = new List<FileItem>();
             // The GUID gives each run its own folder, so a leftover zip from another run cannot
@@ -177,7 +177,7 @@ namespace QuanoDex.ViewModels
                     {
                         // A missing file does not stop the zip. It is logged and the result becomes
                         // false.
-                        ez = false;
+                        success = false;
                         log.Add(new Logger() { Type = LogTypes.Warning, message = "Could not add file to zip, \n " + f.RelPath, BrushColor = Brushes.Orange });
                         notfound.Add(f);
                     }
@@ -246,17 +246,17 @@ namespace QuanoDex.ViewModels
                         if (names.Exists(x => x.ToUpper() == (cty + "-" + PID + "-CADDFiles.zip").ToUpper()))
                         {
                             int i = 1;
-                            bool not = true;
+                            bool searching = true;
                             do
                             {
                                 i = i + 1;
                                 if (!names.Exists(x => x.ToUpper() == (cty + "-" + PID + "-CADDFiles" + i.ToString() + ".zip").ToUpper()))
                                 {
                                     zipName = cty + "-" + PID + "-CADDFiles" + i.ToString() + ".zip";
-                                    not = false;
+                                    searching = false;
                                 }
                             }
-                            while (not);
+                            while (searching);
                         }
                         else
                         {
@@ -267,22 +267,22 @@ namespace QuanoDex.ViewModels
                     {
                         zipName = cty + "-" + PID + "-CADDFiles.zip";
                     }
-                    int newDocPtr = 0;
-                    int ret = 0;
+                    int documentId = 0;
+                    int storageId = 0;
                     StringBuilder strExt = new StringBuilder();
                     strExt.Append("zip");
                     var Ext = ODOTPWWrappers.PWWrappers.aaApi_GetFExtensionApplication(strExt);
-                    int catType = 0;
-                    int disposal = 0;
+                    int departmentId = 0;
+                    int workspaceProfileId = 0;
                     // The local temp file always keeps the base name. Only the document name takes
                     // the number.
                     string filePath = tempFolder + cty + "-" + PID + "-CADDFiles.zip";
                     string fileName = zipName;
-                    string fileTitle = null;
-                    string fileDesc = null;
-                    StringBuilder strError = new StringBuilder(2048, 2048);
-                    int errorLocation = 0;
-                    var status = ODOTPWWrappers.PWWrappers.aaApi_CreateDocument(ref newDocPtr, this._selectedZipFolderPWID, ret, 0, 0, Ext, catType, disposal, filePath, fileName, fileName, fileTitle, fileDesc, false, 2u, strError, strError.MaxCapacity, ref errorLocation);
+                    string description = null;
+                    string version = null;
+                    StringBuilder workingFile = new StringBuilder(2048, 2048);
+                    int attributeId = 0;
+                    var status = ODOTPWWrappers.PWWrappers.aaApi_CreateDocument(ref documentId, this._selectedZipFolderPWID, storageId, 0, 0, Ext, departmentId, workspaceProfileId, filePath, fileName, fileName, description, version, false, 2u, workingFile, workingFile.MaxCapacity, ref attributeId);
                     if (status)
                     {
                         log.Add(new Logger() { Type = LogTypes.Message, message = "Zip file created, \n " + selectedZipFolder + zipName, BrushColor = Brushes.White });
@@ -291,7 +291,7 @@ namespace QuanoDex.ViewModels
                     else
                     {
                         log.Add(new Logger() { Type = LogTypes.Error, message = "Zip file created but failed to save to PW, zip file saved to temp location, \n " + filePath, BrushColor = Brushes.Red });
-                        ez = false;
+                        success = false;
                         // The temp folder is kept on a failed upload so the zip is still at the
                         // path given in the log.
                         dontCleanup = true;
@@ -326,7 +326,7 @@ namespace QuanoDex.ViewModels
             catch (Exception ex)
             {
                 log.Add(new Logger() { Type = LogTypes.Error, message = "Unforeseen error happened while creating zip file, \n " + ex.Message.ToString(), BrushColor = Brushes.Red });
-                ez = false;
+                success = false;
                 // The zip is closed first, or its open handle stops the delete.
                 z.Close();
                 File.Delete(tempFolder + cty + "-" + PID + "-CADDFiles.zip");
@@ -342,7 +342,7 @@ namespace QuanoDex.ViewModels
                 {
                 }
             }
-            return ez;
+            return success;
         }
         /// <summary>
         /// Maps a OneDrive or SharePoint URL to its local synced path by using the sync-engine
